@@ -5,6 +5,8 @@ using UnityEngine.UI;
 
 namespace CommonLib.Manager
 {
+    using EventSystem = UnityEngine.EventSystems.EventSystem;
+
     /// <summary>
     /// セレクターの矢印
     /// </summary>

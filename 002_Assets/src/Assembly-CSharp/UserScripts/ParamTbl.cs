@@ -3012,6 +3012,34 @@ namespace UserScripts
             public const string NgTokimeki = "NgTokimeki";
             public const string Scenario = "Scenario";
             public const string AfterReq = "AfterReq";
+            // Talk 選択肢
+            public const string SelectA1Text = "SelectA1Text";
+            public const string SelectA1Label = "SelectA1Label";
+            public const string SelectA1Result = "SelectA1Result";
+            public const string SelectA2Text = "SelectA2Text";
+            public const string SelectA2Label = "SelectA2Label";
+            public const string SelectA2Result = "SelectA2Result";
+            public const string SelectA3Text = "SelectA3Text";
+            public const string SelectA3Label = "SelectA3Label";
+            public const string SelectA3Result = "SelectA3Result";
+            public const string SelectB1Text = "SelectB1Text";
+            public const string SelectB1Label = "SelectB1Label";
+            public const string SelectB1Result = "SelectB1Result";
+            public const string SelectB2Text = "SelectB2Text";
+            public const string SelectB2Label = "SelectB2Label";
+            public const string SelectB2Result = "SelectB2Result";
+            public const string SelectB3Text = "SelectB3Text";
+            public const string SelectB3Label = "SelectB3Label";
+            public const string SelectB3Result = "SelectB3Result";
+            public const string SelectC1Text = "SelectC1Text";
+            public const string SelectC1Label = "SelectC1Label";
+            public const string SelectC1Result = "SelectC1Result";
+            public const string SelectC2Text = "SelectC2Text";
+            public const string SelectC2Label = "SelectC2Label";
+            public const string SelectC2Result = "SelectC2Result";
+            public const string SelectC3Text = "SelectC3Text";
+            public const string SelectC3Label = "SelectC3Label";
+            public const string SelectC3Result = "SelectC3Result";
         }
     }
 }

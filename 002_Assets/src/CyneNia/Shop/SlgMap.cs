@@ -7,7 +7,7 @@ using UnityEngine.Events;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using Utage;
-using IScenarioReturnReceiver = CommonLib.Manager.IScenarioReturnReceiver;
+using CommonLib.View;
 
 namespace UserScripts
 {

@@ -8,6 +8,7 @@ using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using Utage;
 using CommonLib.Manager;
+using CommonLib.View;
 
 namespace UserScripts
 {

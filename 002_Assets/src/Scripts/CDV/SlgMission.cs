@@ -10,6 +10,7 @@ using UtageExtensions;
 using TMPro;
 using DG.Tweening;
 using System;
+using CommonLib.View;
 
 namespace UserScripts
 {

@@ -1,4 +1,3 @@
-using CommonLib.Command;
 using DG.Tweening;
 using TMPro;
 using UnityEngine;

@@ -7,6 +7,8 @@ using Utage;
 
 namespace CommonLib.Animator
 {
+    using EventSystem = UnityEngine.EventSystems.EventSystem;
+
     public class DoTweenAnimator : MonoBehaviour
     {
         public enum AnimationType
@@ -18,6 +20,8 @@ namespace CommonLib.Animator
             SlideRight,
             ZoomIn,
             ZoomOut,
+            ScaleXY_Out,    // 開: スケールなし / 閉: XY とも 0 へ
+            ScaleX_In_Out,  // 開: X を 0 から / 閉: X を 0 へ
         }
 
         [Header("レイアウト確定待ち（重要）")]
@@ -104,6 +108,7 @@ namespace CommonLib.Animator
         public void SetAnimationType(AnimationType type)
         {
             animationType = type;
+            if (type == AnimationType.ScaleXY_Out || type == AnimationType.ScaleX_In_Out) closeAnimationType = type; // 開閉の両方を決める
         }
 
         public void SetOpenFinalOffset(Vector2 offset)
@@ -694,7 +699,8 @@ namespace CommonLib.Animator
 
         private static bool IsZoom(AnimationType t)
         {
-            return t == AnimationType.ZoomIn || t == AnimationType.ZoomOut;
+            return t == AnimationType.ZoomIn || t == AnimationType.ZoomOut
+                || t == AnimationType.ScaleXY_Out || t == AnimationType.ScaleX_In_Out;
         }
         
         private void AnimateTargetOpen(RectTransform rect, int index, float baseDelay, int version)
@@ -754,6 +760,10 @@ namespace CommonLib.Animator
 
                 case AnimationType.ZoomOut:
                     preScale = Vector3.zero;
+                    break;
+
+                case AnimationType.ScaleX_In_Out:
+                    preScale = new Vector3(0f, finalScale.y, finalScale.z);
                     break;
 
                 case AnimationType.None:
@@ -817,10 +827,10 @@ namespace CommonLib.Animator
                     finalPos,
                     duration,
                     easeType,
-                    playOnAwake: true,
+                    useUnscaledTime: true,
                     delay: 0f,
                     loopType: SimpleTween.SimpleTweenLoopType.None,
-                    loopCount: 1,
+                    loops: 1,
                     onComplete: () => { motionDone = true; }
                 );
                 RegisterTween(moveHandle);
@@ -833,10 +843,10 @@ namespace CommonLib.Animator
                     finalScale,
                     duration,
                     easeType,
-                    playOnAwake: true,
+                    useUnscaledTime: true,
                     delay: 0f,
                     loopType: SimpleTween.SimpleTweenLoopType.None,
-                    loopCount: 1,
+                    loops: 1,
                     onComplete: () => { motionDone = true; }
                 );
                 RegisterTween(scaleHandle);
@@ -862,10 +872,10 @@ namespace CommonLib.Animator
                     1f,
                     fadeDuration,
                     SimpleTween.SimpleTweenEase.Linear,
-                    playOnAwake: true,
+                    useUnscaledTime: true,
                     delay: 0f,
                     loopType: SimpleTween.SimpleTweenLoopType.None,
-                    loopCount: 1,
+                    loops: 1,
                     onComplete: () => { fadeDone = true; }
                 );
                 RegisterTween(fadeHandle);
@@ -932,7 +942,12 @@ namespace CommonLib.Animator
                     break;
 
                 case AnimationType.ZoomOut:
+                case AnimationType.ScaleXY_Out:
                     endScale = Vector3.zero;
+                    break;
+
+                case AnimationType.ScaleX_In_Out:
+                    endScale = new Vector3(0f, startScale.y, startScale.z);
                     break;
 
                 case AnimationType.None:
@@ -985,10 +1000,10 @@ namespace CommonLib.Animator
                     endPos,
                     closeDuration,
                     closeEaseType,
-                    playOnAwake: true,
+                    useUnscaledTime: true,
                     delay: 0f,
                     loopType: SimpleTween.SimpleTweenLoopType.None,
-                    loopCount: 1,
+                    loops: 1,
                     onComplete: () => { motionDone = true; }
                 );
                 RegisterTween(moveHandle);
@@ -1001,10 +1016,10 @@ namespace CommonLib.Animator
                     endScale,
                     closeDuration,
                     closeEaseType,
-                    playOnAwake: true,
+                    useUnscaledTime: true,
                     delay: 0f,
                     loopType: SimpleTween.SimpleTweenLoopType.None,
-                    loopCount: 1,
+                    loops: 1,
                     onComplete: () => { motionDone = true; }
                 );
                 RegisterTween(scaleHandle);
@@ -1028,10 +1043,10 @@ namespace CommonLib.Animator
                     0f,
                     closeFadeDuration,
                     SimpleTween.SimpleTweenEase.Linear,
-                    playOnAwake: true,
+                    useUnscaledTime: true,
                     delay: 0f,
                     loopType: SimpleTween.SimpleTweenLoopType.None,
-                    loopCount: 1,
+                    loops: 1,
                     onComplete: () => { fadeDone = true; }
                 );
                 RegisterTween(fadeHandle);

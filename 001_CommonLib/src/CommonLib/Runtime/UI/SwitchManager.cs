@@ -15,7 +15,7 @@ namespace CommonLib.Manager
 
         [Header("References")]
         [SerializeField] private Toggle toggle;
-        [SerializeField] private Animator animator;
+        [SerializeField] private UnityEngine.Animator animator;
         [SerializeField] private TextMeshProUGUI stateText;
 
         [Header("Display")]
@@ -180,7 +180,7 @@ namespace CommonLib.Manager
             return isOn ? onStateName : offStateName;
         }
 
-        private bool CanPlayAnimator(Animator targetAnimator)
+        private bool CanPlayAnimator(UnityEngine.Animator targetAnimator)
         {
             if (targetAnimator == null) return false;
             if (!targetAnimator.isActiveAndEnabled) return false;

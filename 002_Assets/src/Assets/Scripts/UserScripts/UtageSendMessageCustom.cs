@@ -6,6 +6,7 @@ using Utage;
 using CommonLib.Manager;
 using UnityEngine.Events;
 using CommonLib.Live2D;
+using CommonLib.View;
 
 namespace UserScripts
 {

@@ -4,6 +4,7 @@ using UnityEngine;
 using UnityEngine.Events;
 using UserScripts;
 using Utage;
+using CommonLib.View;
 
 namespace UtageCustom
 {
@@ -175,7 +176,7 @@ namespace UtageCustom
                 if (resolvedDialog != null)
                 {
                     isAwaitingStartDecision = true;
-                    resolvedDialog.ConfirmYesNo(
+                    resolvedDialog.Confirm(
                         LanguageManagerBase.Instance.LocalizeText("UtageDialogMessagePrologueSkip"),
                         () =>
                         {

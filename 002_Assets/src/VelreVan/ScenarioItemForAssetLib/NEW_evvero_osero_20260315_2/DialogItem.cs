@@ -8,7 +8,9 @@ using UnityEngine.Events;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using Utage;
+using UtageExtensions;
 using UtageCustom;
+using CommonLib.View;
 
 #nullable enable
 

@@ -10,6 +10,8 @@ using UnityEngine.InputSystem;
 
 namespace CommonLib.Manager
 {
+    using EventSystem = UnityEngine.EventSystems.EventSystem;
+
     [DisallowMultipleComponent]
     public class SelectorManager : MonoBehaviour
     {

@@ -1,9 +1,6 @@
 using System;
 using UnityEngine;
-using Enum = DSEnum;
-using Data = ParamTbl;
 using System.Runtime.Serialization.Formatters.Binary;
-using static HeroineParam;
 namespace UserScripts
 {
     public class Param : MonoBehaviour

@@ -5,6 +5,7 @@ using UnityEngine.Events;
 using UnityEngine.UI;
 using UserScripts;
 using Utage;
+using CommonLib.View;
 
 namespace UtageCustom
 {

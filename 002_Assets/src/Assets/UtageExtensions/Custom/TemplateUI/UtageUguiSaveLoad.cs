@@ -15,7 +15,7 @@ namespace UtageCustom
 	public class UtageUguiSaveLoadCustom : UtageUguiSaveLoad
 	{
 		[SerializeField]
-		public UserScripts.Dialog dialogCustom;
+		public CommonLib.View.Dialog dialogCustom;
 		[SerializeField]
 		public InputDeviceHotkey inputDeviceHotkey;
 		bool isLoadingSaveData = false;
@@ -157,8 +157,8 @@ namespace UtageCustom
 
 		IEnumerator CoReopenSlgMain()
 		{
-			Slg slg = FindFirstObjectByType<Slg>(FindObjectsInactive.Include);
-			SlgMain slgMain = FindFirstObjectByType<SlgMain>(FindObjectsInactive.Include);
+			UserScripts.Slg slg = FindFirstObjectByType<UserScripts.Slg>(FindObjectsInactive.Include);
+			UserScripts.SlgMain slgMain = FindFirstObjectByType<UserScripts.SlgMain>(FindObjectsInactive.Include);
 
 			if (slg == null || slgMain == null)
 			{
@@ -189,7 +189,7 @@ namespace UtageCustom
 			slgMain.UpdateUi();
 		}
 
-		void RestoreSlgBg(Slg slg)
+		void RestoreSlgBg(UserScripts.Slg slg)
 		{
 			if (slg == null) return;
 			if (slg.bg == null) return;

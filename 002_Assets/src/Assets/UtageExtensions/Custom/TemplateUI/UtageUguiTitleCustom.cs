@@ -47,7 +47,7 @@ namespace UtageCustom
 		public Button buttonExit;
 
 		[SerializeField]
-		public UserScripts.Dialog dialog;
+		public CommonLib.View.Dialog dialog;
 
 		Coroutine openCoroutine;
 		bool isParamReady;

@@ -1,6 +1,6 @@
 using UnityEngine;
 
-namespace UserScripts
+namespace CommonLib.Manager
 {
     public static class UiHoverBlocker
     {

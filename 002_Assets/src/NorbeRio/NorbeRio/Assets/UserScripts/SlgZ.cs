@@ -2,6 +2,7 @@ using UnityEngine;
 using System.Collections.Generic;
 using TMPro;
 using Utage;
+using UtageExtensions;
 
 namespace UserScripts
 {

@@ -9,7 +9,7 @@ namespace CommonLib.Manager
     {
         [Header("Ref")]
         [SerializeField] private Slider slider;
-        [SerializeField] private Animator animator;
+        [SerializeField] private UnityEngine.Animator animator;
         [SerializeField] private TMPro.TextMeshProUGUI text;
         [SerializeField] private Button shiftLeft;
         [SerializeField] private Button shiftRight;

@@ -1296,7 +1296,7 @@ namespace CommonLib.Manager
                 useUnscaledTime: true,
                 delay: 0f,
                 loopType: SimpleTween.SimpleTweenLoopType.Yoyo,
-                loopCount: -1);
+                loops: -1);
         }
 
         private void StopBlink()

@@ -1,6 +1,6 @@
 using CommonLib;
 using CommonLib.Manager;
-using CommonLib.Util;
+using UtageExtensions;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.Serialization;

@@ -1,6 +1,7 @@
 using UnityEngine;
 using UnityEngine.UI;
 using Utage;
+using UtageExtensions;
 
 namespace UserScripts
 {

@@ -6,6 +6,7 @@ using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using Utage;
+using UtageExtensions;
 using GirlsClub;
 using TMPro;
 using UnityEngine.InputSystem;
@@ -28,7 +29,6 @@ namespace UserScripts
 		//! 画像置き場（Resources 配下）
 		private const string ResourceFolder = "Manual";
 
-		[HeaderAttribute("Ref")]
 		public virtual AdvEngine Engine => this.GetAdvEngineCacheFindIfMissing(ref this.engine);
 
 		[HeaderAttribute("UI")]
@@ -360,6 +360,7 @@ namespace UserScripts
 		{
 			if (this.status == Status.Opened && IsCloseInput())
 			{
+				CommonLib.View.BackInputConsumeGuard.MarkConsumed();
 				Close();
 			}
 		}

@@ -9,6 +9,7 @@ using UnityEngine.Events;
 using Utage;
 using UtageExtensions;
 using UtageCustom;
+using CommonLib.Manager;
 
 namespace UserScripts
 {

@@ -4,6 +4,7 @@ using UnityEngine.UI;
 
 using Utage;
 using UtageCustom;
+using CommonLib.Manager;
 
 namespace UserScripts
 {

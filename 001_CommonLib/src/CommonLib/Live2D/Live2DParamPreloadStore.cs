@@ -1,0 +1,173 @@
+using System;
+using System.Collections.Generic;
+using Live2D.Cubism.Core;
+using UnityEngine;
+
+namespace CommonLib.Live2D
+{
+    /// <summary>
+    /// SendMessage（PreloadLive2DParam / Live2DParam）で受けた Live2D パラメータを、キャラクター別（A/B/C…）に保持する。
+    /// 保持した値は、次に Cubism モデルが生成された時にそのモデルへ適用され、消費される。
+    /// 立ち絵生成側から TryGet / TryConsume で直接取り出すこともできる。
+    /// </summary>
+    public static class Live2DParamPreloadStore
+    {
+        // キャラクターキー → (パラメータID → 値)
+        private static readonly Dictionary<string, Dictionary<string, float>> store =
+            new Dictionary<string, Dictionary<string, float>>(StringComparer.OrdinalIgnoreCase);
+
+        // Set 時点で既に存在していたモデル（これ以外が「新しく生成されたモデル」）
+        private static readonly HashSet<CubismModel> knownModels = new HashSet<CubismModel>();
+
+        private static Watcher watcher;
+
+        /// <summary>保持中のキャラクター数</summary>
+        public static int Count => store.Count;
+
+        /// <summary>
+        /// キャラクターの最新パラメータを保持する（同じIDは後の値で上書き）
+        /// </summary>
+        public static void Set(string characterKey, Dictionary<string, float> map)
+        {
+            if (string.IsNullOrEmpty(characterKey) || map == null || map.Count == 0)
+            {
+                return;
+            }
+
+            if (!store.TryGetValue(characterKey, out var current))
+            {
+                current = new Dictionary<string, float>(StringComparer.OrdinalIgnoreCase);
+                store[characterKey] = current;
+                if (store.Count == 1)
+                {
+                    SnapshotExistingModels();
+                }
+            }
+            foreach (var kv in map)
+            {
+                current[kv.Key] = kv.Value;
+            }
+
+            EnsureWatcher();
+        }
+
+        /// <summary>
+        /// 保持中の値を取得する（消費しない）
+        /// </summary>
+        public static bool TryGet(string characterKey, out Dictionary<string, float> map)
+        {
+            map = null;
+            if (string.IsNullOrEmpty(characterKey)) return false;
+            if (!store.TryGetValue(characterKey, out var current)) return false;
+            map = new Dictionary<string, float>(current, StringComparer.OrdinalIgnoreCase);
+            return true;
+        }
+
+        /// <summary>
+        /// 保持中の値を取得して消費する
+        /// </summary>
+        public static bool TryConsume(string characterKey, out Dictionary<string, float> map)
+        {
+            if (!TryGet(characterKey, out map)) return false;
+            store.Remove(characterKey);
+            return true;
+        }
+
+        /// <summary>
+        /// すべて破棄する
+        /// </summary>
+        public static void Clear()
+        {
+            store.Clear();
+            knownModels.Clear();
+        }
+
+        /// <summary>
+        /// 保持中の全パラメータをモデルへ適用する（IDで一致したものだけ）。適用した数を返す。
+        /// </summary>
+        public static int ApplyTo(CubismModel model)
+        {
+            if (model == null || store.Count == 0) return 0;
+            var ps = model.Parameters;
+            if (ps == null) return 0;
+
+            int applied = 0;
+            foreach (var map in store.Values)
+            {
+                for (int i = 0; i < ps.Length; i++)
+                {
+                    var p = ps[i];
+                    if (p == null) continue;
+                    string key = (p.Id != null) ? p.Id.ToString() : p.name;
+                    if (string.IsNullOrEmpty(key)) continue;
+                    if (map.TryGetValue(key, out var v))
+                    {
+                        p.Value = v;
+                        applied++;
+                    }
+                }
+            }
+            return applied;
+        }
+
+        private static void SnapshotExistingModels()
+        {
+            knownModels.Clear();
+            foreach (var m in FindModels())
+            {
+                knownModels.Add(m);
+            }
+        }
+
+        private static CubismModel[] FindModels()
+        {
+            return UnityEngine.Object.FindObjectsByType<CubismModel>(FindObjectsInactive.Include, FindObjectsSortMode.None)
+                   ?? new CubismModel[0];
+        }
+
+        // 保持中は毎フレーム新しいモデルを探し、見つかったら適用して消費する
+        private static void CheckNewModels()
+        {
+            if (store.Count == 0) return;
+
+            bool appliedAny = false;
+            foreach (var m in FindModels())
+            {
+                if (m == null || knownModels.Contains(m)) continue;
+                knownModels.Add(m);
+                ApplyTo(m);
+                appliedAny = true;
+            }
+            if (appliedAny)
+            {
+                Clear();
+            }
+        }
+
+        private static void EnsureWatcher()
+        {
+            if (watcher != null) return;
+            var go = new GameObject("[Live2DParamPreloadStore]");
+            UnityEngine.Object.DontDestroyOnLoad(go);
+            watcher = go.AddComponent<Watcher>();
+        }
+
+        private class Watcher : MonoBehaviour
+        {
+            private void LateUpdate()
+            {
+                CheckNewModels();
+            }
+
+            private void OnDestroy()
+            {
+                // シーンごと破棄されたら保持内容も捨てる
+                if (watcher == this)
+                {
+                    watcher = null;
+                    Clear();
+                }
+            }
+        }
+    }
+}

@@ -1,0 +1,32 @@
+using TMPro;
+using UnityEngine;
+
+namespace UserScripts
+{
+    /// <summary>
+    /// LINK トークの右側（主人公）の吹き出し
+    /// </summary>
+    public class LinkTalkRightItem : MonoBehaviour
+    {
+        [SerializeField] public TextMeshProUGUI messageText;
+        [SerializeField] public TextMeshProUGUI timeText;
+
+        public void SetItem(LinkCommandData data)
+        {
+            if (messageText == null)
+            {
+                messageText = GetComponentInChildren<TextMeshProUGUI>(true);
+            }
+
+            if (messageText != null)
+            {
+                messageText.text = data.Message ?? "";
+            }
+
+            if (timeText != null)
+            {
+                timeText.text = data.Time ?? "";
+            }
+        }
+    }
+}

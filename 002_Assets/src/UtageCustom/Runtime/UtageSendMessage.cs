@@ -1,0 +1,71 @@
+using UnityEngine;
+using Utage;
+using UtageExtensions;
+
+namespace UtageCustom
+{
+    /// <summary>
+    /// シナリオの SendMessage コマンドの受け手（基底）。
+    /// AdvScenarioPlayer.SendMessageTarget にこの GameObject を登録し、
+    /// 派生クラスの OnDoCommand(AdvCommandSendMessage) が GameObject.SendMessage で呼ばれる。
+    /// </summary>
+    [AddComponentMenu("UtageCustom/Lib/UtageSendMessage")]
+    public class UtageSendMessage : MonoBehaviour
+    {
+        /// <summary>
+        /// ADVエンジン（未設定なら Find で探す）
+        /// </summary>
+        [SerializeField]
+        protected AdvEngine engine;
+        public AdvEngine Engine => this.GetAdvEngineCacheFindIfMissing(ref engine);
+
+        /// <summary>
+        /// シーン内の受け手
+        /// </summary>
+        public static UtageSendMessage Instance { get; private set; }
+
+        protected virtual void Awake()
+        {
+            Instance = this;
+            RegisterSendMessageTarget();
+        }
+
+        protected virtual void Start()
+        {
+            // Awake 時にエンジンが未準備だった場合に備えてもう一度
+            RegisterSendMessageTarget();
+        }
+
+        protected virtual void OnDestroy()
+        {
+            if (Instance == this)
+            {
+                Instance = null;
+            }
+        }
+
+        /// <summary>
+        /// シナリオの SendMessage の送り先に自分を登録する（Inspector で別の送り先が設定済みなら触らない）
+        /// </summary>
+        protected void RegisterSendMessageTarget()
+        {
+            AdvEngine advEngine = Engine;
+            if (advEngine == null || advEngine.ScenarioPlayer == null)
+            {
+                return;
+            }
+            if (advEngine.ScenarioPlayer.SendMessageTarget == null)
+            {
+                advEngine.ScenarioPlayer.SendMessageTarget = gameObject;
+            }
+        }
+
+        /// <summary>
+        /// Live2D パラメータ系コマンド（PreloadLive2DParam / Live2DParam）。派生クラスで処理する。
+        /// </summary>
+        protected virtual void HandleLive2DParam(AdvCommandSendMessage command)
+        {
+            Debug.LogWarning("[UtageSendMessage] HandleLive2DParam is not implemented: " + (command != null ? command.Name : ""));
+        }
+    }
+}

@@ -1,0 +1,69 @@
+// Stand-in for Unity's UnityEngine.EventSystems.UIBehaviour: base of the UI components, lifecycle hooks as virtuals.
+namespace UnityEngine.EventSystems
+{
+    public abstract class UIBehaviour : MonoBehaviour
+    {
+        protected virtual void Awake()
+        {
+        }
+
+        protected virtual void OnEnable()
+        {
+        }
+
+        protected virtual void Start()
+        {
+        }
+
+        protected virtual void OnDisable()
+        {
+        }
+
+        protected virtual void OnDestroy()
+        {
+        }
+
+        /// <summary>Active in hierarchy and enabled.</summary>
+        public virtual bool IsActive()
+        {
+            return isActiveAndEnabled;
+        }
+
+        public bool IsDestroyed()
+        {
+            return this == null;
+        }
+
+        protected virtual void OnValidate()
+        {
+        }
+
+        protected virtual void Reset()
+        {
+        }
+
+        protected virtual void OnRectTransformDimensionsChange()
+        {
+        }
+
+        protected virtual void OnBeforeTransformParentChanged()
+        {
+        }
+
+        protected virtual void OnTransformParentChanged()
+        {
+        }
+
+        protected virtual void OnDidApplyAnimationProperties()
+        {
+        }
+
+        protected virtual void OnCanvasGroupChanged()
+        {
+        }
+
+        protected virtual void OnCanvasHierarchyChanged()
+        {
+        }
+    }
+}

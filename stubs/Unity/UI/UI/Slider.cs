@@ -1,0 +1,465 @@
+// Stand-in for Unity's UnityEngine.UI.Slider and Scrollbar: clamped values with onValueChanged; move input steps the value.
+using System;
+using UnityEngine.Events;
+using UnityEngine.EventSystems;
+
+namespace UnityEngine.UI
+{
+    public class Slider : Selectable, IDragHandler, IInitializePotentialDragHandler, ICanvasElement
+    {
+        public enum Direction
+        {
+            LeftToRight,
+            RightToLeft,
+            BottomToTop,
+            TopToBottom
+        }
+
+        [Serializable]
+        public class SliderEvent : UnityEvent<float>
+        {
+        }
+
+        private RectTransform m_FillRect;
+        private RectTransform m_HandleRect;
+        private Direction m_Direction = Direction.LeftToRight;
+        private float m_MinValue;
+        private float m_MaxValue = 1;
+        private bool m_WholeNumbers;
+        protected float m_Value;
+        private SliderEvent m_OnValueChanged = new SliderEvent();
+
+        public Slider()
+        {
+        }
+
+        public RectTransform fillRect
+        {
+            get { return m_FillRect; }
+            set { m_FillRect = value; }
+        }
+
+        public RectTransform handleRect
+        {
+            get { return m_HandleRect; }
+            set { m_HandleRect = value; }
+        }
+
+        public Direction direction
+        {
+            get { return m_Direction; }
+            set { m_Direction = value; }
+        }
+
+        public float minValue
+        {
+            get { return m_MinValue; }
+            set
+            {
+                if (m_MinValue != value)
+                {
+                    m_MinValue = value;
+                    Set(m_Value);
+                }
+            }
+        }
+
+        public float maxValue
+        {
+            get { return m_MaxValue; }
+            set
+            {
+                if (m_MaxValue != value)
+                {
+                    m_MaxValue = value;
+                    Set(m_Value);
+                }
+            }
+        }
+
+        public bool wholeNumbers
+        {
+            get { return m_WholeNumbers; }
+            set
+            {
+                if (m_WholeNumbers != value)
+                {
+                    m_WholeNumbers = value;
+                    Set(m_Value);
+                }
+            }
+        }
+
+        public virtual float value
+        {
+            get { return wholeNumbers ? Mathf.Round(m_Value) : m_Value; }
+            set { Set(value); }
+        }
+
+        public virtual void SetValueWithoutNotify(float input)
+        {
+            Set(input, false);
+        }
+
+        public float normalizedValue
+        {
+            get
+            {
+                if (Mathf.Approximately(minValue, maxValue))
+                {
+                    return 0;
+                }
+                return Mathf.InverseLerp(minValue, maxValue, value);
+            }
+            set { this.value = Mathf.Lerp(minValue, maxValue, value); }
+        }
+
+        public SliderEvent onValueChanged
+        {
+            get { return m_OnValueChanged; }
+            set { m_OnValueChanged = value; }
+        }
+
+        protected virtual float stepSize => wholeNumbers ? 1 : (maxValue - minValue) * 0.1f;
+
+        public virtual void Rebuild(CanvasUpdate executing)
+        {
+        }
+
+        public virtual void LayoutComplete()
+        {
+        }
+
+        public virtual void GraphicUpdateComplete()
+        {
+        }
+
+        private float ClampValue(float input)
+        {
+            float newValue = Mathf.Clamp(input, minValue, maxValue);
+            if (wholeNumbers)
+            {
+                newValue = Mathf.Round(newValue);
+            }
+            return newValue;
+        }
+
+        protected virtual void Set(float input, bool sendCallback = true)
+        {
+            float newValue = ClampValue(input);
+            if (m_Value == newValue)
+            {
+                return;
+            }
+            m_Value = newValue;
+            if (sendCallback)
+            {
+                m_OnValueChanged.Invoke(newValue);
+            }
+        }
+
+        public void SetDirection(Direction direction, bool includeRectLayouts)
+        {
+            m_Direction = direction;
+        }
+
+        private bool reverseValue => m_Direction == Direction.RightToLeft || m_Direction == Direction.TopToBottom;
+
+        private bool IsHorizontal => m_Direction == Direction.LeftToRight || m_Direction == Direction.RightToLeft;
+
+        public override void OnPointerDown(PointerEventData eventData)
+        {
+            base.OnPointerDown(eventData);
+        }
+
+        public virtual void OnDrag(PointerEventData eventData)
+        {
+        }
+
+        public virtual void OnInitializePotentialDrag(PointerEventData eventData)
+        {
+            eventData.useDragThreshold = false;
+        }
+
+        /// <summary>Left/right (or up/down) steps the value; the other axis navigates.</summary>
+        public override void OnMove(AxisEventData eventData)
+        {
+            if (!IsActive() || !IsInteractable())
+            {
+                base.OnMove(eventData);
+                return;
+            }
+            switch (eventData.moveDir)
+            {
+                case MoveDirection.Left:
+                    if (IsHorizontal && FindSelectableOnLeft() == null)
+                    {
+                        Set(reverseValue ? value + stepSize : value - stepSize);
+                    }
+                    else
+                    {
+                        base.OnMove(eventData);
+                    }
+                    break;
+                case MoveDirection.Right:
+                    if (IsHorizontal && FindSelectableOnRight() == null)
+                    {
+                        Set(reverseValue ? value - stepSize : value + stepSize);
+                    }
+                    else
+                    {
+                        base.OnMove(eventData);
+                    }
+                    break;
+                case MoveDirection.Up:
+                    if (!IsHorizontal && FindSelectableOnUp() == null)
+                    {
+                        Set(reverseValue ? value - stepSize : value + stepSize);
+                    }
+                    else
+                    {
+                        base.OnMove(eventData);
+                    }
+                    break;
+                case MoveDirection.Down:
+                    if (!IsHorizontal && FindSelectableOnDown() == null)
+                    {
+                        Set(reverseValue ? value + stepSize : value - stepSize);
+                    }
+                    else
+                    {
+                        base.OnMove(eventData);
+                    }
+                    break;
+            }
+        }
+
+        public override Selectable FindSelectableOnLeft()
+        {
+            if (navigation.mode == Navigation.Mode.Automatic && IsHorizontal)
+            {
+                return null;
+            }
+            return base.FindSelectableOnLeft();
+        }
+
+        public override Selectable FindSelectableOnRight()
+        {
+            if (navigation.mode == Navigation.Mode.Automatic && IsHorizontal)
+            {
+                return null;
+            }
+            return base.FindSelectableOnRight();
+        }
+
+        public override Selectable FindSelectableOnUp()
+        {
+            if (navigation.mode == Navigation.Mode.Automatic && !IsHorizontal)
+            {
+                return null;
+            }
+            return base.FindSelectableOnUp();
+        }
+
+        public override Selectable FindSelectableOnDown()
+        {
+            if (navigation.mode == Navigation.Mode.Automatic && !IsHorizontal)
+            {
+                return null;
+            }
+            return base.FindSelectableOnDown();
+        }
+    }
+
+    public class Scrollbar : Selectable, IBeginDragHandler, IDragHandler, IInitializePotentialDragHandler, ICanvasElement
+    {
+        public enum Direction
+        {
+            LeftToRight,
+            RightToLeft,
+            BottomToTop,
+            TopToBottom
+        }
+
+        [Serializable]
+        public class ScrollEvent : UnityEvent<float>
+        {
+        }
+
+        private RectTransform m_HandleRect;
+        private Direction m_Direction = Direction.LeftToRight;
+        private float m_Value;
+        private float m_Size = 0.2f;
+        private int m_NumberOfSteps;
+        private ScrollEvent m_OnValueChanged = new ScrollEvent();
+
+        public Scrollbar()
+        {
+        }
+
+        public RectTransform handleRect
+        {
+            get { return m_HandleRect; }
+            set { m_HandleRect = value; }
+        }
+
+        public Direction direction
+        {
+            get { return m_Direction; }
+            set { m_Direction = value; }
+        }
+
+        public float value
+        {
+            get
+            {
+                float val = m_Value;
+                if (m_NumberOfSteps > 1)
+                {
+                    val = Mathf.Round(val * (m_NumberOfSteps - 1)) / (m_NumberOfSteps - 1);
+                }
+                return val;
+            }
+            set { Set(value); }
+        }
+
+        public virtual void SetValueWithoutNotify(float input)
+        {
+            Set(input, false);
+        }
+
+        public float size
+        {
+            get { return m_Size; }
+            set { m_Size = Mathf.Clamp01(value); }
+        }
+
+        public int numberOfSteps
+        {
+            get { return m_NumberOfSteps; }
+            set { m_NumberOfSteps = value; }
+        }
+
+        public ScrollEvent onValueChanged
+        {
+            get { return m_OnValueChanged; }
+            set { m_OnValueChanged = value; }
+        }
+
+        private float stepSize => m_NumberOfSteps > 1 ? 1f / (m_NumberOfSteps - 1) : 0.1f;
+
+        private bool IsHorizontal => m_Direction == Direction.LeftToRight || m_Direction == Direction.RightToLeft;
+
+        public virtual void Rebuild(CanvasUpdate executing)
+        {
+        }
+
+        public virtual void LayoutComplete()
+        {
+        }
+
+        public virtual void GraphicUpdateComplete()
+        {
+        }
+
+        private void Set(float input, bool sendCallback = true)
+        {
+            float currentValue = m_Value;
+            m_Value = Mathf.Clamp01(input);
+            if (currentValue == value)
+            {
+                return;
+            }
+            if (sendCallback)
+            {
+                m_OnValueChanged.Invoke(value);
+            }
+        }
+
+        public virtual void OnBeginDrag(PointerEventData eventData)
+        {
+        }
+
+        public virtual void OnDrag(PointerEventData eventData)
+        {
+        }
+
+        public virtual void OnInitializePotentialDrag(PointerEventData eventData)
+        {
+            eventData.useDragThreshold = false;
+        }
+
+        public override void OnMove(AxisEventData eventData)
+        {
+            if (!IsActive() || !IsInteractable())
+            {
+                base.OnMove(eventData);
+                return;
+            }
+            bool reverse = m_Direction == Direction.RightToLeft || m_Direction == Direction.TopToBottom;
+            switch (eventData.moveDir)
+            {
+                case MoveDirection.Left:
+                case MoveDirection.Right:
+                    if (IsHorizontal && (eventData.moveDir == MoveDirection.Left ? FindSelectableOnLeft() : FindSelectableOnRight()) == null)
+                    {
+                        float d = eventData.moveDir == MoveDirection.Left ? -stepSize : stepSize;
+                        Set(reverse ? value - d : value + d);
+                    }
+                    else
+                    {
+                        base.OnMove(eventData);
+                    }
+                    break;
+                case MoveDirection.Up:
+                case MoveDirection.Down:
+                    if (!IsHorizontal && (eventData.moveDir == MoveDirection.Up ? FindSelectableOnUp() : FindSelectableOnDown()) == null)
+                    {
+                        float d = eventData.moveDir == MoveDirection.Down ? -stepSize : stepSize;
+                        Set(reverse ? value - d : value + d);
+                    }
+                    else
+                    {
+                        base.OnMove(eventData);
+                    }
+                    break;
+            }
+        }
+
+        public override Selectable FindSelectableOnLeft()
+        {
+            if (navigation.mode == Navigation.Mode.Automatic && IsHorizontal)
+            {
+                return null;
+            }
+            return base.FindSelectableOnLeft();
+        }
+
+        public override Selectable FindSelectableOnRight()
+        {
+            if (navigation.mode == Navigation.Mode.Automatic && IsHorizontal)
+            {
+                return null;
+            }
+            return base.FindSelectableOnRight();
+        }
+
+        public override Selectable FindSelectableOnUp()
+        {
+            if (navigation.mode == Navigation.Mode.Automatic && !IsHorizontal)
+            {
+                return null;
+            }
+            return base.FindSelectableOnUp();
+        }
+
+        public override Selectable FindSelectableOnDown()
+        {
+            if (navigation.mode == Navigation.Mode.Automatic && !IsHorizontal)
+            {
+                return null;
+            }
+            return base.FindSelectableOnDown();
+        }
+    }
+}

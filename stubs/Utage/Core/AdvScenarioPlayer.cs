@@ -38,7 +38,6 @@ namespace Utage
         bool isPausing;
         AdvScenarioLabelData currentLabel;
         int rowIndex;
-        int generation;
         float autoTimer;
         bool advanceRequested;
         string currentTextKey;
@@ -99,7 +98,6 @@ namespace Utage
                 return;
             }
             isPausing = true;
-            generation++;
             OnPauseScenario.Invoke(this);
         }
 
@@ -127,7 +125,6 @@ namespace Utage
         {
             string key = NormalizeLabel(label);
             AdvScenarioLabelData data = Engine.DataManager.FindScenarioLabelData(key);
-            generation++;
             isPausing = false;
             advanceRequested = false;
             ClearSelections();
@@ -169,7 +166,6 @@ namespace Utage
         void EndInternal(bool raise)
         {
             bool wasPlaying = state != State.End;
-            generation++;
             state = State.End;
             isPausing = false;
             currentLabel = null;
@@ -295,7 +291,6 @@ namespace Utage
                 EndInternal(true);
                 return;
             }
-            generation++;
             currentLabel = data;
             rowIndex = 0;
             state = State.Playing;

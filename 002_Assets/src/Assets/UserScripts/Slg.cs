@@ -181,13 +181,13 @@ namespace UserScripts
 			if (date != null)
 			{
 				date.ApplyPosition(view.name);
-				date.GetComponentInChildren<DoTweenAnimator>().SetAnimationType(animationType);
+				date.GetComponentInChildren<DoTweenAnimator>(true).SetAnimationType(animationType);
 			}
 
 			if (status != null)
 			{
 				status.ApplyPosition(view.name);
-				status.GetComponentInChildren<DoTweenAnimator>().SetAnimationType(animationType);
+				status.GetComponentInChildren<DoTweenAnimator>(true).SetAnimationType(animationType);
 			}
 
 			if (menuVisible && menu != null)

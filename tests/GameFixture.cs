@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Runtime.CompilerServices;
 using Host;
 using UnityEngine;
 using Xunit;
@@ -12,23 +13,26 @@ namespace Tests
     // Starts the game as `dotnet run --project host` does, in a folder of its own with the shipped DynamicScenario/.
     public static class Game
     {
-        public static GameHost Start()
+        // extraSheets: sheets of tests/Data/ added to the book, for scenario rows that only a test plays.
+        public static GameHost Start(params string[] extraSheets)
         {
             string root = Path.Combine(Path.GetTempPath(), "gametest-" + Guid.NewGuid().ToString("N"));
-            Directory.CreateDirectory(root);
-            string data = Path.Combine(RepoRoot(), "DynamicScenario");
-            Directory.CreateSymbolicLink(Path.Combine(root, "DynamicScenario"), data);
+            string book = Path.Combine(root, "DynamicScenario");
+            Directory.CreateDirectory(book);
+            foreach (string file in Directory.GetFiles(Path.Combine(RepoRoot(), "DynamicScenario")))
+            {
+                File.Copy(file, Path.Combine(book, Path.GetFileName(file)));
+            }
+            foreach (string sheet in extraSheets)
+            {
+                File.Copy(Path.Combine(RepoRoot(), "tests", "Data", sheet + ".tsv"), Path.Combine(book, sheet + ".tsv"));
+            }
             return GameHost.Start(root);
         }
 
-        public static string RepoRoot()
+        public static string RepoRoot([CallerFilePath] string file = "")
         {
-            var dir = new DirectoryInfo(AppContext.BaseDirectory);
-            while (!File.Exists(Path.Combine(dir.FullName, "Game.csproj")))
-            {
-                dir = dir.Parent;
-            }
-            return dir.FullName;
+            return Path.GetDirectoryName(Path.GetDirectoryName(file));
         }
 
         public static T Find<T>(this GameHost host) where T : Component

@@ -157,7 +157,7 @@ namespace Utage
         // ---- boot ----
 
         // Boots from the book: sheet `Param` (Label Type Value [FileType]), struct sheets `Name{}` (row 1 column
-        // names, row 2 column types, then rows; key = first cell), `Localize` (Key Text), optional `Sound`
+        // names, row 2 column types [":FileType"], then rows; key = first cell), `Localize` (Key Text), optional `Sound`
         // (Label Type FileName), every other sheet = scenario (Command Arg1..Arg6 Text).
         // Params are reset to the sheet defaults on the first boot (then the system save is read);
         // a later boot keeps the current values and adds new keys.
@@ -484,6 +484,7 @@ namespace Utage
             StringGridRow types = grid.Rows[1];
             int count = names.Length;
             AdvParamData.ParamType[] colTypes = new AdvParamData.ParamType[count];
+            AdvParamData.FileType[] colFiles = new AdvParamData.FileType[count];
             string[] colNames = new string[count];
             for (int c = 0; c < count; c++)
             {
@@ -492,7 +493,13 @@ namespace Utage
                 {
                     continue;
                 }
-                if (!AdvParamData.TryParseType(types.GetCell(c), out colTypes[c]))
+                // A type cell may name the column's file type after a colon ("Bool:System"), as the Param sheet's FileType column does.
+                string[] typeCell = types.GetCell(c).Split(':');
+                if (typeCell.Length > 1 && !Enum.TryParse(typeCell[1].Trim(), true, out colFiles[c]))
+                {
+                    Debug.LogError(string.Format("[Utage] {0}.{1}: unknown file type \"{2}\"", name, colNames[c], typeCell[1]));
+                }
+                if (!AdvParamData.TryParseType(typeCell[0], out colTypes[c]))
                 {
                     Debug.LogError(string.Format("[Utage] {0}.{1}: unknown type \"{2}\" (String used)", name, colNames[c], types.GetCell(c)));
                     colTypes[c] = AdvParamData.ParamType.String;
@@ -529,7 +536,7 @@ namespace Utage
                         Debug.LogError(string.Format("[Utage] {0}[{1}].{2}: \"{3}\" is not {4}", name, rowKey, colNames[c], text, colTypes[c]));
                         value = AdvParamData.DefaultOf(colTypes[c]);
                     }
-                    st.Tbl[colNames[c]] = new AdvParamData(colNames[c], colTypes[c], value);
+                    st.Tbl[colNames[c]] = new AdvParamData(colNames[c], colTypes[c], value, colFiles[c]);
                 }
                 if (tbl.Tbl.ContainsKey(rowKey))
                 {

@@ -298,30 +298,16 @@ namespace Utage
             CopyFrom(defaults);
         }
 
-        // Resets the normal (non-system) params and every struct table to the defaults; system params keep their values.
+        // Resets the normal (non-system) params and struct cells to the defaults; system params and cells keep their values.
         public void InitDefaultNormal(AdvParamManager defaults)
         {
             if (defaults == null)
             {
                 return;
             }
-            Dictionary<string, AdvParamData> keep = new Dictionary<string, AdvParamData>();
-            foreach (KeyValuePair<string, AdvParamData> kv in defaultTbl)
-            {
-                if (kv.Value.SaveFileType == AdvParamData.FileType.System)
-                {
-                    keep[kv.Key] = kv.Value;
-                }
-            }
+            AdvParamManager keep = Clone();
             CopyFrom(defaults);
-            foreach (KeyValuePair<string, AdvParamData> kv in keep)
-            {
-                AdvParamData d;
-                if (defaultTbl.TryGetValue(kv.Key, out d))
-                {
-                    d.TrySetValue(kv.Value.Value);
-                }
-            }
+            ReadValuesFrom(keep, AdvParamData.FileType.System);
         }
 
         // Adds params and tables that exist in defaults but not here (after a re-import).
@@ -363,7 +349,7 @@ namespace Utage
         }
 
         // Writes the values of src into the params of the same key and type here (keys missing here are ignored).
-        // fileType null = all; otherwise only params of that file type (struct tables count as Default).
+        // fileType null = all; otherwise only params and struct cells of that file type.
         public void ReadValuesFrom(AdvParamManager src, AdvParamData.FileType? fileType)
         {
             foreach (KeyValuePair<string, AdvParamData> kv in src.defaultTbl)
@@ -378,10 +364,6 @@ namespace Utage
                     continue;
                 }
                 mine.TrySetValue(kv.Value.Value);
-            }
-            if (fileType.HasValue && fileType.Value != AdvParamData.FileType.Default)
-            {
-                return;
             }
             foreach (KeyValuePair<string, AdvParamStructTbl> kv in src.structTbl)
             {
@@ -400,7 +382,7 @@ namespace Utage
                     foreach (KeyValuePair<string, AdvParamData> cell in row.Value.Tbl)
                     {
                         AdvParamData myCell;
-                        if (myRow.Tbl.TryGetValue(cell.Key, out myCell))
+                        if (myRow.Tbl.TryGetValue(cell.Key, out myCell) && (!fileType.HasValue || myCell.SaveFileType == fileType.Value))
                         {
                             myCell.TrySetValue(cell.Value.Value);
                         }

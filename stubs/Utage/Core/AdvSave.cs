@@ -26,7 +26,7 @@ namespace Utage
             public string Value { get; set; } = "";
         }
 
-        // Writes the params (all, or only one file type; struct tables only with all or Default).
+        // Writes the params and struct cells (all, or only one file type).
         public static AdvParamSaveFile From(AdvParamManager param, AdvParamData.FileType? fileType)
         {
             AdvParamSaveFile f = new AdvParamSaveFile();
@@ -44,22 +44,23 @@ namespace Utage
                     Value = AdvParamData.ValueToString(kv.Value.Value),
                 });
             }
-            if (fileType.HasValue && fileType.Value != AdvParamData.FileType.Default)
-            {
-                return f;
-            }
             foreach (KeyValuePair<string, AdvParamStructTbl> tbl in param.StructTbl)
             {
                 foreach (KeyValuePair<string, AdvParamStruct> row in tbl.Value.Tbl)
                 {
                     foreach (KeyValuePair<string, AdvParamData> cell in row.Value.Tbl)
                     {
+                        if (fileType.HasValue && cell.Value.SaveFileType != fileType.Value)
+                        {
+                            continue;
+                        }
                         f.Structs.Add(new Entry
                         {
                             Table = tbl.Key,
                             Row = row.Key,
                             Key = cell.Key,
                             Type = cell.Value.Type.ToString(),
+                            FileType = cell.Value.SaveFileType.ToString(),
                             Value = AdvParamData.ValueToString(cell.Value.Value),
                         });
                     }
@@ -99,7 +100,9 @@ namespace Utage
                 }
                 AdvParamData.ParamType type;
                 AdvParamData.TryParseType(e.Type, out type);
-                row.Tbl[e.Key] = new AdvParamData(e.Key, type, e.Value);
+                AdvParamData.FileType fileType;
+                Enum.TryParse(e.FileType, out fileType);
+                row.Tbl[e.Key] = new AdvParamData(e.Key, type, e.Value, fileType);
             }
             p.IsInit = true;
             return p;

@@ -89,7 +89,10 @@ namespace Host
                     result = Call(arg);
                     break;
                 case "key":
-                    UnityEngine.InputSystem.StubInput.Press(arg);
+                    if (!UnityEngine.InputSystem.StubInput.TryPress(arg))
+                    {
+                        return "unknown key: " + arg;
+                    }
                     break;
                 case "wait":
                     Wait(float.Parse(arg, CultureInfo.InvariantCulture));

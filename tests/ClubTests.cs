@@ -8,7 +8,7 @@ using Xunit;
 
 namespace Tests
 {
-    // Club jobs, run from the title through the host's scene and the shipped DynamicScenario/.
+    // Club jobs, run from the title through the host's scene and the shipped DynamicScenario/ (Club.tsv).
     public class ClubTests
     {
         // New game, through M1's text to the tutorial club's heroine buttons.
@@ -23,11 +23,14 @@ namespace Tests
             return host;
         }
 
-        // A normal visit (after the tutorial): the SLG side sends `ClubShowUi ClubEntry`; heroine picked, drink ordered.
-        static GameHost StartVisit(string heroine = "A", string drink = "カクテル")
+        // A normal visit: a scenario row `SendMessage ClubShowUi ClubEntry` (label ClubVisit), a heroine, a drink.
+        static GameHost StartVisit(string heroine = "A", string drink = "カクテル", string setup = null)
         {
             var host = Game.Start();
-            host.Type("call UtageUguiTitleCustom.OnTapStart", "wait 1");
+            if (setup != null)
+            {
+                Set(host, setup);
+            }
             host.Find<Slg>().JumpScenario("ClubVisit");
             host.Type("wait 1", "call ClubEntry.OnTapSelectHeroine " + heroine, "wait 2");
             if (drink != null)
@@ -38,23 +41,34 @@ namespace Tests
             return host;
         }
 
-        // A tap on the active button whose label holds that text (list rows are clones with one name).
+        // A tap on the active button whose label holds that text (list rows are clones of one name); true if it could act.
         static bool Tap(GameHost host, string label)
         {
             var button = Object.FindObjectsByType<Button>(FindObjectsInactive.Exclude, FindObjectsSortMode.None)
                 .LastOrDefault(b => b.GetComponentsInChildren<TMPro.TMP_Text>(false).Any(t => t.text != null && t.text.Contains(label)));
-            Assert.NotNull(button);
+            Assert.True(button != null, "no button: " + label);
             ExecuteEvents.Execute(button.gameObject, new PointerEventData(EventSystem.current), ExecuteEvents.pointerClickHandler);
-            host.Type("wait 0.5");
+            host.Type("wait 1");
             return button.IsInteractable();
         }
 
+        // A tap on the first choice the talk shows.
+        static void TapTalkChoice(GameHost host)
+        {
+            var button = host.Find<ClubTalk>().GetComponentsInChildren<Button>(false)
+                .First(b => b.GetComponentsInChildren<TMPro.TMP_Text>(false).Any(t => !string.IsNullOrEmpty(t.text)));
+            ExecuteEvents.Execute(button.gameObject, new PointerEventData(EventSystem.current), ExecuteEvents.pointerClickHandler);
+            host.Type("wait 1");
+        }
+
+        static string Screen(GameHost host) => host.Type("show");
         static int Int(GameHost host, string key) => host.Param().GetParameterInt(key);
         static bool Bool(GameHost host, string key) => host.Param().GetParameterBoolean(key);
         static string Str(GameHost host, string key) => host.Param().GetParameterString(key);
+        static void Set(GameHost host, string exp) => host.Param().CalcExpression(host.Param().CreateExpression(exp));
 
         [Fact]
-        public void TutorialClubOffersOnlyNonoAndD1ThenRestoresTheSnapshotAndPlaysM2()
+        public void TutorialClubRunsFoodTalkSkinshipDrinkAndResultThenRestoresTheSnapshotAndPlaysM2()
         {
             var host = StartTutorialClub();
             var entry = host.Find<ClubEntry>();
@@ -66,12 +80,271 @@ namespace Tests
             int money = Int(host, "manage_money");
 
             host.Type("call ClubEntry.OnTapSelectHeroine A", "wait 2");
-            Assert.True(host.IsOpen<ClubDrink>());
+            Assert.Equal("A", Str(host, "club_select_heroine"));
+            Assert.Equal(1, Int(host, "Heroine[A].SelectCount"));
             Assert.False(Tap(host, "カクテル"));
             Assert.True(Tap(host, "ビール"));
             host.Type("wait 2");
             Assert.Equal("D1", Str(host, "club_select_drink"));
             Assert.True(host.IsOpen<ClubMain>());
+
+            host.Type("call ClubMain.OnTapFood", "wait 1");
+            Assert.False(Tap(host, "フルーツ盛り"));
+            Tap(host, "おつまみ");
+            host.Type("wait 2");
+            Assert.Equal(5, Int(host, "club_tokimeki"));
+
+            host.Type("call ClubMain.OnTapTalk", "wait 2");
+            Assert.Equal(4, Int(host, "club_time"));
+            Tap(host, "かわいいね");
+            Tap(host, "もっと聞かせて");
+            Tap(host, "また来るよ");
+            host.Type("wait 2");
+            Assert.Equal(5 + 6 + 8 + 10, Int(host, "club_tokimeki"));
+            Assert.Equal(6, Int(host, "Heroine[A].LovePoint"));
+            Assert.True(Bool(host, "TalkA[N0A3-5].ReadFlg"));
+
+            host.Type("call ClubMain.OnTapSkinship", "wait 1");
+            Tap(host, "なでる");
+            host.Type("wait 2");
+            Assert.True(Bool(host, "club_skinship_last_success"));
+            Assert.Equal(3, Int(host, "club_time"));
+
+            host.Type("call ClubMain.OnTapDrink", "wait 4");
+            Assert.True(host.IsOpen<ClubResult>());
+            Assert.Contains("白石のの 0円", Screen(host));
+
+            host.Type("call ClubResult.OnTapOk", "wait 1");
+            Assert.Contains("クラブは思ったより楽しかった", Screen(host));
+            Assert.Equal(money, Int(host, "manage_money"));
+            Assert.Equal(0, Int(host, "club_drink_count"));
+            Assert.False(Bool(host, "system_tutorial"));
+            Assert.False(Bool(host, "club_in"));
+        }
+
+        [Fact]
+        public void VisitEntersFromAScenarioPaysForADrinkItCanAffordAndShowsTheStatusBar()
+        {
+            var host = StartVisit("B", null);
+            Assert.True(Bool(host, "club_in"));
+            Assert.True(host.IsOpen<ClubDrink>());
+            int money = Int(host, "manage_money");
+            Assert.False(Tap(host, "シャンパン"));
+            Assert.Equal("", Str(host, "club_select_drink"));
+            Tap(host, "カクテル");
+            host.Type("wait 2");
+            Assert.Equal("D2", Str(host, "club_select_drink"));
+            Assert.Equal(money - 3000, Int(host, "manage_money"));
+            Assert.Equal(3000, Int(host, "club_result_money"));
+            Assert.Equal(1, Int(host, "club_drink_count"));
+            Assert.Equal(5, Int(host, "Heroine[B].LovePoint"));
+            Assert.True(host.IsOpen<ClubTalk>());
+            Assert.Contains("素敵だね", Screen(host));
+            Assert.True(host.IsOpen<ClubStatus>());
+            Assert.Equal((money - 3000).ToString("N0"), host.Find<ClubStatus>().money.money.text);
+        }
+
+        [Fact]
+        public void FoodSpecialForTheHeroineSetsFoodSpAndFoodIsThenOff()
+        {
+            var host = StartVisit("A");
+            int money = Int(host, "manage_money");
+            host.Type("call ClubMain.OnTapFood", "wait 1");
+            Tap(host, "ののの好物");
+            host.Type("wait 2");
+            Assert.True(Bool(host, "Heroine[A].FoodSp"));
+            Assert.True(Bool(host, "club_food"));
+            Assert.Equal(money - 5000, Int(host, "manage_money"));
+            Assert.True(host.IsOpen<ClubMain>());
+            Assert.False(host.Find<ClubMain>().commandFood.interactable);
+        }
+
+        [Theory]
+        [InlineData("花束", "P1", 1, 15)]
+        [InlineData("ぬいぐるみ", "P2", 0, 0)]
+        public void PresentSpendsOneAndRunsItsResultOrItsScenario(string name, string id, int left, int tokimeki)
+        {
+            var host = StartVisit("A");
+            host.Type("call ClubMain.OnTapPresent", "wait 1");
+            Tap(host, name);
+            host.Type("wait 2");
+            Assert.Equal(left, Int(host, "Item[" + id + "].Num"));
+            Assert.Equal(id, Str(host, "club_select_present"));
+            Assert.Equal(tokimeki, Int(host, "club_tokimeki"));
+            Assert.True(host.IsOpen<ClubMain>());
+            Assert.False(host.Find<ClubMain>().commandPresent.interactable);
+        }
+
+        [Fact]
+        public void RandomUnreadTalkOnceTheStoryIsReadAndItsChoiceAddsTokimekiAndLovePoints()
+        {
+            var host = StartVisit("A");
+            Set(host, "TalkA[N0A3-5].ReadFlg=true");
+            host.Type("call ClubMain.OnTapTalk", "wait 2");
+            Assert.Contains("おいしいね", Screen(host));
+            int tokimeki = Int(host, "club_tokimeki");
+            Tap(host, "おいしいね");
+            host.Type("wait 2");
+            Assert.True(Int(host, "club_tokimeki") > tokimeki);
+            Assert.True(Int(host, "Heroine[A].LovePoint") > 0);
+            Assert.True(host.IsOpen<ClubMain>());
+            var status = host.Find<ClubStatus>();
+            Assert.Equal(Int(host, "club_tokimeki").ToString(), status.tokimeki.tokimekiNum.text);
+            Assert.Equal("4", status.tokimeki.timeNum.text);
+            Assert.Equal(Int(host, "Heroine[A].Love").ToString(), status.love.loveNum.text);
+        }
+
+        [Fact]
+        public void SkinshipBelowItsBorderIsAPenalty()
+        {
+            var host = StartVisit("A");
+            host.Type("call ClubMain.OnTapSkinship", "wait 1");
+            Assert.DoesNotContain("製品版のみ", Screen(host));
+            Tap(host, "手をにぎる");
+            host.Type("wait 2");
+            Assert.False(Bool(host, "club_skinship_last_success"));
+            Assert.Equal(20, Int(host, "club_skinship_last_effective_border"));
+            Assert.Equal(0, Int(host, "club_tokimeki"));
+            Assert.True(host.IsOpen<ClubMain>());
+        }
+
+        [Theory]
+        [InlineData(0, false, false)]
+        [InlineData(1, true, false)]
+        [InlineData(3, true, true)]
+        public void MiniGameSelectNeedsAfterCountOneForAAndThreeForB(int afterCount, bool a, bool b)
+        {
+            var host = StartVisit("A", setup: "Heroine[A].AfterCount=" + afterCount);
+            host.Type("call ClubMain.OnTapGame", "wait 2");
+            var game = host.Find<ClubGame>();
+            if (afterCount == 0)
+            {
+                Assert.False(host.Find<ClubMain>().commandGame.interactable);
+                return;
+            }
+            Assert.True(host.IsOpen<ClubGame>());
+            Assert.Equal(a, game.buttonGameA.interactable);
+            Assert.Equal(b, game.buttonGameB.gameObject.activeSelf);
+        }
+
+        [Fact]
+        public void MiniGameAPlaysCardsUntilTheScenarioEndsItAndMiniGameBUntilAGaugeIsEmpty()
+        {
+            var host = StartVisit("A", setup: "Heroine[A].AfterCount=3");
+            host.Type("call ClubMain.OnTapGame", "wait 2", "call ClubGame.OnTapGameA", "wait 1");
+            Assert.True(host.IsOpen<ClubGameA>());
+            Assert.Equal(4, Int(host, "club_time"));
+            host.Type("call ClubGameA.OnTapCard 2", "wait 1");
+            Assert.True(host.IsOpen<ClubGameA>());
+            Assert.Equal(2, Int(host, "club_gameA_club_round"));
+            Assert.Equal(2, Int(host, "club_gameA_club_player_card"));
+            host.Type("call ClubGameA.OnTapCard 1", "wait 1", "call ClubGameA.OnTapCard 3", "wait 2");
+            Assert.False(host.IsOpen<ClubGameA>());
+            Assert.True(host.IsOpen<ClubMain>());
+            Assert.Equal(0, Int(host, "club_gameA_club_round"));
+
+            host.Type("call ClubMain.OnTapGame", "wait 2", "call ClubGame.OnTapGameB", "wait 1");
+            Assert.True(host.IsOpen<ClubGameB>());
+            host.Type("call ClubGameB.OnTapSelect 0", "wait 1");
+            Assert.Equal(40, Int(host, "club_gameB_heroine_gauge"));
+            Assert.Equal(90, Int(host, "club_gameB_player_gauge"));
+            host.Type("call ClubGameB.OnTapSelect 1", "wait 1");
+            Assert.Equal(20, Int(host, "club_gameB_heroine_gauge"));
+            Assert.True(host.IsOpen<ClubGameB>());
+            host.Type("call ClubGameB.OnTapSelect 0", "wait 2");
+            Assert.Equal("End", Str(host, "club_gameB_phase"));
+            Assert.True(host.IsOpen<ClubMain>());
+        }
+
+        [Fact]
+        public void WhenTimeRunsOutTheExtendPromptPaysForTwoMoreAndTheSecondEndGoesToResultAndNextCheck()
+        {
+            var host = StartVisit("A");
+            int money = Int(host, "manage_money");
+            Set(host, "club_time=1");
+            host.Type("call ClubMain.OnTapTalk", "wait 2");
+            Assert.Equal(0, Int(host, "club_time"));
+            for (int i = 0; i < 3 && host.IsOpen<ClubTalk>(); i++)
+            {
+                TapTalkChoice(host);
+            }
+            host.Type("wait 3");
+            Assert.True(host.IsOpen<ClubExtend>());
+            host.Type("call ClubExtend.OnTapExtend", "wait 3");
+            Assert.True(Bool(host, "club_extend"));
+            Assert.Equal(2, Int(host, "club_time"));
+            Assert.Equal(money - 5000, Int(host, "manage_money"));
+
+            Set(host, "club_time=0");
+            host.Type("call ClubMain.OnTapSkinship", "wait 1");
+            Tap(host, "なでる");
+            host.Type("wait 4");
+            Assert.True(host.IsOpen<ClubResult>());
+            Assert.Contains("8,000円", Screen(host));
+            host.Type("call ClubResult.OnTapOk", "wait 3");
+            Assert.False(Bool(host, "club_in"));
+            Assert.False(host.IsOpen<ClubResult>());
+        }
+
+        [Fact]
+        public void AnEmptyGlassAsksForAnotherDrinkAndLeavingPlaysTheByeBeforeTheResult()
+        {
+            var host = StartVisit("A", "ビール");
+            host.Type("call ClubMain.OnTapDrink", "wait 3", "call ClubMain.OnTapDrink", "wait 3", "call ClubMain.OnTapDrink", "wait 4");
+            Assert.True(host.IsOpen<ClubExtendDrink>());
+            host.Type("call ClubExtendDrink.OnTapExtendDrink", "wait 2");
+            Assert.True(host.IsOpen<ClubDrink>());
+            Tap(host, "ビール");
+            host.Type("wait 2");
+            Assert.Equal(2, Int(host, "club_drink_count"));
+            host.Type("call ClubMain.OnTapDrink", "wait 3", "call ClubMain.OnTapDrink", "wait 3", "call ClubMain.OnTapDrink", "wait 4");
+            host.Type("call ClubExtendDrink.OnTapExit", "wait 4");
+            Assert.False(Bool(host, "club_extend_drink"));
+            Assert.True(host.IsOpen<ClubResult>());
+        }
+
+        [Theory]
+        [InlineData(60, 0, "ClubHeroineYoi")]
+        [InlineData(0, 500, "ClubDeisui")]
+        public void DrinkingPastALineJumpsToTheYoiOrDeisuiScenario(int heroineYoi, int yoi, string label)
+        {
+            var host = StartVisit("A");
+            Set(host, "club_heroine_yoi=" + heroineYoi);
+            Set(host, "club_yoi=" + yoi);
+            host.Type("call ClubMain.OnTapDrink", "wait 4");
+            if (label == "ClubHeroineYoi")
+            {
+                Assert.True(Bool(host, "club_heroine_yoi_flg"));
+                Assert.True(host.IsOpen<ClubMain>());
+            }
+            else
+            {
+                Assert.True(Bool(host, "club_deisui_flg"));
+                Assert.True(host.IsOpen<ClubResult>());
+            }
+        }
+
+        [Theory]
+        [InlineData(0, true, true)]
+        [InlineData(1, true, false)]
+        [InlineData(1, false, true)]
+        public void ResultDecidesTheAfterWithTheTrialGate(int afterCount, bool trial, bool after)
+        {
+            var host = StartVisit("A");
+            Set(host, "Heroine[A].AfterCount=" + afterCount);
+            Set(host, "Heroine[A].LovePoint=200");
+            Set(host, "system_trial=" + (trial ? "true" : "false"));
+            Set(host, "club_heroine_yoi_flg=true");
+            Set(host, "club_tokimeki_flg=true");
+            Set(host, "club_time=0");
+            host.Type("call ClubMain.OnTapSkinship", "wait 1");
+            Tap(host, "なでる");
+            host.Type("call ClubExtend.OnTapExtendCancel", "wait 4");
+            Assert.True(host.IsOpen<ClubResult>());
+            Assert.Equal(after, Bool(host, "club_result_after"));
+            host.Type("wait 3", "call ClubResult.OnTapOk", "wait 4");
+            Assert.Equal(afterCount + (after ? 1 : 0), Int(host, "Heroine[A].AfterCount"));
+            Assert.False(Bool(host, "club_in"));
         }
     }
 }

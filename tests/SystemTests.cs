@@ -53,6 +53,20 @@ namespace Tests
         }
 
         [Fact]
+        public void LoadPlaysTheSavedScenarioLabelAgain()
+        {
+            var host = StartAtSlgMain();
+            host.Type("call AdvEngine.JumpScenario SysDialogDone", "wait 0.5",
+                "click buttonMenu", "call MenuGroup.OnTapSave", "wait 0.3", "click Slot2/button", "call UtageUguiSaveLoadCustom.OnTapBack",
+                "key Enter", "wait 0.5");
+            Assert.True(host.Find<AdvEngine>().IsEndScenario);
+            host.Type("click buttonMenu", "call MenuGroup.OnTapLoad", "wait 0.3", "click Slot2/button", "call Dialog.OnTapYes", "wait 2");
+            Assert.False(host.Find<AdvEngine>().IsEndScenario);
+            Assert.Contains("お知らせを閉じた。", host.Show());
+            Assert.True(host.IsOpen<SlgMain>());
+        }
+
+        [Fact]
         public void LoadingAnEmptySlotDoesNothing()
         {
             var host = StartAtSlgMain();
@@ -90,6 +104,225 @@ namespace Tests
             Assert.False(host.IsOpen<UtageUguiConfigCustom>());
             Assert.True(host.IsOpen<UtageUguiTitleCustom>());
             Assert.Contains("0.75", File.ReadAllText(Path.Combine(host.Root, "SaveData", "system.json")));
+        }
+
+        [Fact]
+        public void ConfigTabsShowOnePanelAndTheScreenSizeStepsThroughItsThreeSizes()
+        {
+            var host = Game.Start();
+            host.Type("click buttonConfig", "wait 0.3");
+            var tabs = host.Find<UtageUguiConfigTabPanelsCustom>();
+            host.Type("call UtageUguiConfigTabPanelsCustom.OnChangedTabIndex 1");
+            Assert.False(tabs.transform.Find("tabPanels0").gameObject.activeSelf);
+            Assert.True(tabs.transform.Find("tabPanels1").gameObject.activeSelf);
+            host.Type("call UtageUguiConfigTabPanelsCustom.OnChangedTabIndex 5");
+            Assert.True(tabs.transform.Find("tabPanels1").gameObject.activeSelf);
+
+            var screen = host.Find<CommonLib.Manager.ScreenManager>();
+            host.Type("call ScreenManager.SetScreenSizeByIndex 1", "call ScreenManager.OnTapShiftRight");
+            Assert.Equal(CommonLib.Manager.ScreenManager.ScreenSizeType.HD_1280x720, screen.CurrentScreenSize);
+            Assert.Equal(1280, UnityEngine.Screen.width);
+            host.Type("call ScreenManager.OnTapShiftRight");
+            Assert.Equal(CommonLib.Manager.ScreenManager.ScreenSizeType.FullScreen, screen.CurrentScreenSize);
+            host.Type("call ScreenManager.OnTapShiftLeft");
+            Assert.Equal(CommonLib.Manager.ScreenManager.ScreenSizeType.HD_1280x720, screen.CurrentScreenSize);
+        }
+
+        [Fact]
+        public void GalleryStaysDisabledInTrialEvenAfterTheFlagWasCleared()
+        {
+            var host = Game.Start();
+            host.Param().SetParameter("system_trial", false);
+            host.Type("call UtageUguiTitleCustom.Open", "wait 0.5", "click buttonGallery", "wait 0.3");
+            Assert.False(host.Find<UtageUguiTitleCustom>().buttonGallery.interactable);
+            Assert.False(host.IsOpen<UtageUguiGalleryCustom>());
+            Assert.IsType<UguiToggleGroupIndexedCustom>(host.Find<UtageUguiGalleryCustom>().CategoryToggleGroup);
+        }
+
+        [Fact]
+        public void MenuSkipAndAutoStayInStepWithTheTogglesAndTheSystemMenuBlocksHidingTheWindow()
+        {
+            var host = Game.Start();
+            var engine = host.Find<AdvEngine>();
+            var buttons = host.Find<MenuButtons>();
+            host.Type("click buttonStart", "wait 0.5", "call Menu.OnTapSkip", "wait 0.1");
+            Assert.False(engine.Config.IsSkip);
+            host.Type("call Menu.OnTapAuto", "wait 0.1");
+            Assert.True(engine.Config.IsAutoBrPage);
+            Assert.True(Toggle(buttons, "toggleAuto").isOn);
+            host.Type("click toggleAuto", "wait 0.1");
+            Assert.False(engine.Config.IsAutoBrPage);
+
+            host.Type("call MenuGroup.OnTapLoad", "wait 0.3");
+            Assert.True(host.IsOpen<UtageUguiSaveLoadCustom>());
+            host.Type("call Menu.OnTapHideMessageWindow");
+            Assert.Equal(AdvUiManager.UiStatus.Default, engine.UiManager.Status);
+            host.Type("call UtageUguiSaveLoadCustom.OnTapBack", "call Menu.OnTapHideMessageWindow");
+            Assert.Equal(AdvUiManager.UiStatus.HideMessageWindow, engine.UiManager.Status);
+            host.Type("call Menu.OnTapBacklog");
+            Assert.Equal(AdvUiManager.UiStatus.Backlog, engine.UiManager.Status);
+        }
+
+        [Fact]
+        public void SlgMenuOpensTheSystemMenuAndTheBacklog()
+        {
+            var host = StartAtSlgMain();
+            host.Type("click buttonMenu");
+            Assert.True(host.IsOpen<MenuGroup>());
+            host.Type("call MenuGroup.OnTapConfig", "wait 0.3");
+            Assert.True(host.IsOpen<UtageUguiConfigCustom>());
+            Assert.True(host.Find<MenuGroup>().IsSubViewOpen());
+            host.Type("call UtageUguiConfigCustom.OnTapBack", "call MenuGroup.OnTapClose", "call SlgMenu.OnTapBacklog");
+            Assert.False(host.IsOpen<MenuGroup>());
+            Assert.Equal(AdvUiManager.UiStatus.Backlog, host.Find<AdvEngine>().UiManager.Status);
+        }
+
+        [Fact]
+        public void ManualShowsUnreadPagesOnItsOwnOnceAndAlwaysFromTheMenu()
+        {
+            var host = StartAtSlgMain();
+            var p = host.Param();
+            p.SetParameter("Item[SYS1].Num", 9);
+            host.Type("call SlgMain.Open", "wait 0.5");
+            Assert.True(host.IsOpen<Manual>());
+            Assert.False(InputUtil.EnableInput);
+            Assert.True(p.GetParameterBoolean("Manual[SYS-M1].ReadFlg"));
+            Assert.True(p.GetParameterBoolean("Manual[SYS-M3].ReadFlg"));
+            host.Type("call Manual.OnTapShiftRight", "call Manual.OnTapShiftRight", "call Manual.OnTapShiftRight");
+            Assert.Contains("[Manual] 3 3", host.Show());
+            host.Type("call Manual.OnTapShiftLeft");
+            Assert.Contains("[Manual] 2 3", host.Show());
+            host.Type("key rightButton", "wait 0.3");
+            Assert.False(host.IsOpen<Manual>());
+            Assert.True(InputUtil.EnableInput);
+
+            host.Type("call SlgMain.Open", "wait 0.5");
+            Assert.False(host.IsOpen<Manual>());
+            host.Type("click buttonMenu", "call MenuGroup.OnTapManual", "wait 0.3");
+            Assert.Contains("[Manual] 1 3", host.Show());
+        }
+
+        [Fact]
+        public void AlertsBlockInputUntilClosedThenRunTheirCallback()
+        {
+            var host = StartAtSlgMain();
+            host.Type("call AdvEngine.JumpScenario SysDialog", "wait 0.5");
+            Assert.Contains("お知らせです", host.Show());
+            Assert.False(InputUtil.EnableInput);
+            host.Type("call Dialog.OnTapOk", "wait 0.5");
+            Assert.True(InputUtil.EnableInput);
+            Assert.Contains("お知らせを閉じた。", host.Show());
+
+            host.Type("call AdvEngine.JumpScenario SysItemGet", "wait 0.5");
+            Assert.True(host.IsOpen<DialogItemScenario>());
+            Assert.Contains("栄養ドリンク", host.Show());
+            host.Type("call DialogItemScenario.OnTapOk", "wait 0.5");
+            Assert.False(host.IsOpen<DialogItemScenario>());
+            Assert.True(InputUtil.EnableInput);
+            Assert.Contains("お知らせを閉じた。", host.Show());
+        }
+
+        [Fact]
+        public void ItemDialogUsesBuysAndSellsTheChosenQuantity()
+        {
+            var host = StartAtSlgMain();
+            var p = host.Param();
+            int talk = p.GetParameterInt("status_talk");
+            host.Type("click buttonItem", "wait 0.5", "call SlgItem.OnTapBuyItem SYS1", "wait 0.3",
+                "call DialogItem.OnTapShiftRight", "call DialogItem.OnTapYes", "wait 1");
+            Assert.Equal(5, p.GetParameterInt("Item[SYS1].Num"));
+            Assert.Equal(50000 - 2000, p.GetParameterInt("manage_money"));
+            Assert.True(InputUtil.EnableInput);
+
+            host.Type("call SlgItem.OnTapSellItem SYS1", "wait 0.3", "call DialogItem.OnTapYes", "wait 1");
+            Assert.Equal(4, p.GetParameterInt("Item[SYS1].Num"));
+            Assert.Equal(48000 + 400, p.GetParameterInt("manage_money"));
+
+            host.Type("call SlgItem.OnTapItem SYS1", "wait 0.3", "call DialogItem.OnTapYes", "wait 1");
+            Assert.Equal(3, p.GetParameterInt("Item[SYS1].Num"));
+            Assert.Equal(talk + 5, p.GetParameterInt("status_talk"));
+        }
+
+        [Fact]
+        public void BuyingWithTooLittleMoneyChangesNothing()
+        {
+            var host = StartAtSlgMain();
+            var p = host.Param();
+            p.SetParameter("manage_money", 500);
+            host.Type("click buttonItem", "wait 0.5", "call SlgItem.OnTapBuyItem SYS1", "wait 0.3", "call DialogItem.OnTapYes", "wait 1");
+            Assert.Equal(3, p.GetParameterInt("Item[SYS1].Num"));
+            Assert.Equal(500, p.GetParameterInt("manage_money"));
+        }
+
+        [Fact]
+        public void FinishCountShowsItsGaugeOnlyWhenTheOptionIsOn()
+        {
+            var host = StartAtSlgMain();
+            var finish = host.Find<Adv>().finishCount;
+            host.Type("call AdvEngine.JumpScenario SysFinishCount", "wait 1");
+            Assert.True(finish.gameObject.activeInHierarchy);
+            Assert.Equal(0.8f, finish.scrollbar.size, 2);
+            host.Type("key Enter", "wait 0.5");
+            Assert.False(finish.gameObject.activeSelf);
+
+            host.Param().SetParameter("system_finish_count", false);
+            host.Type("call AdvEngine.JumpScenario SysFinishCount", "wait 1");
+            Assert.False(finish.gameObject.activeSelf);
+        }
+
+        [Fact]
+        public void PrologueSkipIsAskedOnceM2WasReadAndNoPlaysTheTutorial()
+        {
+            var host = Game.Start();
+            var p = host.Param();
+            host.Type("click buttonStart", "wait 0.5");
+            Assert.False(host.IsOpen<CommonLib.View.Dialog>());
+            host.Type("call AdvEngine.JumpScenario M2", "wait 0.5");
+            Assert.True(p.GetParameterBoolean("ReadScenario[M2].SystemReadFlg"));
+
+            host.Type("call UtageUguiTitleCustom.OnTapStart", "wait 0.5");
+            Assert.False(p.GetParameterBoolean("ReadScenario[M2].ReadFlg"));
+            Assert.Contains("プロローグをスキップしますか？", host.Show());
+            host.Type("call Dialog.OnTapNo", "wait 0.5");
+            Assert.True(p.GetParameterBoolean("system_tutorial"));
+            Assert.Contains("春。この町で一人暮らしを始めることになった。", host.Show());
+            host.Type("quit");
+            Assert.Contains("SystemReadFlg", File.ReadAllText(Path.Combine(host.Root, "SaveData", "system.json")));
+        }
+
+        [Fact]
+        public void TrialEndScreenOkEndsTheGameAndReturnsToTheTitle()
+        {
+            var host = StartAtSlgMain();
+            var p = host.Param();
+            p.SetParameter("manage_weekend", true);
+            p.SetParameter("manage_week_count", 20);
+            host.Type("call Slg.NextCheck", "wait 2");
+            Assert.True(host.Find<Adv>().trialWeek.gameObject.activeInHierarchy);
+            host.Type("call Trial.OnTapNext", "wait 1");
+            Assert.True(p.GetParameterBoolean("system_gameend"));
+            Assert.True(host.IsOpen<UtageUguiTitleCustom>());
+            Assert.False(host.IsOpen<SlgMain>());
+        }
+
+        [Fact]
+        public void MissionRewardDialogRunsTheRewardAfterOk()
+        {
+            var host = StartAtSlgMain();
+            var p = host.Param();
+            p.SetParameter("Item[SYS1].Num", 9);
+            host.Type("click buttonMission", "wait 0.5", "click itemPrefub(Clone)", "wait 0.3");
+            Assert.Contains("報酬1000円を受け取った", host.Show());
+            Assert.Equal(50000, p.GetParameterInt("manage_money"));
+            host.Type("call DialogMission.OnTapOk", "wait 1");
+            Assert.Equal(51000, p.GetParameterInt("manage_money"));
+            Assert.Equal(2, p.GetParameterInt("Mission[SYS-MS1].Status"));
+            Assert.True(InputUtil.EnableInput);
+        }
+
+        static UnityEngine.UI.Toggle Toggle(MenuButtons buttons, string field)
+        {
+            return (UnityEngine.UI.Toggle)typeof(MenuButtons).GetField(field, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(buttons);
         }
 
         static UnityEngine.UI.Slider Slider(UtageUguiConfig config, string field)

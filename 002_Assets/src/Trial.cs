@@ -42,6 +42,7 @@ namespace UserScripts
                 Close();
                 param.system.GameEnd = true;
                 slg.HideUiAll();
+                slg.mainGame.Open();
                 Engine.EndScenario();
             }
         }

@@ -953,6 +953,7 @@ namespace UserScripts
                     MapCount = GetInt(row, Cols.MapCount, 0),
                     Game1WinCount = GetInt(row, Cols.Game1WinCount, 0),
                     Game2WinCount = GetInt(row, Cols.Game2WinCount, 0),
+                    FoodSp = GetBool(row, Cols.FoodSp, false),
                     BirthdayEvent = GetBool(row, Cols.BirthdayEvent, false),
                     BirthdayPresent = GetBool(row, Cols.BirthdayPresent, false),
                     PresentCount = GetBool(row, Cols.PresentCount, false),

@@ -641,7 +641,7 @@ public class AdvDebugJumpMenu : MonoBehaviour, IScenarioReturnReceiver
 		}
 
 		Dictionary<string, AdvScenarioData> tbl = engine.DataManager.ScenarioDataTbl;
-		return tbl != null && tbl.ContainsKey(label);
+		return tbl != null && (tbl.ContainsKey(label) || engine.DataManager.FindScenarioLabelData(label) != null);
 	}
 
 	// ------------------------------------------------------------------

@@ -1082,6 +1082,7 @@ namespace UserScripts
 
 		private void TryInvokeParamHeroineRefresh()
 		{
+			if (slg != null) { slg.RefreshHeroineData(); return; }
 			if (param == null) return;
 
 			string[] names = new string[] { "RefreshHeroineData", "RefreshHeroineLove", "RefreshHeroine" };

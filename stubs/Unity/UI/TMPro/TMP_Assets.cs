@@ -157,10 +157,24 @@ namespace TMPro
         }
     }
 
-    /// <summary>TMP project settings: no default assets are shipped headless.</summary>
+    /// <summary>TMP project settings: the default font of TMP Essentials (no glyphs); no other default assets.</summary>
     public class TMP_Settings : ScriptableObject
     {
-        public static TMP_FontAsset defaultFontAsset { get; set; }
+        private static TMP_FontAsset s_DefaultFont;
+
+        public static TMP_FontAsset defaultFontAsset
+        {
+            get
+            {
+                if (s_DefaultFont == null)
+                {
+                    s_DefaultFont = CreateInstance<TMP_FontAsset>();
+                    s_DefaultFont.name = "LiberationSans SDF";
+                }
+                return s_DefaultFont;
+            }
+            set { s_DefaultFont = value; }
+        }
 
         public static TMP_SpriteAsset defaultSpriteAsset { get; set; }
 

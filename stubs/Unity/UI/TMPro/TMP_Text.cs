@@ -611,7 +611,7 @@ namespace TMPro
         private void ParseText()
         {
             m_textInfoDirty = false;
-            TMP_TextInfo info = m_textInfo;
+            TMP_TextInfo info = textInfo;
             info.Clear();
             string parsed = GetParsedText();
             int count = parsed.Length;

@@ -466,7 +466,7 @@ namespace UserScripts
                 return false;
 
             var map = eng.DataManager.ScenarioDataTbl;
-            return map != null && map.ContainsKey(label);
+            return map != null && (map.ContainsKey(label) || eng.DataManager.FindScenarioLabelData(label) != null);
         }
 
         private void CreateChoiceButton(string text, System.Action onClick)

@@ -20,12 +20,6 @@ namespace DG.Tweening
             return t;
         }
 
-        public static T SetLoops<T>(this T t, int loops) where T : Tween
-        {
-            t.loops = loops;
-            return t;
-        }
-
         public static T SetUpdate<T>(this T t, bool isIndependentUpdate) where T : Tween
         {
             t.isIndependentUpdate = isIndependentUpdate;
@@ -71,16 +65,6 @@ namespace DG.Tweening
                 t.DoComplete();
             }
             t.active = false;
-            TweenManager.Remove(t);
-        }
-
-        public static void Complete(this Tween t)
-        {
-            if (t == null || !t.active)
-            {
-                return;
-            }
-            t.DoComplete();
             TweenManager.Remove(t);
         }
     }

@@ -5,6 +5,5 @@ namespace Live2D.Cubism.Framework.MouthMovement
 {
     public class CubismMouthController : MonoBehaviour
     {
-        public float MouthOpening = 1f;
     }
 }

@@ -4,16 +4,6 @@ using System.Collections.Generic;
 
 namespace UnityEngine
 {
-    public enum WrapMode
-    {
-        Once = 1,
-        Loop = 2,
-        PingPong = 4,
-        Default = 0,
-        ClampForever = 8,
-        Clamp = 1,
-    }
-
     [Serializable]
     public struct Keyframe
     {
@@ -42,8 +32,6 @@ namespace UnityEngine
         public float value { get { return m_Value; } set { m_Value = value; } }
         public float inTangent { get { return m_InTangent; } set { m_InTangent = value; } }
         public float outTangent { get { return m_OutTangent; } set { m_OutTangent = value; } }
-        public float inWeight { get; set; }
-        public float outWeight { get; set; }
     }
 
     [Serializable]
@@ -69,20 +57,6 @@ namespace UnityEngine
                 m_Keys.Sort((a, b) => a.time.CompareTo(b.time));
             }
         }
-
-        public int length
-        {
-            get { return m_Keys.Count; }
-        }
-
-        public Keyframe this[int index]
-        {
-            get { return m_Keys[index]; }
-        }
-
-        public WrapMode preWrapMode { get; set; } = WrapMode.ClampForever;
-
-        public WrapMode postWrapMode { get; set; } = WrapMode.ClampForever;
 
         public float Evaluate(float time)
         {
@@ -121,47 +95,6 @@ namespace UnityEngine
             return h00 * k0.value + h10 * dt * k0.outTangent + h01 * k1.value + h11 * dt * k1.inTangent;
         }
 
-        public int AddKey(float time, float value)
-        {
-            return AddKey(new Keyframe(time, value));
-        }
-
-        public int AddKey(Keyframe key)
-        {
-            int i = 0;
-            while (i < m_Keys.Count && m_Keys[i].time < key.time)
-            {
-                i++;
-            }
-            if (i < m_Keys.Count && m_Keys[i].time == key.time)
-            {
-                return -1;
-            }
-            m_Keys.Insert(i, key);
-            return i;
-        }
-
-        public int MoveKey(int index, Keyframe key)
-        {
-            m_Keys.RemoveAt(index);
-            return AddKey(key);
-        }
-
-        public void RemoveKey(int index)
-        {
-            m_Keys.RemoveAt(index);
-        }
-
-        public static AnimationCurve Linear(float timeStart, float valueStart, float timeEnd, float valueEnd)
-        {
-            if (timeStart == timeEnd)
-            {
-                return new AnimationCurve(new Keyframe(timeStart, valueStart));
-            }
-            float tangent = (valueEnd - valueStart) / (timeEnd - timeStart);
-            return new AnimationCurve(new Keyframe(timeStart, valueStart, 0f, tangent), new Keyframe(timeEnd, valueEnd, tangent, 0f));
-        }
-
         public static AnimationCurve EaseInOut(float timeStart, float valueStart, float timeEnd, float valueEnd)
         {
             if (timeStart == timeEnd)
@@ -169,11 +102,6 @@ namespace UnityEngine
                 return new AnimationCurve(new Keyframe(timeStart, valueStart));
             }
             return new AnimationCurve(new Keyframe(timeStart, valueStart, 0f, 0f), new Keyframe(timeEnd, valueEnd, 0f, 0f));
-        }
-
-        public static AnimationCurve Constant(float timeStart, float timeEnd, float value)
-        {
-            return Linear(timeStart, value, timeEnd, value);
         }
     }
 }

@@ -10,15 +10,6 @@ namespace UnityEngine
         protected PropertyAttribute()
         {
         }
-
-        protected PropertyAttribute(bool applyToCollection)
-        {
-            this.applyToCollection = applyToCollection;
-        }
-
-        public int order { get; set; }
-
-        public bool applyToCollection { get; }
     }
 
     [AttributeUsage(AttributeTargets.Field)]
@@ -66,112 +57,6 @@ namespace UnityEngine
         }
     }
 
-    [AttributeUsage(AttributeTargets.Field, Inherited = true, AllowMultiple = false)]
-    public sealed class MinAttribute : PropertyAttribute
-    {
-        public readonly float min;
-
-        public MinAttribute(float min)
-        {
-            this.min = min;
-        }
-    }
-
-    [AttributeUsage(AttributeTargets.Field | AttributeTargets.Class | AttributeTargets.Struct, Inherited = true, AllowMultiple = true)]
-    public class SpaceAttribute : PropertyAttribute
-    {
-        public readonly float height;
-
-        public SpaceAttribute()
-        {
-            height = 8f;
-        }
-
-        public SpaceAttribute(float height)
-        {
-            this.height = height;
-        }
-    }
-
-    [AttributeUsage(AttributeTargets.Field, Inherited = true, AllowMultiple = false)]
-    public class TextAreaAttribute : PropertyAttribute
-    {
-        public readonly int minLines;
-        public readonly int maxLines;
-
-        public TextAreaAttribute()
-        {
-            minLines = 3;
-            maxLines = 3;
-        }
-
-        public TextAreaAttribute(int minLines, int maxLines)
-        {
-            this.minLines = minLines;
-            this.maxLines = maxLines;
-        }
-    }
-
-    [AttributeUsage(AttributeTargets.Field, Inherited = true, AllowMultiple = false)]
-    public sealed class MultilineAttribute : PropertyAttribute
-    {
-        public readonly int lines;
-
-        public MultilineAttribute()
-        {
-            lines = 3;
-        }
-
-        public MultilineAttribute(int lines)
-        {
-            this.lines = lines;
-        }
-    }
-
-    [AttributeUsage(AttributeTargets.Field, Inherited = true, AllowMultiple = false)]
-    public sealed class ColorUsageAttribute : PropertyAttribute
-    {
-        public readonly bool showAlpha = true;
-        public readonly bool hdr;
-
-        public ColorUsageAttribute(bool showAlpha)
-        {
-            this.showAlpha = showAlpha;
-        }
-
-        public ColorUsageAttribute(bool showAlpha, bool hdr)
-        {
-            this.showAlpha = showAlpha;
-            this.hdr = hdr;
-        }
-    }
-
-    [AttributeUsage(AttributeTargets.Field, Inherited = true, AllowMultiple = false)]
-    public sealed class DelayedAttribute : PropertyAttribute
-    {
-    }
-
-    [AttributeUsage(AttributeTargets.Field, Inherited = true, AllowMultiple = false)]
-    public sealed class NonReorderableAttribute : PropertyAttribute
-    {
-    }
-
-    [AttributeUsage(AttributeTargets.Field, Inherited = true, AllowMultiple = false)]
-    public sealed class InspectorNameAttribute : PropertyAttribute
-    {
-        public readonly string displayName;
-
-        public InspectorNameAttribute(string displayName)
-        {
-            this.displayName = displayName;
-        }
-    }
-
-    [AttributeUsage(AttributeTargets.Field | AttributeTargets.Property)]
-    public sealed class HideInInspector : Attribute
-    {
-    }
-
     [AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]
     public sealed class RequireComponent : Attribute
     {
@@ -182,19 +67,6 @@ namespace UnityEngine
         public RequireComponent(Type requiredComponent)
         {
             m_Type0 = requiredComponent;
-        }
-
-        public RequireComponent(Type requiredComponent, Type requiredComponent2)
-        {
-            m_Type0 = requiredComponent;
-            m_Type1 = requiredComponent2;
-        }
-
-        public RequireComponent(Type requiredComponent, Type requiredComponent2, Type requiredComponent3)
-        {
-            m_Type0 = requiredComponent;
-            m_Type1 = requiredComponent2;
-            m_Type2 = requiredComponent3;
         }
     }
 
@@ -211,24 +83,11 @@ namespace UnityEngine
             componentMenu = menuName;
         }
 
-        public AddComponentMenu(string menuName, int order)
-        {
-            componentMenu = menuName;
-            componentOrder = order;
-        }
-
         public string componentMenu { get; }
-
-        public int componentOrder { get; }
     }
 
     [AttributeUsage(AttributeTargets.Class)]
     public sealed class ExecuteAlways : Attribute
-    {
-    }
-
-    [AttributeUsage(AttributeTargets.Class)]
-    public sealed class ExecuteInEditMode : Attribute
     {
     }
 
@@ -243,85 +102,18 @@ namespace UnityEngine
         public int order { get; }
     }
 
-    [AttributeUsage(AttributeTargets.Method, AllowMultiple = true)]
-    public sealed class ContextMenu : Attribute
-    {
-        public readonly string menuItem;
-        public readonly bool validate;
-        public readonly int priority;
-
-        public ContextMenu(string itemName)
-        {
-            menuItem = itemName;
-        }
-
-        public ContextMenu(string itemName, bool isValidateFunction)
-        {
-            menuItem = itemName;
-            validate = isValidateFunction;
-        }
-
-        public ContextMenu(string itemName, bool isValidateFunction, int priority)
-        {
-            menuItem = itemName;
-            validate = isValidateFunction;
-            this.priority = priority;
-        }
-    }
-
-    [AttributeUsage(AttributeTargets.Field, AllowMultiple = true)]
-    public sealed class ContextMenuItemAttribute : PropertyAttribute
-    {
-        public readonly string name;
-        public readonly string function;
-
-        public ContextMenuItemAttribute(string name, string function)
-        {
-            this.name = name;
-            this.function = function;
-        }
-    }
-
-    [AttributeUsage(AttributeTargets.Class)]
-    public sealed class HelpURLAttribute : Attribute
-    {
-        public HelpURLAttribute(string url)
-        {
-            URL = url;
-        }
-
-        public string URL { get; }
-    }
-
-    [AttributeUsage(AttributeTargets.Class, Inherited = true)]
-    public sealed class SelectionBaseAttribute : Attribute
-    {
-    }
-
     [AttributeUsage(AttributeTargets.Class, Inherited = false)]
     public sealed class CreateAssetMenuAttribute : Attribute
     {
         public string menuName { get; set; }
 
         public string fileName { get; set; }
-
-        public int order { get; set; }
-    }
-
-    [AttributeUsage(AttributeTargets.Class)]
-    public sealed class IconAttribute : Attribute
-    {
-        public IconAttribute(string path)
-        {
-        }
     }
 
     public enum RuntimeInitializeLoadType
     {
         AfterSceneLoad = 0,
         BeforeSceneLoad = 1,
-        AfterAssembliesLoaded = 2,
-        BeforeSplashScreen = 3,
         SubsystemRegistration = 4,
     }
 
@@ -340,24 +132,10 @@ namespace UnityEngine
 
         public RuntimeInitializeLoadType loadType { get; private set; }
     }
-
-    [AttributeUsage(AttributeTargets.Class | AttributeTargets.Struct | AttributeTargets.Enum | AttributeTargets.Method | AttributeTargets.Property | AttributeTargets.Field | AttributeTargets.Event | AttributeTargets.Interface | AttributeTargets.Delegate, Inherited = false)]
-    public sealed class ExcludeFromPresetAttribute : Attribute
-    {
-    }
-
-    [AttributeUsage(AttributeTargets.Class | AttributeTargets.Struct | AttributeTargets.Enum | AttributeTargets.Method | AttributeTargets.Property | AttributeTargets.Field | AttributeTargets.Event | AttributeTargets.Interface | AttributeTargets.Delegate, Inherited = false)]
-    public sealed class PreserveAttribute : Attribute
-    {
-    }
 }
 
 namespace UnityEngine.Scripting
 {
-    [AttributeUsage(AttributeTargets.Assembly | AttributeTargets.Class | AttributeTargets.Struct | AttributeTargets.Enum | AttributeTargets.Constructor | AttributeTargets.Method | AttributeTargets.Property | AttributeTargets.Field | AttributeTargets.Event | AttributeTargets.Interface | AttributeTargets.Delegate, Inherited = false)]
-    public class PreserveAttribute : Attribute
-    {
-    }
 }
 
 namespace UnityEngine.Serialization

@@ -18,127 +18,13 @@ namespace UnityEngine
             this.b = b;
             this.a = a;
         }
-
-        public Color(float r, float g, float b)
-        {
-            this.r = r;
-            this.g = g;
-            this.b = b;
-            a = 1f;
-        }
-
-        public static Color red { get { return new Color(1f, 0f, 0f, 1f); } }
-        public static Color green { get { return new Color(0f, 1f, 0f, 1f); } }
-        public static Color blue { get { return new Color(0f, 0f, 1f, 1f); } }
         public static Color white { get { return new Color(1f, 1f, 1f, 1f); } }
         public static Color black { get { return new Color(0f, 0f, 0f, 1f); } }
-        public static Color yellow { get { return new Color(1f, 0.921568632f, 0.0156862754f, 1f); } }
-        public static Color cyan { get { return new Color(0f, 1f, 1f, 1f); } }
-        public static Color magenta { get { return new Color(1f, 0f, 1f, 1f); } }
         public static Color gray { get { return new Color(0.5f, 0.5f, 0.5f, 1f); } }
-        public static Color grey { get { return new Color(0.5f, 0.5f, 0.5f, 1f); } }
         public static Color clear { get { return new Color(0f, 0f, 0f, 0f); } }
-
-        public float grayscale { get { return 0.299f * r + 0.587f * g + 0.114f * b; } }
-        public float maxColorComponent { get { return Math.Max(Math.Max(r, g), b); } }
-        public Color linear { get { return this; } }
-        public Color gamma { get { return this; } }
-
-        public float this[int index]
-        {
-            get { return index == 0 ? r : index == 1 ? g : index == 2 ? b : index == 3 ? a : throw new IndexOutOfRangeException("Invalid Color index(" + index + ")!"); }
-            set
-            {
-                if (index == 0) r = value;
-                else if (index == 1) g = value;
-                else if (index == 2) b = value;
-                else if (index == 3) a = value;
-                else throw new IndexOutOfRangeException("Invalid Color index(" + index + ")!");
-            }
-        }
-
-        public static Color Lerp(Color a, Color b, float t)
-        {
-            t = Mathf.Clamp01(t);
-            return LerpUnclamped(a, b, t);
-        }
-
-        public static Color LerpUnclamped(Color a, Color b, float t)
-        {
-            return new Color(a.r + (b.r - a.r) * t, a.g + (b.g - a.g) * t, a.b + (b.b - a.b) * t, a.a + (b.a - a.a) * t);
-        }
-
-        public static void RGBToHSV(Color rgbColor, out float H, out float S, out float V)
-        {
-            float max = Math.Max(rgbColor.r, Math.Max(rgbColor.g, rgbColor.b));
-            float min = Math.Min(rgbColor.r, Math.Min(rgbColor.g, rgbColor.b));
-            float d = max - min;
-            V = max;
-            S = max <= 0f ? 0f : d / max;
-            if (d <= 0f)
-            {
-                H = 0f;
-                return;
-            }
-            float h;
-            if (max == rgbColor.r)
-            {
-                h = (rgbColor.g - rgbColor.b) / d;
-            }
-            else if (max == rgbColor.g)
-            {
-                h = 2f + (rgbColor.b - rgbColor.r) / d;
-            }
-            else
-            {
-                h = 4f + (rgbColor.r - rgbColor.g) / d;
-            }
-            h /= 6f;
-            if (h < 0f)
-            {
-                h += 1f;
-            }
-            H = h;
-        }
-
-        public static Color HSVToRGB(float H, float S, float V)
-        {
-            return HSVToRGB(H, S, V, true);
-        }
-
-        public static Color HSVToRGB(float H, float S, float V, bool hdr)
-        {
-            if (S == 0f)
-            {
-                return new Color(V, V, V, 1f);
-            }
-            float h = (H - (float)Math.Floor(H)) * 6f;
-            int i = (int)Math.Floor(h);
-            float f = h - i;
-            float p = V * (1f - S);
-            float q = V * (1f - S * f);
-            float t = V * (1f - S * (1f - f));
-            switch (i % 6)
-            {
-                case 0: return new Color(V, t, p, 1f);
-                case 1: return new Color(q, V, p, 1f);
-                case 2: return new Color(p, V, t, 1f);
-                case 3: return new Color(p, q, V, 1f);
-                case 4: return new Color(t, p, V, 1f);
-                default: return new Color(V, p, q, 1f);
-            }
-        }
-
-        public static Color operator +(Color a, Color b) { return new Color(a.r + b.r, a.g + b.g, a.b + b.b, a.a + b.a); }
-        public static Color operator -(Color a, Color b) { return new Color(a.r - b.r, a.g - b.g, a.b - b.b, a.a - b.a); }
-        public static Color operator *(Color a, Color b) { return new Color(a.r * b.r, a.g * b.g, a.b * b.b, a.a * b.a); }
-        public static Color operator *(Color a, float b) { return new Color(a.r * b, a.g * b, a.b * b, a.a * b); }
-        public static Color operator *(float b, Color a) { return new Color(a.r * b, a.g * b, a.b * b, a.a * b); }
-        public static Color operator /(Color a, float b) { return new Color(a.r / b, a.g / b, a.b / b, a.a / b); }
         public static bool operator ==(Color lhs, Color rhs) { return (Vector4)lhs == (Vector4)rhs; }
         public static bool operator !=(Color lhs, Color rhs) { return !(lhs == rhs); }
         public static implicit operator Vector4(Color c) { return new Vector4(c.r, c.g, c.b, c.a); }
-        public static implicit operator Color(Vector4 v) { return new Color(v.x, v.y, v.z, v.w); }
 
         public bool Equals(Color other) { return r.Equals(other.r) && g.Equals(other.g) && b.Equals(other.b) && a.Equals(other.a); }
         public override bool Equals(object other) { return other is Color c && Equals(c); }
@@ -162,19 +48,6 @@ namespace UnityEngine
             this.a = a;
         }
 
-        public byte this[int index]
-        {
-            get { return index == 0 ? r : index == 1 ? g : index == 2 ? b : index == 3 ? a : throw new IndexOutOfRangeException("Invalid Color32 index(" + index + ")!"); }
-            set
-            {
-                if (index == 0) r = value;
-                else if (index == 1) g = value;
-                else if (index == 2) b = value;
-                else if (index == 3) a = value;
-                else throw new IndexOutOfRangeException("Invalid Color32 index(" + index + ")!");
-            }
-        }
-
         private static byte ToByte(float v)
         {
             return (byte)Math.Round(Mathf.Clamp01(v) * 255f);
@@ -183,88 +56,9 @@ namespace UnityEngine
         public static implicit operator Color32(Color c) { return new Color32(ToByte(c.r), ToByte(c.g), ToByte(c.b), ToByte(c.a)); }
         public static implicit operator Color(Color32 c) { return new Color(c.r / 255f, c.g / 255f, c.b / 255f, c.a / 255f); }
 
-        public static Color32 Lerp(Color32 a, Color32 b, float t)
-        {
-            t = Mathf.Clamp01(t);
-            return LerpUnclamped(a, b, t);
-        }
-
-        public static Color32 LerpUnclamped(Color32 a, Color32 b, float t)
-        {
-            return new Color32((byte)(a.r + (b.r - a.r) * t), (byte)(a.g + (b.g - a.g) * t), (byte)(a.b + (b.b - a.b) * t), (byte)(a.a + (b.a - a.a) * t));
-        }
-
         public bool Equals(Color32 other) { return r == other.r && g == other.g && b == other.b && a == other.a; }
         public override bool Equals(object other) { return other is Color32 c && Equals(c); }
         public override int GetHashCode() { return (r << 24) | (g << 16) | (b << 8) | a; }
         public override string ToString() { return "RGBA(" + r + ", " + g + ", " + b + ", " + a + ")"; }
-    }
-
-    public static class ColorUtility
-    {
-        public static bool TryParseHtmlString(string htmlString, out Color color)
-        {
-            color = new Color(1f, 1f, 1f, 1f);
-            if (string.IsNullOrEmpty(htmlString))
-            {
-                return false;
-            }
-            string s = htmlString.Trim();
-            if (!s.StartsWith("#"))
-            {
-                switch (s.ToLowerInvariant())
-                {
-                    case "red": color = Color.red; return true;
-                    case "green": color = Color.green; return true;
-                    case "blue": color = Color.blue; return true;
-                    case "white": color = Color.white; return true;
-                    case "black": color = Color.black; return true;
-                    case "yellow": color = Color.yellow; return true;
-                    case "cyan": color = Color.cyan; return true;
-                    case "magenta": color = Color.magenta; return true;
-                    case "gray":
-                    case "grey": color = Color.gray; return true;
-                    case "clear": color = Color.clear; return true;
-                    default: return false;
-                }
-            }
-            s = s.Substring(1);
-            if (s.Length == 3 || s.Length == 4)
-            {
-                string e = "";
-                foreach (char ch in s)
-                {
-                    e += new string(ch, 2);
-                }
-                s = e;
-            }
-            if (s.Length != 6 && s.Length != 8)
-            {
-                return false;
-            }
-            uint v;
-            if (!uint.TryParse(s, System.Globalization.NumberStyles.HexNumber, null, out v))
-            {
-                return false;
-            }
-            if (s.Length == 6)
-            {
-                v = (v << 8) | 0xFF;
-            }
-            color = new Color32((byte)(v >> 24), (byte)(v >> 16), (byte)(v >> 8), (byte)v);
-            return true;
-        }
-
-        public static string ToHtmlStringRGB(Color color)
-        {
-            Color32 c = color;
-            return c.r.ToString("X2") + c.g.ToString("X2") + c.b.ToString("X2");
-        }
-
-        public static string ToHtmlStringRGBA(Color color)
-        {
-            Color32 c = color;
-            return c.r.ToString("X2") + c.g.ToString("X2") + c.b.ToString("X2") + c.a.ToString("X2");
-        }
     }
 }

@@ -169,11 +169,6 @@ namespace UnityEngine
     {
         private static readonly List<Coroutine> s_Running = new List<Coroutine>();
 
-        internal static int Count
-        {
-            get { return s_Running.Count; }
-        }
-
         internal static void Start(Coroutine co)
         {
             s_Running.Add(co);
@@ -262,10 +257,6 @@ namespace UnityEngine
     {
     }
 
-    public sealed class WaitForFixedUpdate : YieldInstruction
-    {
-    }
-
     public abstract class CustomYieldInstruction : IEnumerator
     {
         public abstract bool keepWaiting { get; }
@@ -334,66 +325,8 @@ namespace UnityEngine
         }
     }
 
-    public sealed class WaitWhile : CustomYieldInstruction
-    {
-        private readonly Func<bool> m_Predicate;
-
-        public WaitWhile(Func<bool> predicate)
-        {
-            m_Predicate = predicate;
-        }
-
-        public override bool keepWaiting
-        {
-            get { return m_Predicate(); }
-        }
-    }
-
     public class AsyncOperation : YieldInstruction
     {
-        private Action<AsyncOperation> m_Completed;
-
         public bool isDone { get; internal set; } = true;
-
-        public float progress
-        {
-            get { return isDone ? 1f : 0f; }
-        }
-
-        public int priority { get; set; }
-
-        public bool allowSceneActivation { get; set; } = true;
-
-        public event Action<AsyncOperation> completed
-        {
-            add
-            {
-                if (isDone)
-                {
-                    value?.Invoke(this);
-                }
-                else
-                {
-                    m_Completed += value;
-                }
-            }
-            remove
-            {
-                m_Completed -= value;
-            }
-        }
-
-        internal void Complete()
-        {
-            isDone = true;
-            Action<AsyncOperation> c = m_Completed;
-            m_Completed = null;
-            c?.Invoke(this);
-        }
-    }
-
-    public class ResourceRequest : AsyncOperation
-    {
-        public Object asset { get; internal set; }
     }
 }

@@ -10,13 +10,6 @@ namespace UnityEngine
         /// Application.logMessageReceived is raised and StubRuntime.Logs filled either way.</summary>
         public static bool writeToConsole = true;
 
-        public static bool isDebugBuild
-        {
-            get { return true; }
-        }
-
-        public static bool developerConsoleVisible { get; set; }
-
         private static void Write(LogType type, object message, Exception exception = null)
         {
             string text = message == null ? "Null" : message.ToString();
@@ -51,21 +44,6 @@ namespace UnityEngine
             Write(LogType.Log, message);
         }
 
-        public static void LogFormat(string format, params object[] args)
-        {
-            Write(LogType.Log, string.Format(format, args));
-        }
-
-        public static void LogFormat(Object context, string format, params object[] args)
-        {
-            Write(LogType.Log, string.Format(format, args));
-        }
-
-        public static void LogFormat(LogType logType, LogOption logOptions, Object context, string format, params object[] args)
-        {
-            Write(logType, string.Format(format, args));
-        }
-
         public static void LogWarning(object message)
         {
             Write(LogType.Warning, message);
@@ -74,16 +52,6 @@ namespace UnityEngine
         public static void LogWarning(object message, Object context)
         {
             Write(LogType.Warning, message);
-        }
-
-        public static void LogWarningFormat(string format, params object[] args)
-        {
-            Write(LogType.Warning, string.Format(format, args));
-        }
-
-        public static void LogWarningFormat(Object context, string format, params object[] args)
-        {
-            Write(LogType.Warning, string.Format(format, args));
         }
 
         public static void LogError(object message)
@@ -96,120 +64,9 @@ namespace UnityEngine
             Write(LogType.Error, message);
         }
 
-        public static void LogErrorFormat(string format, params object[] args)
-        {
-            Write(LogType.Error, string.Format(format, args));
-        }
-
-        public static void LogErrorFormat(Object context, string format, params object[] args)
-        {
-            Write(LogType.Error, string.Format(format, args));
-        }
-
         public static void LogException(Exception exception)
         {
             Write(LogType.Exception, exception == null ? "Null" : exception.GetType().Name + ": " + exception.Message, exception);
-        }
-
-        public static void LogException(Exception exception, Object context)
-        {
-            LogException(exception);
-        }
-
-        public static void LogAssertion(object message)
-        {
-            Write(LogType.Assert, message);
-        }
-
-        public static void LogAssertion(object message, Object context)
-        {
-            Write(LogType.Assert, message);
-        }
-
-        public static void LogAssertionFormat(string format, params object[] args)
-        {
-            Write(LogType.Assert, string.Format(format, args));
-        }
-
-        [Conditional("UNITY_ASSERTIONS")]
-        public static void Assert(bool condition)
-        {
-            if (!condition)
-            {
-                Write(LogType.Assert, "Assertion failed");
-            }
-        }
-
-        [Conditional("UNITY_ASSERTIONS")]
-        public static void Assert(bool condition, object message)
-        {
-            if (!condition)
-            {
-                Write(LogType.Assert, message);
-            }
-        }
-
-        [Conditional("UNITY_ASSERTIONS")]
-        public static void Assert(bool condition, object message, Object context)
-        {
-            if (!condition)
-            {
-                Write(LogType.Assert, message);
-            }
-        }
-
-        [Conditional("UNITY_ASSERTIONS")]
-        public static void Assert(bool condition, Object context)
-        {
-            if (!condition)
-            {
-                Write(LogType.Assert, "Assertion failed");
-            }
-        }
-
-        [Conditional("UNITY_ASSERTIONS")]
-        public static void AssertFormat(bool condition, string format, params object[] args)
-        {
-            if (!condition)
-            {
-                Write(LogType.Assert, string.Format(format, args));
-            }
-        }
-
-        public static void DrawLine(Vector3 start, Vector3 end)
-        {
-        }
-
-        public static void DrawLine(Vector3 start, Vector3 end, Color color)
-        {
-        }
-
-        public static void DrawLine(Vector3 start, Vector3 end, Color color, float duration)
-        {
-        }
-
-        public static void DrawLine(Vector3 start, Vector3 end, Color color, float duration, bool depthTest)
-        {
-        }
-
-        public static void DrawRay(Vector3 start, Vector3 dir)
-        {
-        }
-
-        public static void DrawRay(Vector3 start, Vector3 dir, Color color)
-        {
-        }
-
-        public static void DrawRay(Vector3 start, Vector3 dir, Color color, float duration)
-        {
-        }
-
-        public static void Break()
-        {
-        }
-
-        public static void ClearDeveloperConsole()
-        {
         }
     }
 }

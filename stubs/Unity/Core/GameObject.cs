@@ -12,16 +12,6 @@ namespace UnityEngine
         DontRequireReceiver = 1,
     }
 
-    public enum PrimitiveType
-    {
-        Sphere = 0,
-        Capsule = 1,
-        Cylinder = 2,
-        Cube = 3,
-        Plane = 4,
-        Quad = 5,
-    }
-
     public sealed class GameObject : Object
     {
         internal readonly List<Component> m_Components = new List<Component>();
@@ -65,17 +55,7 @@ namespace UnityEngine
             }
         }
 
-        public static GameObject CreatePrimitive(PrimitiveType type)
-        {
-            return new GameObject(type.ToString());
-        }
-
         public Transform transform
-        {
-            get { return m_Transform; }
-        }
-
-        internal RectTransform rectTransformInternal
         {
             get { return m_Transform; }
         }
@@ -88,13 +68,6 @@ namespace UnityEngine
         public bool activeSelf
         {
             get { return m_ActiveSelf; }
-        }
-
-        [Obsolete("use activeSelf")]
-        public bool active
-        {
-            get { return activeInHierarchy; }
-            set { SetActive(value); }
         }
 
         public bool activeInHierarchy
@@ -179,35 +152,10 @@ namespace UnityEngine
             return (T)(object)c;
         }
 
-        public Component GetComponent(string type)
-        {
-            foreach (Component c in m_Components)
-            {
-                if (!c.m_Destroyed && (c.GetType().Name == type || c.GetType().FullName == type))
-                {
-                    return c;
-                }
-            }
-            return null;
-        }
-
         public bool TryGetComponent<T>(out T component)
         {
             component = GetComponent<T>();
             return component != null && !(component is Object o && o == null);
-        }
-
-        public bool TryGetComponent(Type type, out Component component)
-        {
-            component = GetComponent(type);
-            return component != null;
-        }
-
-        public Component[] GetComponents(Type type)
-        {
-            List<Component> result = new List<Component>();
-            CollectComponents(type, result);
-            return result.ToArray();
         }
 
         public T[] GetComponents<T>()
@@ -229,12 +177,6 @@ namespace UnityEngine
             }
         }
 
-        public void GetComponents(Type type, List<Component> results)
-        {
-            results.Clear();
-            CollectComponents(type, results);
-        }
-
         internal void CollectComponents(Type type, List<Component> result)
         {
             foreach (Component c in m_Components)
@@ -244,11 +186,6 @@ namespace UnityEngine
                     result.Add(c);
                 }
             }
-        }
-
-        public Component GetComponentInChildren(Type type)
-        {
-            return GetComponentInChildren(type, false);
         }
 
         public Component GetComponentInChildren(Type type, bool includeInactive)
@@ -289,11 +226,6 @@ namespace UnityEngine
             return c == null ? default(T) : (T)(object)c;
         }
 
-        public Component[] GetComponentsInChildren(Type type)
-        {
-            return GetComponentsInChildren(type, false);
-        }
-
         public Component[] GetComponentsInChildren(Type type, bool includeInactive)
         {
             List<Component> result = new List<Component>();
@@ -326,11 +258,6 @@ namespace UnityEngine
             return result.ToArray();
         }
 
-        public void GetComponentsInChildren<T>(List<T> results)
-        {
-            GetComponentsInChildren(false, results);
-        }
-
         public void GetComponentsInChildren<T>(bool includeInactive, List<T> results)
         {
             results.Clear();
@@ -340,11 +267,6 @@ namespace UnityEngine
             {
                 results.Add((T)(object)c);
             }
-        }
-
-        public Component GetComponentInParent(Type type)
-        {
-            return GetComponentInParent(type, false);
         }
 
         public Component GetComponentInParent(Type type, bool includeInactive)
@@ -377,11 +299,6 @@ namespace UnityEngine
             return c == null ? default(T) : (T)(object)c;
         }
 
-        public Component[] GetComponentsInParent(Type type)
-        {
-            return GetComponentsInParent(type, false);
-        }
-
         public Component[] GetComponentsInParent(Type type, bool includeInactive)
         {
             List<Component> result = new List<Component>();
@@ -398,11 +315,6 @@ namespace UnityEngine
             return result.ToArray();
         }
 
-        public T[] GetComponentsInParent<T>()
-        {
-            return GetComponentsInParent<T>(false);
-        }
-
         public T[] GetComponentsInParent<T>(bool includeInactive)
         {
             Component[] cs = GetComponentsInParent(typeof(T), includeInactive);
@@ -412,24 +324,6 @@ namespace UnityEngine
                 result[i] = (T)(object)cs[i];
             }
             return result;
-        }
-
-        public void GetComponentsInParent<T>(bool includeInactive, List<T> results)
-        {
-            results.Clear();
-            results.AddRange(GetComponentsInParent<T>(includeInactive));
-        }
-
-        // ---------------------------------------------------------------- messages
-
-        public void SendMessage(string methodName)
-        {
-            SendMessage(methodName, null, SendMessageOptions.RequireReceiver);
-        }
-
-        public void SendMessage(string methodName, object value)
-        {
-            SendMessage(methodName, value, SendMessageOptions.RequireReceiver);
         }
 
         public void SendMessage(string methodName, SendMessageOptions options)
@@ -444,129 +338,6 @@ namespace UnityEngine
             {
                 Debug.LogError("SendMessage " + methodName + " has no receiver!");
             }
-        }
-
-        public void SendMessageUpwards(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver)
-        {
-            bool received = false;
-            Transform t = m_Transform;
-            while (t != null)
-            {
-                received |= StubRuntime.SendMessageTo(t.m_GameObject, methodName, value);
-                t = t.m_Parent;
-            }
-            if (!received && options == SendMessageOptions.RequireReceiver)
-            {
-                Debug.LogError("SendMessage " + methodName + " has no receiver!");
-            }
-        }
-
-        public void BroadcastMessage(string methodName)
-        {
-            BroadcastMessage(methodName, null, SendMessageOptions.RequireReceiver);
-        }
-
-        public void BroadcastMessage(string methodName, object parameter)
-        {
-            BroadcastMessage(methodName, parameter, SendMessageOptions.RequireReceiver);
-        }
-
-        public void BroadcastMessage(string methodName, SendMessageOptions options)
-        {
-            BroadcastMessage(methodName, null, options);
-        }
-
-        public void BroadcastMessage(string methodName, object parameter, SendMessageOptions options)
-        {
-            bool received = Broadcast(this, methodName, parameter);
-            if (!received && options == SendMessageOptions.RequireReceiver)
-            {
-                Debug.LogError("BroadcastMessage " + methodName + " has no receiver!");
-            }
-        }
-
-        private static bool Broadcast(GameObject go, string methodName, object parameter)
-        {
-            if (!go.activeInHierarchy)
-            {
-                return false;
-            }
-            bool received = StubRuntime.SendMessageTo(go, methodName, parameter);
-            foreach (Transform child in go.m_Transform.m_Children.ToArray())
-            {
-                received |= Broadcast(child.m_GameObject, methodName, parameter);
-            }
-            return received;
-        }
-
-        // ---------------------------------------------------------------- find
-
-        public static GameObject Find(string name)
-        {
-            if (string.IsNullOrEmpty(name))
-            {
-                return null;
-            }
-            bool rooted = name.StartsWith("/");
-            string path = rooted ? name.Substring(1) : name;
-            string[] parts = path.Split('/');
-            foreach (GameObject go in StubRuntime.AllGameObjects())
-            {
-                if (!go.activeInHierarchy || go.name != parts[parts.Length - 1])
-                {
-                    continue;
-                }
-                Transform t = go.m_Transform;
-                bool ok = true;
-                for (int i = parts.Length - 2; i >= 0; i--)
-                {
-                    t = t.m_Parent;
-                    if (t == null || t.m_GameObject.name != parts[i])
-                    {
-                        ok = false;
-                        break;
-                    }
-                }
-                if (ok && rooted && t.m_Parent != null)
-                {
-                    ok = false;
-                }
-                if (ok)
-                {
-                    return go;
-                }
-            }
-            return null;
-        }
-
-        public static GameObject FindWithTag(string tag)
-        {
-            return FindGameObjectWithTag(tag);
-        }
-
-        public static GameObject FindGameObjectWithTag(string tag)
-        {
-            foreach (GameObject go in StubRuntime.AllGameObjects())
-            {
-                if (go.activeInHierarchy && go.m_Tag == tag)
-                {
-                    return go;
-                }
-            }
-            return null;
-        }
-
-        public static GameObject[] FindGameObjectsWithTag(string tag)
-        {
-            List<GameObject> result = new List<GameObject>();
-            foreach (GameObject go in StubRuntime.AllGameObjects())
-            {
-                if (go.activeInHierarchy && go.m_Tag == tag)
-                {
-                    result.Add(go);
-                }
-            }
-            return result.ToArray();
         }
     }
 }

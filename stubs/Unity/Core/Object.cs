@@ -14,20 +14,11 @@ namespace UnityEngine
     public enum FindObjectsSortMode
     {
         None = 0,
-        InstanceID = 1,
     }
 
     [Flags]
     public enum HideFlags
     {
-        None = 0,
-        HideInHierarchy = 1,
-        HideInInspector = 2,
-        DontSaveInEditor = 4,
-        NotEditable = 8,
-        DontSaveInBuild = 16,
-        DontUnloadUnusedAsset = 32,
-        DontSave = 52,
         HideAndDontSave = 61,
     }
 
@@ -127,38 +118,6 @@ namespace UnityEngine
             return !IsNativeNull(exists);
         }
 
-        // ---------------------------------------------------------------- Instantiate
-
-        public static Object Instantiate(Object original)
-        {
-            return ObjectCloner.Clone(original, null, false, null, null);
-        }
-
-        public static Object Instantiate(Object original, Transform parent)
-        {
-            return ObjectCloner.Clone(original, parent, false, null, null);
-        }
-
-        public static Object Instantiate(Object original, Transform parent, bool instantiateInWorldSpace)
-        {
-            return ObjectCloner.Clone(original, parent, instantiateInWorldSpace, null, null);
-        }
-
-        public static Object Instantiate(Object original, Vector3 position, Quaternion rotation)
-        {
-            return ObjectCloner.Clone(original, null, true, position, rotation);
-        }
-
-        public static Object Instantiate(Object original, Vector3 position, Quaternion rotation, Transform parent)
-        {
-            return ObjectCloner.Clone(original, parent, true, position, rotation);
-        }
-
-        public static T Instantiate<T>(T original) where T : Object
-        {
-            return (T)ObjectCloner.Clone(original, null, false, null, null);
-        }
-
         public static T Instantiate<T>(T original, Transform parent) where T : Object
         {
             return (T)ObjectCloner.Clone(original, parent, false, null, null);
@@ -167,16 +126,6 @@ namespace UnityEngine
         public static T Instantiate<T>(T original, Transform parent, bool worldPositionStays) where T : Object
         {
             return (T)ObjectCloner.Clone(original, parent, worldPositionStays, null, null);
-        }
-
-        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object
-        {
-            return (T)ObjectCloner.Clone(original, null, true, position, rotation);
-        }
-
-        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation, Transform parent) where T : Object
-        {
-            return (T)ObjectCloner.Clone(original, parent, true, position, rotation);
         }
 
         // ---------------------------------------------------------------- Destroy
@@ -213,21 +162,9 @@ namespace UnityEngine
         {
         }
 
-        // ---------------------------------------------------------------- Find
-
-        public static T FindObjectOfType<T>() where T : Object
-        {
-            return (T)FindObjectOfType(typeof(T), false);
-        }
-
         public static T FindObjectOfType<T>(bool includeInactive) where T : Object
         {
             return (T)FindObjectOfType(typeof(T), includeInactive);
-        }
-
-        public static Object FindObjectOfType(Type type)
-        {
-            return FindObjectOfType(type, false);
         }
 
         public static Object FindObjectOfType(Type type, bool includeInactive)
@@ -245,11 +182,6 @@ namespace UnityEngine
             return FindObjectOfType<T>(findObjectsInactive == FindObjectsInactive.Include);
         }
 
-        public static Object FindFirstObjectByType(Type type)
-        {
-            return FindObjectOfType(type, false);
-        }
-
         public static Object FindFirstObjectByType(Type type, FindObjectsInactive findObjectsInactive)
         {
             return FindObjectOfType(type, findObjectsInactive == FindObjectsInactive.Include);
@@ -265,16 +197,6 @@ namespace UnityEngine
             return FindObjectOfType<T>(findObjectsInactive == FindObjectsInactive.Include);
         }
 
-        public static Object FindAnyObjectByType(Type type)
-        {
-            return FindObjectOfType(type, false);
-        }
-
-        public static Object FindAnyObjectByType(Type type, FindObjectsInactive findObjectsInactive)
-        {
-            return FindObjectOfType(type, findObjectsInactive == FindObjectsInactive.Include);
-        }
-
         public static T[] FindObjectsOfType<T>() where T : Object
         {
             return StubRuntime.FindObjects(typeof(T), false).Cast<T>().ToArray();
@@ -285,19 +207,9 @@ namespace UnityEngine
             return StubRuntime.FindObjects(typeof(T), includeInactive).Cast<T>().ToArray();
         }
 
-        public static Object[] FindObjectsOfType(Type type)
-        {
-            return StubRuntime.FindObjects(type, false).ToArray();
-        }
-
         public static Object[] FindObjectsOfType(Type type, bool includeInactive)
         {
             return StubRuntime.FindObjects(type, includeInactive).ToArray();
-        }
-
-        public static T[] FindObjectsByType<T>(FindObjectsSortMode sortMode) where T : Object
-        {
-            return FindObjectsOfType<T>(false);
         }
 
         public static T[] FindObjectsByType<T>(FindObjectsInactive findObjectsInactive, FindObjectsSortMode sortMode) where T : Object

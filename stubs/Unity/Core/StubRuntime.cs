@@ -56,13 +56,6 @@ namespace UnityEngine
         /// <summary>Messages logged through Debug.Log* since the last Reset (type and text; at most the last 10000).</summary>
         public static readonly List<KeyValuePair<LogType, string>> Logs = new List<KeyValuePair<LogType, string>>();
 
-        /// <summary>Whether Debug.Log* writes to the console (stdout for Log, stderr for the rest). Default true.</summary>
-        public static bool LogToConsole
-        {
-            get { return Debug.writeToConsole; }
-            set { Debug.writeToConsole = value; }
-        }
-
         internal static void RecordLog(LogType type, string text)
         {
             lock (Logs)
@@ -88,27 +81,6 @@ namespace UnityEngine
         public static long FrameIndex
         {
             get { return s_FrameIndex; }
-        }
-
-        public static SynchronizationContext SynchronizationContext
-        {
-            get { return s_Context; }
-        }
-
-        /// <summary>Number of async void methods started on the main loop and not finished yet.</summary>
-        public static int PendingAsyncOperations
-        {
-            get { return s_Context.Outstanding; }
-        }
-
-        public static void SetDataPath(string path)
-        {
-            Application.dataPath = path;
-        }
-
-        public static void SetPersistentDataPath(string path)
-        {
-            Application.persistentDataPath = path;
         }
 
         /// <summary>Installs the main-loop SynchronizationContext on the calling thread.</summary>
@@ -163,36 +135,6 @@ namespace UnityEngine
             Type t = typeof(StubRuntime).Assembly.GetType(typeName);
             MethodInfo m = t == null ? null : t.GetMethod(methodName, BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null);
             return m == null ? null : (Action)Delegate.CreateDelegate(typeof(Action), m);
-        }
-
-        /// <summary>Runs n frames.</summary>
-        public static void Step(int frames)
-        {
-            for (int i = 0; i < frames; i++)
-            {
-                Step();
-            }
-        }
-
-        /// <summary>Runs frames until at least the given game seconds have passed.</summary>
-        public static void RunSeconds(float seconds)
-        {
-            int frames = Math.Max(1, (int)Math.Ceiling(seconds / FrameTime - 1e-4));
-            Step(frames);
-        }
-
-        /// <summary>Runs frames until the condition holds; returns false if maxFrames ran out first.</summary>
-        public static bool StepUntil(Func<bool> condition, int maxFrames = 10000)
-        {
-            for (int i = 0; i < maxFrames; i++)
-            {
-                if (condition())
-                {
-                    return true;
-                }
-                Step();
-            }
-            return condition();
         }
 
         /// <summary>Destroys every object and clears the engine's statics (time, PlayerPrefs, scene, logs, pending work).</summary>
@@ -252,35 +194,6 @@ namespace UnityEngine
         internal static void Register(GameObject go)
         {
             s_GameObjects.Add(go);
-        }
-
-        internal static IEnumerable<GameObject> AllGameObjects()
-        {
-            return s_GameObjects.Where(g => !g.m_Destroyed).ToArray();
-        }
-
-        /// <summary>Every live GameObject with no parent, in creation order.</summary>
-        public static GameObject[] RootGameObjects()
-        {
-            return s_GameObjects.Where(g => !g.m_Destroyed && g.transform.m_Parent == null).ToArray();
-        }
-
-        internal static int RootSiblingIndex(Transform t)
-        {
-            int i = 0;
-            foreach (GameObject go in s_GameObjects)
-            {
-                if (go.m_Destroyed || go.transform.m_Parent != null)
-                {
-                    continue;
-                }
-                if (ReferenceEquals(go.transform, t))
-                {
-                    return i;
-                }
-                i++;
-            }
-            return 0;
         }
 
         internal static IEnumerable<Object> FindObjects(Type type, bool includeInactive)
@@ -634,11 +547,6 @@ namespace UnityEngine
         internal static void CancelInvoke(MonoBehaviour target, string method)
         {
             s_Invokes.RemoveAll(e => e.Target == target && (method == null || e.Method == method));
-        }
-
-        internal static bool IsInvoking(MonoBehaviour target, string method)
-        {
-            return s_Invokes.Any(e => ReferenceEquals(e.Target, target) && (method == null || e.Method == method));
         }
 
         private static void RunInvokes()

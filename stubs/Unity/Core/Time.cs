@@ -9,78 +9,20 @@ namespace UnityEngine
 
         public static float time { get; private set; }
 
-        public static double timeAsDouble
-        {
-            get { return time; }
-        }
-
         public static float deltaTime { get; private set; } = 1f / 60f;
 
         public static float unscaledTime { get; private set; }
 
-        public static double unscaledTimeAsDouble
-        {
-            get { return unscaledTime; }
-        }
-
         public static float unscaledDeltaTime { get; private set; } = 1f / 60f;
 
-        public static float smoothDeltaTime
-        {
-            get { return deltaTime; }
-        }
-
-        public static float timeSinceLevelLoad
-        {
-            get { return time; }
-        }
-
-        public static float fixedTime
-        {
-            get { return time; }
-        }
-
-        public static float fixedUnscaledTime
-        {
-            get { return unscaledTime; }
-        }
-
         public static float fixedDeltaTime { get; set; } = 0.02f;
-
-        public static float fixedUnscaledDeltaTime
-        {
-            get { return fixedDeltaTime; }
-        }
-
-        public static float maximumDeltaTime { get; set; } = 0.3333333f;
-
-        public static float maximumParticleDeltaTime { get; set; } = 0.03f;
-
-        public static float captureDeltaTime { get; set; }
-
-        public static int captureFramerate { get; set; }
-
-        public static bool inFixedTimeStep
-        {
-            get { return false; }
-        }
 
         public static float realtimeSinceStartup
         {
             get { return unscaledTime; }
         }
 
-        public static double realtimeSinceStartupAsDouble
-        {
-            get { return unscaledTime; }
-        }
-
         public static int frameCount { get; private set; }
-
-        public static int renderedFrameCount
-        {
-            get { return frameCount; }
-        }
 
         public static float timeScale
         {

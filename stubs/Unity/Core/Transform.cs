@@ -5,12 +5,6 @@ using System.Collections.Generic;
 
 namespace UnityEngine
 {
-    public enum Space
-    {
-        World = 0,
-        Self = 1,
-    }
-
     public class Transform : Component, IEnumerable
     {
         internal Transform m_Parent;
@@ -24,21 +18,6 @@ namespace UnityEngine
         }
 
         public bool hasChanged { get; set; }
-
-        public int hierarchyCapacity { get; set; }
-
-        public int hierarchyCount
-        {
-            get
-            {
-                int n = 1;
-                foreach (Transform c in m_Children)
-                {
-                    n += c.hierarchyCount;
-                }
-                return n;
-            }
-        }
 
         // ---------------------------------------------------------------- hierarchy
 
@@ -64,11 +43,6 @@ namespace UnityEngine
         public int childCount
         {
             get { return m_Children.Count; }
-        }
-
-        public void SetParent(Transform p)
-        {
-            SetParent(p, true);
         }
 
         public void SetParent(Transform p, bool worldPositionStays)
@@ -142,18 +116,6 @@ namespace UnityEngine
             }
         }
 
-        public void SetPositionAndRotation(Vector3 position, Quaternion rotation)
-        {
-            this.rotation = rotation;
-            this.position = position;
-        }
-
-        public void SetLocalPositionAndRotation(Vector3 localPosition, Quaternion localRotation)
-        {
-            this.localRotation = localRotation;
-            this.localPosition = localPosition;
-        }
-
         public Transform GetChild(int index)
         {
             if (index < 0 || index >= m_Children.Count)
@@ -161,17 +123,6 @@ namespace UnityEngine
                 throw new UnityException("Transform child out of bounds");
             }
             return m_Children[index];
-        }
-
-        [Obsolete("use Transform.childCount instead.")]
-        public int GetChildCount()
-        {
-            return m_Children.Count;
-        }
-
-        public int GetSiblingIndex()
-        {
-            return m_Parent == null ? StubRuntime.RootSiblingIndex(this) : m_Parent.m_Children.IndexOf(this);
         }
 
         public void SetSiblingIndex(int index)
@@ -252,20 +203,6 @@ namespace UnityEngine
             return current;
         }
 
-        [Obsolete("FindChild has been deprecated. Use Find instead")]
-        public Transform FindChild(string n)
-        {
-            return Find(n);
-        }
-
-        public void DetachChildren()
-        {
-            foreach (Transform c in m_Children.ToArray())
-            {
-                c.SetParent(null, true);
-            }
-        }
-
         public IEnumerator GetEnumerator()
         {
             return m_Children.ToArray().GetEnumerator();
@@ -319,12 +256,6 @@ namespace UnityEngine
             set { localRotation = m_Parent == null ? value : Quaternion.Inverse(m_Parent.rotation) * value; }
         }
 
-        public Vector3 eulerAngles
-        {
-            get { return rotation.eulerAngles; }
-            set { rotation = Quaternion.Euler(value); }
-        }
-
         public Vector3 lossyScale
         {
             get
@@ -340,44 +271,10 @@ namespace UnityEngine
             }
         }
 
-        public Vector3 right
-        {
-            get { return rotation * Vector3.right; }
-        }
-
-        public Vector3 up
-        {
-            get { return rotation * Vector3.up; }
-        }
-
-        public Vector3 forward
-        {
-            get { return rotation * Vector3.forward; }
-        }
-
-        public Matrix4x4 localToWorldMatrix
-        {
-            get
-            {
-                Matrix4x4 local = Matrix4x4.TRS(localPosition, m_LocalRotation, m_LocalScale);
-                return m_Parent == null ? local : m_Parent.localToWorldMatrix * local;
-            }
-        }
-
-        public Matrix4x4 worldToLocalMatrix
-        {
-            get { return localToWorldMatrix.inverse; }
-        }
-
         public Vector3 TransformPoint(Vector3 position)
         {
             Vector3 v = m_LocalRotation * Vector3.Scale(m_LocalScale, position) + localPosition;
             return m_Parent == null ? v : m_Parent.TransformPoint(v);
-        }
-
-        public Vector3 TransformPoint(float x, float y, float z)
-        {
-            return TransformPoint(new Vector3(x, y, z));
         }
 
         public Vector3 InverseTransformPoint(Vector3 position)
@@ -385,101 +282,6 @@ namespace UnityEngine
             Vector3 v = m_Parent == null ? position : m_Parent.InverseTransformPoint(position);
             v = Quaternion.Inverse(m_LocalRotation) * (v - localPosition);
             return new Vector3(SafeDiv(v.x, m_LocalScale.x), SafeDiv(v.y, m_LocalScale.y), SafeDiv(v.z, m_LocalScale.z));
-        }
-
-        public Vector3 InverseTransformPoint(float x, float y, float z)
-        {
-            return InverseTransformPoint(new Vector3(x, y, z));
-        }
-
-        public Vector3 TransformDirection(Vector3 direction)
-        {
-            return rotation * direction;
-        }
-
-        public Vector3 InverseTransformDirection(Vector3 direction)
-        {
-            return Quaternion.Inverse(rotation) * direction;
-        }
-
-        public Vector3 TransformVector(Vector3 vector)
-        {
-            Vector3 v = m_LocalRotation * Vector3.Scale(m_LocalScale, vector);
-            return m_Parent == null ? v : m_Parent.TransformVector(v);
-        }
-
-        public Vector3 InverseTransformVector(Vector3 vector)
-        {
-            Vector3 v = m_Parent == null ? vector : m_Parent.InverseTransformVector(vector);
-            v = Quaternion.Inverse(m_LocalRotation) * v;
-            return new Vector3(SafeDiv(v.x, m_LocalScale.x), SafeDiv(v.y, m_LocalScale.y), SafeDiv(v.z, m_LocalScale.z));
-        }
-
-        public void Translate(Vector3 translation)
-        {
-            Translate(translation, Space.Self);
-        }
-
-        public void Translate(Vector3 translation, Space relativeTo)
-        {
-            if (relativeTo == Space.World)
-            {
-                position += translation;
-            }
-            else
-            {
-                position += TransformDirection(translation);
-            }
-        }
-
-        public void Translate(float x, float y, float z)
-        {
-            Translate(new Vector3(x, y, z), Space.Self);
-        }
-
-        public void Rotate(Vector3 eulers)
-        {
-            Rotate(eulers, Space.Self);
-        }
-
-        public void Rotate(Vector3 eulers, Space relativeTo)
-        {
-            Quaternion q = Quaternion.Euler(eulers);
-            if (relativeTo == Space.Self)
-            {
-                localRotation = m_LocalRotation * q;
-            }
-            else
-            {
-                rotation = q * rotation;
-            }
-        }
-
-        public void Rotate(float xAngle, float yAngle, float zAngle)
-        {
-            Rotate(new Vector3(xAngle, yAngle, zAngle), Space.Self);
-        }
-
-        public void Rotate(Vector3 axis, float angle)
-        {
-            localRotation = m_LocalRotation * Quaternion.AngleAxis(angle, axis);
-        }
-
-        public void LookAt(Transform target)
-        {
-            if (target != null)
-            {
-                LookAt(target.position);
-            }
-        }
-
-        public void LookAt(Vector3 worldPosition)
-        {
-            Vector3 dir = worldPosition - position;
-            if (dir.sqrMagnitude > 0f)
-            {
-                rotation = Quaternion.LookRotation(dir);
-            }
         }
 
         internal virtual void CopyValuesFrom(Transform src)
@@ -499,10 +301,6 @@ namespace UnityEngine
         public UnityException(string message) : base(message)
         {
         }
-
-        public UnityException(string message, Exception innerException) : base(message, innerException)
-        {
-        }
     }
 
     public class MissingReferenceException : Exception
@@ -512,28 +310,6 @@ namespace UnityEngine
         }
 
         public MissingReferenceException(string message) : base(message)
-        {
-        }
-    }
-
-    public class MissingComponentException : Exception
-    {
-        public MissingComponentException()
-        {
-        }
-
-        public MissingComponentException(string message) : base(message)
-        {
-        }
-    }
-
-    public class UnassignedReferenceException : Exception
-    {
-        public UnassignedReferenceException()
-        {
-        }
-
-        public UnassignedReferenceException(string message) : base(message)
         {
         }
     }

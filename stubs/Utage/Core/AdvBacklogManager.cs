@@ -36,12 +36,6 @@ namespace Utage
         // Oldest first.
         public List<AdvBacklog> Backlogs { get { return backlogs; } }
 
-        public int MaxLog
-        {
-            get { return maxLog; }
-            set { maxLog = Mathf.Max(1, value); }
-        }
-
         public void AddPage(string text, string name, string label)
         {
             backlogs.Add(new AdvBacklog(text, name, label));

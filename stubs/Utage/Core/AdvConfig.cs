@@ -58,8 +58,6 @@ namespace Utage
             taggedMasterVolumes[tag] = Mathf.Clamp01(volume);
         }
 
-        public IDictionary<string, float> TaggedMasterVolumes { get { return taggedMasterVolumes; } }
-
         // Seconds the auto mode waits on a page before going on (faster setting = shorter wait).
         public float AutoPageWaitTime
         {

@@ -117,12 +117,8 @@ namespace Utage
         // True while no scenario plays (also before boot).
         public bool IsEndScenario { get { return ScenarioPlayer.IsEndScenario; } }
 
-        public bool IsPausingScenario { get { return ScenarioPlayer.IsPausing; } }
-
         // The scenario was started by StartSceneGallery (stays true after its end until another start).
         public bool IsSceneGallery { get; private set; }
-
-        public bool IsStarted { get { return isBooted; } }
 
         // Texts already read ("sheet:row").
         public HashSet<string> ReadTexts { get { return readTexts; } }

@@ -33,16 +33,11 @@ namespace Utage
         // The text on show, tags included ("" when none).
         public string Text { get; private set; } = "";
 
-        public TextData TextData { get { return new TextData(Text); } }
-
         // The text without tags.
         public string TextNoneMeta { get { return new TextData(Text).NoneMetaString; } }
 
         // A text is on show (set when a text row is reached, cleared when it is advanced or the scenario ends).
         public bool IsShowingText { get; private set; }
-
-        // The page waits for the player to advance.
-        public bool IsWaitInput { get { return IsShowingText && Engine.ScenarioPlayer.IsWaitInput; } }
 
         // The page on show has been read before.
         public bool IsReadPage { get; private set; }

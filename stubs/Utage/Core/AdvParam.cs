@@ -577,11 +577,6 @@ namespace Utage
             return result;
         }
 
-        public object CalcExpression(string exp)
-        {
-            return CalcExpression(CreateExpression(exp));
-        }
-
         // Evaluates a condition. On error or a non-bool result: Debug.LogError and false.
         public bool CalcExpressionBoolean(ExpressionParser exp)
         {

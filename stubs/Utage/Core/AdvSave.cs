@@ -122,7 +122,6 @@ namespace Utage
         [Serializable]
         public class SaveFile
         {
-            public int Version { get; set; } = 1;
             public string Type { get; set; } = "";
             public string Title { get; set; } = "";
             public string Date { get; set; } = "";
@@ -134,8 +133,6 @@ namespace Utage
 
         // Full path of the slot file.
         public string Path { get; internal set; }
-
-        public string FileName { get { return System.IO.Path.GetFileName(Path); } }
 
         // Slot number among the normal slots (0-based; -1 for auto/quick).
         public int SlotIndex { get; private set; }
@@ -293,16 +290,6 @@ namespace Utage
             }
         }
 
-        public int SaveSlotNum
-        {
-            get { return saveSlotNum; }
-            set
-            {
-                saveSlotNum = Mathf.Max(0, value);
-                saveDataList.Clear();
-            }
-        }
-
         public bool IsAutoSave
         {
             get { return isAutoSave; }
@@ -327,16 +314,6 @@ namespace Utage
             }
         }
 
-        // The normal slots.
-        public List<AdvSaveData> SaveDataList
-        {
-            get
-            {
-                EnsureSlots();
-                return saveDataList;
-            }
-        }
-
         // The auto slot (when IsAutoSave) followed by the normal slots.
         public List<AdvSaveData> GetSaveDataList()
         {
@@ -348,13 +325,6 @@ namespace Utage
             }
             list.AddRange(saveDataList);
             return list;
-        }
-
-        // The index-th normal slot (0-based), or null.
-        public AdvSaveData GetSaveData(int index)
-        {
-            EnsureSlots();
-            return index >= 0 && index < saveDataList.Count ? saveDataList[index] : null;
         }
 
         public string SlotPath(string fileName)
@@ -408,19 +378,6 @@ namespace Utage
                 Debug.LogError("[Utage] save failed: " + data.Path + "\n" + e.Message);
             }
         }
-
-        public void DeleteSaveData(AdvSaveData data)
-        {
-            if (data == null)
-            {
-                return;
-            }
-            if (File.Exists(data.Path))
-            {
-                File.Delete(data.Path);
-            }
-            data.Clear();
-        }
     }
 
     // The system save: config, system params and read texts, in <DirectoryName>/system.json.
@@ -429,7 +386,6 @@ namespace Utage
         [Serializable]
         public class SystemSaveFile
         {
-            public int Version { get; set; } = 1;
             public AdvConfig.ConfigSaveData Config { get; set; }
             public AdvParamSaveFile Param { get; set; } = new AdvParamSaveFile();
             public List<string> ReadTexts { get; set; } = new List<string>();

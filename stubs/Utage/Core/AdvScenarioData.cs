@@ -57,11 +57,6 @@ namespace Utage
             Name = name;
         }
 
-        public bool IsContainsScenarioLabel(string label)
-        {
-            return ScenarioLabels.ContainsKey(AdvScenarioPlayer.NormalizeLabel(label));
-        }
-
         // Builds the labels of a sheet with header `Command Arg1..Arg6 Text`. Rows before the first label
         // belong to a label named after the sheet.
         public static AdvScenarioData FromGrid(StringGrid grid)
@@ -217,9 +212,6 @@ namespace Utage
         public string Arg5 { get; set; } = "";
         public string Arg6 { get; set; } = "";
         public string Text { get; set; } = "";
-
-        // Set by a receiver that wants the scenario to wait (false = go on at once).
-        public bool IsWait { get; set; }
 
         public AdvCommandSendMessage()
         {

@@ -67,12 +67,8 @@ namespace Utage
         // True after Pause() until the next start or jump.
         public bool IsPausing { get { return isPausing; } }
 
-        public bool IsPlayingScenario { get { return state != State.End && !isPausing; } }
-
         // Waiting for the player to advance the text.
         public bool IsWaitInput { get { return state == State.WaitText && !isPausing; } }
-
-        public bool IsWaitSelection { get { return state == State.WaitSelection && !isPausing; } }
 
         public string CurrentScenarioLabel { get { return currentLabel != null ? currentLabel.ScenarioLabel : ""; } }
 

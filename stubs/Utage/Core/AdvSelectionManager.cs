@@ -14,9 +14,6 @@ namespace Utage
         // Label jumped to when chosen (without '*'); empty = go on with the next row.
         public string JumpLabel { get; set; } = "";
 
-        // Utage name of JumpLabel.
-        public string Label { get { return JumpLabel; } }
-
         // Expression run when chosen (Selection Arg3), may be empty.
         public string Exp { get; set; } = "";
 
@@ -60,19 +57,6 @@ namespace Utage
 
         public bool IsSelected { get { return Selected != null; } }
 
-        public int TotalCount { get { return selections.Count + spriteSelections.Count; } }
-
-        // Chooses the index-th choice of Selections. False if no choice waits or the index is out of range.
-        public bool Select(int index)
-        {
-            if (!IsWaitInput || index < 0 || index >= selections.Count)
-            {
-                Debug.LogWarning("[Utage] Select(" + index + ") ignored: no choice waiting or index out of range");
-                return false;
-            }
-            return Select(selections[index]);
-        }
-
         public bool Select(AdvSelection selection)
         {
             if (!IsWaitInput || selection == null || (!selections.Contains(selection) && !spriteSelections.Contains(selection)))
@@ -83,19 +67,6 @@ namespace Utage
             Selected = selection;
             OnSelected.Invoke(this);
             return true;
-        }
-
-        // Chooses by text. False if none matches.
-        public bool Select(string text)
-        {
-            for (int i = 0; i < selections.Count; i++)
-            {
-                if (selections[i].Text == text)
-                {
-                    return Select(i);
-                }
-            }
-            return false;
         }
 
         internal void ShowInternal(List<AdvSelection> list)

@@ -38,32 +38,6 @@ namespace Utage
             return mouse != null && mouse.rightButton.wasPressedThisFrame;
         }
 
-        // Utage's own spelling.
-        public static bool IsMousceRightButtonDown()
-        {
-            return IsMouseRightButtonDown();
-        }
-
-        public static float GetMouseWheel()
-        {
-            if (!EnableInput)
-            {
-                return 0;
-            }
-            Mouse mouse = Mouse.current;
-            return mouse != null ? mouse.scroll.ReadValue().y : 0f;
-        }
-
-        public static bool IsInputScrollWheelUp()
-        {
-            return GetMouseWheel() > 0;
-        }
-
-        public static bool IsInputScrollWheelDown()
-        {
-            return GetMouseWheel() < 0;
-        }
-
         // Text advance this frame: Enter, keypad Enter, Space or pad South.
         public static bool IsInputAdvance()
         {
@@ -86,11 +60,6 @@ namespace Utage
         public static float GetDeltaTime(bool unscaled)
         {
             return unscaled ? Time.unscaledDeltaTime : Time.deltaTime;
-        }
-
-        public static float GetTime(bool unscaled)
-        {
-            return unscaled ? Time.unscaledTime : Time.time;
         }
     }
 
@@ -115,10 +84,6 @@ namespace Utage
 
         public static LanguageManagerBase Instance { get { return LanguageManager.Instance; } }
 
-        public string CurrentLanguage { get; set; } = "Japanese";
-
-        public IDictionary<string, string> Texts { get { return texts; } }
-
         // The text of the key, or the key itself when the sheet has none.
         public virtual string LocalizeText(string key)
         {
@@ -130,23 +95,12 @@ namespace Utage
             return key;
         }
 
-        public bool TryLocalizeText(string key, out string text)
-        {
-            text = null;
-            return key != null && texts.TryGetValue(key, out text);
-        }
-
         public void SetText(string key, string text)
         {
             if (!string.IsNullOrEmpty(key))
             {
                 texts[key] = text ?? "";
             }
-        }
-
-        public void ClearTexts()
-        {
-            texts.Clear();
         }
     }
 
@@ -177,8 +131,6 @@ namespace Utage
     {
         readonly List<string> objects = new List<string>();
 
-        public IList<string> Objects { get { return objects; } }
-
         public float LastFadeTime { get; private set; }
 
         public void FadeOutAll(float fadeTime)
@@ -195,8 +147,6 @@ namespace Utage
     public class AdvGraphicManager
     {
         public AdvGraphicGroup CharacterManager { get; } = new AdvGraphicGroup();
-        public AdvGraphicGroup BgManager { get; } = new AdvGraphicGroup();
-        public AdvGraphicGroup SpriteManager { get; } = new AdvGraphicGroup();
     }
 
     public class AdvScreenResolution

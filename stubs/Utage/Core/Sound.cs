@@ -32,8 +32,6 @@ namespace Utage
         // Audio of a sound file (a named stand-in clip when the Unity stub can build one).
         public AudioClip Clip { get; set; }
 
-        public int UseCount { get { return users.Count; } }
-
         public AssetFile(string fileName)
         {
             FileName = fileName ?? "";
@@ -73,16 +71,6 @@ namespace Utage
             file.Use(owner);
             return file;
         }
-
-        public static AssetFile GetFileCreateIfMissing(string path)
-        {
-            return Load(path, null);
-        }
-
-        public static void Clear()
-        {
-            files.Clear();
-        }
     }
 
     public class AdvSoundSettingData
@@ -90,15 +78,12 @@ namespace Utage
         public string Key { get; set; } = "";
         public SoundType Type { get; set; }
         public string FileName { get; set; } = "";
-        public string Title { get; set; } = "";
     }
 
     // The sound labels of the book's optional `Sound` sheet (header `Label	Type	FileName`).
     public class AdvSoundSetting
     {
         readonly Dictionary<string, AdvSoundSettingData> dataTbl = new Dictionary<string, AdvSoundSettingData>();
-
-        public IDictionary<string, AdvSoundSettingData> DataTbl { get { return dataTbl; } }
 
         public void Add(AdvSoundSettingData data)
         {
@@ -164,8 +149,6 @@ namespace Utage
         public float BgmFadeOutTime { get; private set; }
         bool isPlayingBgm;
 
-        public IList<SePlaying> PlayingSe { get { return seList; } }
-
         protected virtual void Awake()
         {
             if (instance == null)
@@ -190,17 +173,6 @@ namespace Utage
             }
             CurrentBgmName = file.FileName;
             CurrentBgmClip = file.Clip;
-            isPlayingBgm = true;
-        }
-
-        public void PlayBgm(AudioClip clip, bool isLoop = true)
-        {
-            if (clip == null)
-            {
-                return;
-            }
-            CurrentBgmName = clip.name;
-            CurrentBgmClip = clip;
             isPlayingBgm = true;
         }
 
@@ -259,11 +231,6 @@ namespace Utage
                 }
             }
             return false;
-        }
-
-        public bool IsPlayingSe()
-        {
-            return seList.Count > 0;
         }
 
         public void StopSe(string label, float fadeTime)

@@ -78,16 +78,6 @@ namespace Utage
         readonly List<string> order = new List<string>();
 
         public IEnumerable<string> Keys { get { return order; } }
-        public IEnumerable<StringGrid> Values
-        {
-            get
-            {
-                foreach (string k in order)
-                {
-                    yield return sheets[k];
-                }
-            }
-        }
         public int Count { get { return sheets.Count; } }
 
         public void Add(string name, StringGrid grid)
@@ -106,11 +96,6 @@ namespace Utage
         public bool ContainsKey(string name)
         {
             return sheets.ContainsKey(name);
-        }
-
-        public bool TryGetValue(string name, out StringGrid grid)
-        {
-            return sheets.TryGetValue(name, out grid);
         }
 
         public StringGrid this[string name]

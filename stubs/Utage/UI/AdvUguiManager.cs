@@ -36,10 +36,6 @@ namespace Utage
         bool selectionsDirty;
         int backlogShownCount = -1;
 
-        public GameObject MessageWindow { get { EnsureUi(); return messageWindow; } }
-        public GameObject Backlog { get { EnsureUi(); return backlog; } }
-        public GameObject Selections { get { EnsureUi(); return selectionsRoot; } }
-
         protected virtual void Awake()
         {
             EnsureUi();

@@ -19,8 +19,6 @@ namespace Utage
             return instance;
         }
 
-        public bool IsShowingIndicator => indicatorRequests.Count > 0;
-
         void Awake()
         {
             if (instance == null)

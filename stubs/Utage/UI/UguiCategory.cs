@@ -31,28 +31,6 @@ namespace Utage
             }
         }
 
-        public void Init(string[] categoryList, Action<UguiCategoryGridPage> openCurrentCategory)
-        {
-            this.categoryList = categoryList ?? new string[0];
-            if (categoryToggleGroup != null)
-            {
-                categoryToggleGroup.ClearToggles();
-                if (categoryAlignGroup != null && categoryPrefab != null)
-                {
-                    categoryAlignGroup.DestroyAllChildren();
-                    var toggles = new List<Toggle>();
-                    foreach (GameObject go in categoryAlignGroup.AddChildrenFromPrefab(this.categoryList.Length, categoryPrefab))
-                    {
-                        toggles.Add(go.GetComponent<Toggle>());
-                    }
-                    categoryToggleGroup.AddToggles(toggles);
-                }
-                categoryToggleGroup.OnValueChanged.AddListener(_ => openCurrentCategory?.Invoke(this));
-                categoryToggleGroup.CurrentIndex = 0;
-            }
-            openCurrentCategory?.Invoke(this);
-        }
-
         public void OpenCurrentCategory(int itemNum, Action<GameObject, int> createItem)
         {
             if (gridPage != null)

@@ -32,8 +32,6 @@ namespace Utage
         protected List<GameObject> items = new List<GameObject>();
         protected Action<GameObject, int> CallbackCreateItem;
 
-        public List<GameObject> Items => items;
-
         public int CurrentPage => currentPage;
 
         public virtual int MaxItemPerPage

@@ -33,8 +33,6 @@ namespace Utage
         readonly Dictionary<Toggle, UnityAction<bool>> listeners = new Dictionary<Toggle, UnityAction<bool>>();
         bool initialized;
 
-        public int Count => toggles.Count;
-
         public virtual int CurrentIndex
         {
             get { return currentIndex; }

@@ -41,13 +41,6 @@ namespace Utage
             }
         }
 
-        public UguiView PrevView => prevView;
-
-        public bool IsOpening => status == Status.Opening;
-        public bool IsOpened => status == Status.Opened;
-        public bool IsClosing => status == Status.Closing;
-        public bool IsOpen => gameObject.activeSelf && (status == Status.Opening || status == Status.Opened);
-
         public virtual void Open()
         {
             Open(prevView);

@@ -33,10 +33,6 @@ namespace Utage
         readonly List<AdvSaveData> itemDataList = new List<AdvSaveData>();
         readonly List<GameObject> items = new List<GameObject>();
 
-        public bool IsSave => isSave;
-        public bool IsInit => isInit;
-        public IList<GameObject> Items => items;
-
         public virtual void OpenSave(UguiView prevView)
         {
             isSave = true;

@@ -51,8 +51,6 @@ namespace Utage
         protected bool isSave;
 
         public AdvSaveData Data => data;
-        public int Index => index;
-        public bool IsSave => isSave;
 
         public virtual void Init(AdvSaveData data, UnityAction<UtageUguiSaveLoadItem> onClick, int index, bool isSave)
         {

@@ -38,12 +38,6 @@ namespace UnityEngine.InputSystem
             m_Name = controlName;
         }
 
-        public string name => m_Name;
-
-        public string displayName => m_DisplayName ?? StubInput.Humanize(m_Name);
-
-        public string shortDisplayName => m_ShortDisplayName;
-
         public string path
         {
             get
@@ -62,26 +56,7 @@ namespace UnityEngine.InputSystem
 
         public InputControl parent => m_Parent;
 
-        public ReadOnlyArray<InputControl> children => new ReadOnlyArray<InputControl>(m_Children.ToArray());
-
         public bool synthetic { get; internal set; }
-
-        public bool noisy { get; internal set; }
-
-        public virtual Type valueType => typeof(object);
-
-        public InputControl this[string controlPath]
-        {
-            get
-            {
-                InputControl control = TryGetChildControl(controlPath);
-                if (control == null)
-                {
-                    throw new KeyNotFoundException("Cannot find control '" + controlPath + "' as child of '" + this + "'");
-                }
-                return control;
-            }
-        }
 
         public InputControl TryGetChildControl(string controlPath)
         {
@@ -104,11 +79,6 @@ namespace UnityEngine.InputSystem
                 }
             }
             return current;
-        }
-
-        public TControl TryGetChildControl<TControl>(string controlPath) where TControl : InputControl
-        {
-            return TryGetChildControl(controlPath) as TControl;
         }
 
         internal virtual InputControl FindChild(string childName)
@@ -135,8 +105,6 @@ namespace UnityEngine.InputSystem
             return false;
         }
 
-        public abstract object ReadValueAsObject();
-
         public virtual float EvaluateMagnitude()
         {
             return -1f;
@@ -149,11 +117,6 @@ namespace UnityEngine.InputSystem
             return magnitude >= threshold;
         }
 
-        public bool CheckStateIsAtDefault()
-        {
-            return EvaluateMagnitude() <= 0f;
-        }
-
         public override string ToString()
         {
             return layout + ":" + path;
@@ -162,31 +125,7 @@ namespace UnityEngine.InputSystem
 
     public abstract class InputControl<TValue> : InputControl where TValue : struct
     {
-        public override Type valueType => typeof(TValue);
-
-        public TValue value => ReadValue();
-
         public abstract TValue ReadValue();
-
-        public TValue ReadUnprocessedValue()
-        {
-            return ReadValue();
-        }
-
-        public TValue ReadDefaultValue()
-        {
-            return default(TValue);
-        }
-
-        public virtual TValue ReadValueFromPreviousFrame()
-        {
-            return default(TValue);
-        }
-
-        public override object ReadValueAsObject()
-        {
-            return ReadValue();
-        }
     }
 }
 
@@ -218,24 +157,13 @@ namespace UnityEngine.InputSystem.Controls
         internal int m_ReleaseFrame = -1;
         internal string[] m_Aliases;
 
-        public float pressPoint = -1f;
-
-        public float pressPointOrDefault => pressPoint > 0 ? pressPoint : s_GlobalDefaultButtonPressPoint;
-
         public virtual bool isPressed => m_Pressed;
 
         public virtual bool wasPressedThisFrame => m_PressFrame == StubInput.s_Frame;
 
-        public virtual bool wasReleasedThisFrame => m_ReleaseFrame == StubInput.s_Frame;
-
         public override float ReadValue()
         {
             return isPressed ? 1f : 0f;
-        }
-
-        public bool IsValueConsideredPressed(float value)
-        {
-            return value >= pressPointOrDefault;
         }
 
         internal override bool MatchesAlias(string alias)
@@ -264,8 +192,6 @@ namespace UnityEngine.InputSystem.Controls
     public class KeyControl : ButtonControl
     {
         public Key keyCode { get; internal set; }
-
-        public int scanCode => (int)keyCode;
     }
 
     /// <summary>A button that is pressed while any of its sources is (anyKey, shift, ctrl, alt).</summary>
@@ -295,25 +221,6 @@ namespace UnityEngine.InputSystem.Controls
                 foreach (ButtonControl b in m_Sources())
                 {
                     if (b.wasPressedThisFrame)
-                    {
-                        return true;
-                    }
-                }
-                return false;
-            }
-        }
-
-        public override bool wasReleasedThisFrame
-        {
-            get
-            {
-                if (isPressed)
-                {
-                    return false;
-                }
-                foreach (ButtonControl b in m_Sources())
-                {
-                    if (b.wasReleasedThisFrame)
                     {
                         return true;
                     }
@@ -484,8 +391,6 @@ namespace UnityEngine.InputSystem.Controls
         public IntegerControl touchId { get; private set; }
 
         public ButtonControl tap { get; private set; }
-
-        public bool isInProgress => press != null && press.isPressed;
 
         internal void SetupTouch()
         {

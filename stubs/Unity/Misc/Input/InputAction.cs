@@ -31,12 +31,6 @@ namespace UnityEngine.InputSystem
         ActionStarted,
         ActionPerformed,
         ActionCanceled,
-        BoundControlsAboutToChange,
-        BoundControlsChanged,
-    }
-
-    public interface IInputInteraction
-    {
     }
 
     [Serializable]
@@ -81,8 +75,6 @@ namespace UnityEngine.InputSystem
 
         public string name => m_Name;
 
-        public InputActionType type => m_Type;
-
         public Guid id { get; private set; }
 
         public string expectedControlType { get; set; }
@@ -91,52 +83,10 @@ namespace UnityEngine.InputSystem
 
         public string interactions { get; private set; }
 
-        public InputActionMap actionMap => m_ActionMap;
-
         /// <summary>Enabled = registered with the stand-in's action state (a copy made by Instantiate starts disabled, as in Unity).</summary>
         public bool enabled => InputActionState.IsRegistered(this);
 
         private bool m_Enabled => InputActionState.IsRegistered(this);
-
-        public InputActionPhase phase => m_Enabled ? m_Phase : InputActionPhase.Disabled;
-
-        public bool inProgress => phase == InputActionPhase.Started || phase == InputActionPhase.Performed;
-
-        public bool triggered => WasPerformedThisFrame();
-
-        public InputControl activeControl => m_ActiveControl;
-
-        public bool wantsInitialStateCheck { get; set; }
-
-        public ReadOnlyArray<InputBinding> bindings => new ReadOnlyArray<InputBinding>(m_Bindings.ToArray());
-
-        public ReadOnlyArray<InputControl> controls
-        {
-            get
-            {
-                List<InputControl> list = new List<InputControl>();
-                foreach (InputBinding binding in m_Bindings)
-                {
-                    if (binding.isComposite)
-                    {
-                        continue;
-                    }
-                    foreach (InputControl control in StubInput.ResolvePath(binding.effectivePath))
-                    {
-                        if (!list.Contains(control))
-                        {
-                            list.Add(control);
-                        }
-                    }
-                }
-                return new ReadOnlyArray<InputControl>(list.ToArray());
-            }
-        }
-
-        internal void Rename(string newName)
-        {
-            m_Name = newName;
-        }
 
         public void Enable()
         {
@@ -212,11 +162,6 @@ namespace UnityEngine.InputSystem
             return false;
         }
 
-        public bool IsInProgress()
-        {
-            return inProgress;
-        }
-
         public bool WasPressedThisFrame()
         {
             if (!m_Enabled)
@@ -233,60 +178,10 @@ namespace UnityEngine.InputSystem
             return false;
         }
 
-        public bool WasReleasedThisFrame()
-        {
-            if (!m_Enabled)
-            {
-                return false;
-            }
-            bool released = false;
-            foreach (Entry entry in Entries())
-            {
-                if (entry.IsActuated())
-                {
-                    return false;
-                }
-                if (entry.WasReleasedThisFrame())
-                {
-                    released = true;
-                }
-            }
-            return released;
-        }
-
-        public bool WasPerformedThisFrame()
-        {
-            if (!m_Enabled)
-            {
-                return false;
-            }
-            return m_PerformedFrame == StubInput.s_Frame || WasPressedThisFrame();
-        }
-
-        public bool WasCompletedThisFrame()
-        {
-            return WasReleasedThisFrame();
-        }
-
-        public float GetTimeoutCompletionPercentage()
-        {
-            return IsPressed() ? 1f : 0f;
-        }
-
         public TValue ReadValue<TValue>() where TValue : struct
         {
             object value = ReadValueForType(typeof(TValue));
             return value is TValue typed ? typed : default(TValue);
-        }
-
-        public object ReadValueAsObject()
-        {
-            Vector2 v = ReadVector2();
-            if (v != Vector2.zero)
-            {
-                return v;
-            }
-            return ReadFloat();
         }
 
         public override string ToString()
@@ -421,18 +316,6 @@ namespace UnityEngine.InputSystem
                 return false;
             }
 
-            public bool WasReleasedThisFrame()
-            {
-                foreach (InputControl c in Main)
-                {
-                    if (ControlWasReleased(c))
-                    {
-                        return true;
-                    }
-                }
-                return false;
-            }
-
             public bool DependsOn(ButtonControl button)
             {
                 foreach (InputControl c in Main)
@@ -445,18 +328,6 @@ namespace UnityEngine.InputSystem
                 foreach (InputControl c in Modifiers)
                 {
                     if (ControlDependsOn(c, button))
-                    {
-                        return true;
-                    }
-                }
-                return false;
-            }
-
-            public bool DependsOnValue(InputControl control)
-            {
-                foreach (InputControl c in Main)
-                {
-                    if (ReferenceEquals(c, control) || IsAncestor(control, c) || IsAncestor(c, control))
                     {
                         return true;
                     }
@@ -559,27 +430,6 @@ namespace UnityEngine.InputSystem
                     foreach (ButtonControl button in device.AllButtons())
                     {
                         if (button.wasPressedThisFrame)
-                        {
-                            return true;
-                        }
-                    }
-                }
-                return false;
-            }
-
-            private static bool ControlWasReleased(InputControl c)
-            {
-                ButtonControl b = c as ButtonControl;
-                if (b != null)
-                {
-                    return b.wasReleasedThisFrame;
-                }
-                DpadControl d = c as DpadControl;
-                if (d != null)
-                {
-                    foreach (ButtonControl dir in d.Directions())
-                    {
-                        if (dir.wasReleasedThisFrame)
                         {
                             return true;
                         }
@@ -719,51 +569,6 @@ namespace UnityEngine.InputSystem
             }
         }
 
-        internal void OnValueChanged(InputControl control)
-        {
-            if (!m_Enabled || m_Type == InputActionType.Button)
-            {
-                return;
-            }
-            bool relevant = false;
-            foreach (Entry entry in Entries())
-            {
-                if (entry.DependsOnValue(control))
-                {
-                    relevant = true;
-                    break;
-                }
-            }
-            if (!relevant)
-            {
-                return;
-            }
-            bool nonZero = control.EvaluateMagnitude() > 0f;
-            m_ActiveControl = control;
-            if (nonZero || m_Type == InputActionType.PassThrough)
-            {
-                if (m_Type == InputActionType.Value && m_Phase != InputActionPhase.Started && m_Phase != InputActionPhase.Performed)
-                {
-                    m_Phase = InputActionPhase.Started;
-                    Fire(started, InputActionPhase.Started, control);
-                }
-                m_Phase = InputActionPhase.Performed;
-                m_PerformedFrame = StubInput.s_Frame;
-                Fire(performed, InputActionPhase.Performed, control);
-                if (m_Type == InputActionType.PassThrough && !nonZero)
-                {
-                    m_Phase = InputActionPhase.Waiting;
-                }
-            }
-            else if (m_Phase == InputActionPhase.Started || m_Phase == InputActionPhase.Performed)
-            {
-                m_Phase = InputActionPhase.Canceled;
-                Fire(canceled, InputActionPhase.Canceled, control);
-                m_Phase = InputActionPhase.Waiting;
-                m_ActiveControl = null;
-            }
-        }
-
         private void Fire(Action<CallbackContext> handler, InputActionPhase firedPhase, InputControl control)
         {
             CallbackContext context = new CallbackContext(this, control, firedPhase, m_StartTime);
@@ -795,65 +600,6 @@ namespace UnityEngine.InputSystem
                 m_Phase = phase;
                 m_Time = Time.realtimeSinceStartup;
                 m_StartTime = startTime;
-            }
-
-            public InputAction action => m_Action;
-
-            public InputControl control => m_Control;
-
-            public InputActionPhase phase => m_Phase;
-
-            public bool started => m_Phase == InputActionPhase.Started;
-
-            public bool performed => m_Phase == InputActionPhase.Performed;
-
-            public bool canceled => m_Phase == InputActionPhase.Canceled;
-
-            public IInputInteraction interaction => null;
-
-            public double time => m_Time;
-
-            public double startTime => m_StartTime;
-
-            public double duration => m_Time - m_StartTime;
-
-            public Type valueType => m_Control != null ? m_Control.valueType : null;
-
-            public TValue ReadValue<TValue>() where TValue : struct
-            {
-                if (m_Action == null)
-                {
-                    return default(TValue);
-                }
-                if (m_Phase == InputActionPhase.Canceled)
-                {
-                    return default(TValue);
-                }
-                object value = m_Action.m_Enabled ? m_Action.ReadValueForType(typeof(TValue)) : null;
-                if (value is TValue typed)
-                {
-                    return typed;
-                }
-                InputControl<TValue> typedControl = m_Control as InputControl<TValue>;
-                return typedControl != null ? typedControl.ReadValue() : default(TValue);
-            }
-
-            public bool ReadValueAsButton()
-            {
-                if (m_Phase == InputActionPhase.Canceled || m_Control == null)
-                {
-                    return false;
-                }
-                return m_Control.IsPressed();
-            }
-
-            public object ReadValueAsObject()
-            {
-                if (m_Phase == InputActionPhase.Canceled || m_Control == null)
-                {
-                    return null;
-                }
-                return m_Control.ReadValueAsObject();
             }
 
             public override string ToString()
@@ -895,14 +641,6 @@ namespace UnityEngine.InputSystem
             foreach (InputAction action in s_Enabled.ToArray())
             {
                 action.OnButtonChanged(button, pressed);
-            }
-        }
-
-        internal static void OnValueChanged(InputControl control)
-        {
-            foreach (InputAction action in s_Enabled.ToArray())
-            {
-                action.OnValueChanged(control);
             }
         }
 

@@ -9,48 +9,11 @@ namespace UnityEngine.InputSystem.UI
         private InputAction m_DefaultCancel;
         private InputAction m_DefaultMove;
 
-        public InputActionAsset actionsAsset { get; set; }
-
-        public InputActionReference point { get; set; }
-
-        public InputActionReference leftClick { get; set; }
-
-        public InputActionReference rightClick { get; set; }
-
-        public InputActionReference middleClick { get; set; }
-
-        public InputActionReference scrollWheel { get; set; }
-
         public InputActionReference move { get; set; }
 
         public InputActionReference submit { get; set; }
 
         public InputActionReference cancel { get; set; }
-
-        public InputActionReference trackedDevicePosition { get; set; }
-
-        public InputActionReference trackedDeviceOrientation { get; set; }
-
-        public bool deselectOnBackgroundClick { get; set; } = true;
-
-        public float moveRepeatDelay { get; set; } = 0.5f;
-
-        public float moveRepeatRate { get; set; } = 0.1f;
-
-        public float scrollDeltaPerTick { get; set; } = 6f;
-
-        public bool sendPointerHoverToParent { get; set; } = true;
-
-        public void AssignDefaultActions()
-        {
-            EnsureDefaults();
-        }
-
-        public void UnassignActions()
-        {
-            actionsAsset = null;
-            point = leftClick = rightClick = middleClick = scrollWheel = move = submit = cancel = null;
-        }
 
         private void EnsureDefaults()
         {

@@ -28,23 +28,6 @@ namespace UnityEngine.InputSystem.Utilities
             }
         }
 
-        public TValue[] ToArray()
-        {
-            return m_Array == null ? new TValue[0] : (TValue[])m_Array.Clone();
-        }
-
-        public int IndexOf(Predicate<TValue> predicate)
-        {
-            for (int i = 0; i < Count; i++)
-            {
-                if (predicate(m_Array[i]))
-                {
-                    return i;
-                }
-            }
-            return -1;
-        }
-
         public IEnumerator<TValue> GetEnumerator()
         {
             if (m_Array == null)
@@ -60,38 +43,6 @@ namespace UnityEngine.InputSystem.Utilities
         IEnumerator IEnumerable.GetEnumerator()
         {
             return GetEnumerator();
-        }
-
-        public static implicit operator ReadOnlyArray<TValue>(TValue[] array)
-        {
-            return new ReadOnlyArray<TValue>(array);
-        }
-    }
-
-    public static class ReadOnlyArrayExtensions
-    {
-        public static bool Contains<TValue>(this ReadOnlyArray<TValue> array, TValue value)
-        {
-            foreach (TValue item in array)
-            {
-                if (EqualityComparer<TValue>.Default.Equals(item, value))
-                {
-                    return true;
-                }
-            }
-            return false;
-        }
-
-        public static int IndexOf<TValue>(this ReadOnlyArray<TValue> array, TValue value)
-        {
-            for (int i = 0; i < array.Count; i++)
-            {
-                if (EqualityComparer<TValue>.Default.Equals(array[i], value))
-                {
-                    return i;
-                }
-            }
-            return -1;
         }
     }
 }

@@ -27,43 +27,6 @@ namespace UnityEngine.InputSystem
         private static bool s_ScrollSet;
         internal static Vector2 s_LegacyScroll;
 
-        /// <summary>Input frame counter, advanced by EndFrame.</summary>
-        public static int Frame => s_Frame;
-
-        /// <summary>Whether a virtual gamepad is connected (Gamepad.current non-null). Default true.</summary>
-        public static bool GamepadConnected
-        {
-            get
-            {
-                EnsureInitialized();
-                return s_GamepadConnected;
-            }
-            set
-            {
-                EnsureInitialized();
-                if (s_GamepadConnected == value)
-                {
-                    return;
-                }
-                s_GamepadConnected = value;
-                if (value)
-                {
-                    s_Gamepad.added = true;
-                    Gamepad.s_All.Add(s_Gamepad);
-                    Gamepad.SetCurrent(s_Gamepad);
-                    InputSystem.NotifyDeviceChange(s_Gamepad, InputDeviceChange.Added);
-                }
-                else
-                {
-                    ReleaseAll(s_Gamepad);
-                    s_Gamepad.added = false;
-                    Gamepad.s_All.Remove(s_Gamepad);
-                    Gamepad.SetCurrent(null);
-                    InputSystem.NotifyDeviceChange(s_Gamepad, InputDeviceChange.Removed);
-                }
-            }
-        }
-
         internal static void EnsureInitialized()
         {
             if (s_Initialized)
@@ -100,17 +63,6 @@ namespace UnityEngine.InputSystem
             }
         }
 
-        // ------------------------------------------------------------------ injection
-
-        /// <summary>Presses a key (Key or KeyCode name, or keyboard control name such as "escape", "1"),
-        /// a gamepad control ("buttonSouth", "buttonEast", "start", "select", "leftShoulder", "dpad/left", "leftStick/up", aliases "a"/"cross"... only when not a key),
-        /// a mouse button ("leftButton", "rightButton", "middleButton") or a control path ("&lt;Gamepad&gt;/buttonEast", "Mouse/rightButton")
-        /// for exactly one frame. Case-insensitive. Throws ArgumentException for an unknown name.</summary>
-        public static void Press(string name)
-        {
-            PressControl(RequireButton(name), true);
-        }
-
         /// <summary>Like Press, but returns false instead of throwing for an unknown name.</summary>
         public static bool TryPress(string name)
         {
@@ -121,92 +73,6 @@ namespace UnityEngine.InputSystem
             }
             PressControl(button, true);
             return true;
-        }
-
-        /// <summary>Presses a control and keeps it down until Release(name).</summary>
-        public static void Hold(string name)
-        {
-            PressControl(RequireButton(name), false);
-        }
-
-        /// <summary>Releases a held control (wasReleasedThisFrame is true in the current/next frame).</summary>
-        public static void Release(string name)
-        {
-            ReleaseControl(RequireButton(name), s_Frame);
-        }
-
-        /// <summary>Mouse wheel for the next frame: Mouse.current.scroll reads (0, y) and legacy Input.mouseScrollDelta reads (0, y).</summary>
-        public static void Scroll(float y)
-        {
-            Scroll(0f, y);
-        }
-
-        public static void Scroll(float x, float y)
-        {
-            EnsureInitialized();
-            s_Mouse.scroll.m_Value = new Vector2(x, y);
-            s_LegacyScroll = new Vector2(x, y);
-            s_ScrollSet = true;
-            MarkUpdated(s_Mouse);
-        }
-
-        /// <summary>Moves the mouse pointer; Mouse.current.delta reads the movement during the next frame.</summary>
-        public static void SetMousePosition(Vector2 position)
-        {
-            EnsureInitialized();
-            Vector2 old = s_Mouse.position.m_Value;
-            s_Mouse.position.m_Value = position;
-            s_PendingMouseDelta += position - old;
-            s_Mouse.delta.m_Value = s_PendingMouseDelta;
-            MarkUpdated(s_Mouse);
-        }
-
-        /// <summary>Sets an analog stick ("leftStick" / "rightStick") until changed; also drives its up/down/left/right buttons (threshold 0.5).</summary>
-        public static void SetStick(string name, Vector2 value)
-        {
-            EnsureInitialized();
-            StickControl stick = s_Gamepad.TryGetChildControl(name) as StickControl;
-            if (stick == null)
-            {
-                throw new ArgumentException("Unknown stick '" + name + "' (use leftStick or rightStick)", nameof(name));
-            }
-            stick.m_Value = value;
-            SetDirection(stick.right, value.x >= 0.5f);
-            SetDirection(stick.left, value.x <= -0.5f);
-            SetDirection(stick.up, value.y >= 0.5f);
-            SetDirection(stick.down, value.y <= -0.5f);
-            MarkUpdated(s_Gamepad);
-            InputActionState.OnValueChanged(stick);
-        }
-
-        private static void SetDirection(ButtonControl button, bool down)
-        {
-            if (down && !button.m_Pressed)
-            {
-                PressControl(button, false);
-            }
-            else if (!down && button.m_Pressed)
-            {
-                ReleaseControl(button, s_Frame);
-            }
-        }
-
-        /// <summary>Sends a character to Keyboard.onTextInput listeners.</summary>
-        public static void Type(string text)
-        {
-            EnsureInitialized();
-            foreach (char c in text ?? "")
-            {
-                s_Keyboard.SendText(c);
-            }
-        }
-
-        // ------------------------------------------------------------------ frame hooks
-
-        /// <summary>Start of a frame. Nothing to do at present (presses take effect when injected); kept for the runtime.</summary>
-        public static void BeginFrame()
-        {
-            EnsureInitialized();
         }
 
         /// <summary>End of a frame: one-frame presses are released, scroll and mouse delta go back to zero, the input frame advances.</summary>
@@ -291,30 +157,10 @@ namespace UnityEngine.InputSystem
             InputActionState.OnButtonChanged(button, false);
         }
 
-        private static void ReleaseAll(InputDevice device)
-        {
-            foreach (ButtonControl button in device.AllButtons())
-            {
-                ReleaseControl(button, s_Frame);
-            }
-        }
-
         private static void MarkUpdated(InputDevice device)
         {
             device.m_UpdatedFrame = s_Frame;
             device.lastUpdateTime = Time.realtimeSinceStartup;
-        }
-
-        private static ButtonControl RequireButton(string name)
-        {
-            ButtonControl button = FindButton(name);
-            if (button == null)
-            {
-                throw new ArgumentException("Unknown input control '" + name + "': use a Key name (Escape, Enter, Space, LeftArrow, A...), "
-                    + "a gamepad control (buttonSouth, buttonEast, buttonNorth, buttonWest, start, select, leftShoulder, rightShoulder, "
-                    + "leftTrigger, rightTrigger, dpad/left...) or a mouse button (leftButton, rightButton, middleButton)", nameof(name));
-            }
-            return button;
         }
 
         /// <summary>Finds the physical button control a name stands for (see Press), or null.</summary>

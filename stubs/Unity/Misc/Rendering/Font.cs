@@ -5,10 +5,6 @@ namespace UnityEngine
 {
     public sealed class Font : Object
     {
-        public delegate void FontTextureRebuildCallback();
-
-        public static event Action<Font> textureRebuilt;
-
         public Font()
         {
         }
@@ -17,11 +13,6 @@ namespace UnityEngine
         {
             this.name = name ?? "";
             fontNames = new[] { this.name };
-        }
-
-        public static Font CreateDynamicFontFromOSFont(string fontname, int size)
-        {
-            return CreateDynamicFontFromOSFont(new[] { fontname }, size);
         }
 
         public static Font CreateDynamicFontFromOSFont(string[] fontnames, int size)
@@ -33,50 +24,10 @@ namespace UnityEngine
             return font;
         }
 
-        public static string[] GetOSInstalledFontNames()
-        {
-            return new[] { "Arial" };
-        }
-
-        public static string[] GetPathsToOSFonts()
-        {
-            return new string[0];
-        }
-
         private int m_FontSize = 16;
-
-        public Material material { get; set; }
 
         public string[] fontNames { get; set; } = new string[0];
 
         public bool dynamic { get; private set; }
-
-        public int fontSize => m_FontSize;
-
-        public int ascent => (int)Math.Round(m_FontSize * 0.8);
-
-        public int lineHeight => (int)Math.Round(m_FontSize * 1.15);
-
-        public bool HasCharacter(char c)
-        {
-            return true;
-        }
-
-        public void RequestCharactersInTexture(string characters)
-        {
-        }
-
-        public void RequestCharactersInTexture(string characters, int size)
-        {
-        }
-
-        public void RequestCharactersInTexture(string characters, int size, FontStyle style)
-        {
-        }
-
-        internal static void RaiseRebuilt(Font f)
-        {
-            textureRebuilt?.Invoke(f);
-        }
     }
 }

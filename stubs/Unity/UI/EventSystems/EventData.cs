@@ -16,16 +16,9 @@ namespace UnityEngine.EventSystems
     {
         protected bool m_Used;
 
-        public virtual bool used => m_Used;
-
         public virtual void Reset()
         {
             m_Used = false;
-        }
-
-        public virtual void Use()
-        {
-            m_Used = true;
         }
     }
 
@@ -37,8 +30,6 @@ namespace UnityEngine.EventSystems
         {
             m_EventSystem = eventSystem;
         }
-
-        public BaseInputModule currentInputModule => m_EventSystem != null ? m_EventSystem.currentInputModule : null;
 
         /// <summary>Selected object of the event system; setting it selects the object.</summary>
         public GameObject selectedObject
@@ -77,35 +68,6 @@ namespace UnityEngine.EventSystems
             set { m_GameObject = value; }
         }
 
-        public BaseRaycaster module;
-        public float distance;
-        public float index;
-        public int depth;
-        public int sortingGroupID;
-        public int sortingGroupOrder;
-        public int sortingLayer;
-        public int sortingOrder;
-        public Vector3 worldPosition;
-        public Vector3 worldNormal;
-        public Vector2 screenPosition;
-        public int displayIndex;
-
-        public bool isValid => module != null && gameObject != null;
-
-        public void Clear()
-        {
-            m_GameObject = null;
-            module = null;
-            distance = 0;
-            index = 0;
-            depth = 0;
-            sortingLayer = 0;
-            sortingOrder = 0;
-            worldNormal = Vector3.up;
-            worldPosition = Vector3.zero;
-            screenPosition = Vector2.zero;
-        }
-
         public override string ToString()
         {
             return "Name: " + (m_GameObject != null ? m_GameObject.name : "null");
@@ -117,16 +79,6 @@ namespace UnityEngine.EventSystems
         public enum InputButton
         {
             Left = 0,
-            Right = 1,
-            Middle = 2
-        }
-
-        public enum FramePressState
-        {
-            Pressed,
-            Released,
-            PressedAndReleased,
-            NotChanged
         }
 
         private GameObject m_PointerPress;
@@ -146,15 +98,7 @@ namespace UnityEngine.EventSystems
             button = InputButton.Left;
         }
 
-        public List<GameObject> hovered = new List<GameObject>();
-
-        public GameObject pointerEnter { get; set; }
-
         public GameObject lastPress { get; private set; }
-
-        public GameObject rawPointerPress { get; set; }
-
-        public GameObject pointerDrag { get; set; }
 
         public GameObject pointerClick { get; set; }
 
@@ -163,8 +107,6 @@ namespace UnityEngine.EventSystems
         public RaycastResult pointerPressRaycast { get; set; }
 
         public bool eligibleForClick { get; set; }
-
-        public int displayIndex { get; set; }
 
         public int pointerId { get; set; }
 
@@ -186,30 +128,6 @@ namespace UnityEngine.EventSystems
 
         public InputButton button { get; set; }
 
-        public float pressure { get; set; }
-
-        public float tangentialPressure { get; set; }
-
-        public float altitudeAngle { get; set; }
-
-        public float azimuthAngle { get; set; }
-
-        public float twist { get; set; }
-
-        public Vector2 tilt { get; set; }
-
-        public Vector2 radius { get; set; }
-
-        public Vector2 radiusVariance { get; set; }
-
-        public bool fullyExited { get; set; }
-
-        public bool reentered { get; set; }
-
-        public Camera enterEventCamera => pointerCurrentRaycast.module != null ? pointerCurrentRaycast.module.eventCamera : null;
-
-        public Camera pressEventCamera => pointerPressRaycast.module != null ? pointerPressRaycast.module.eventCamera : null;
-
         public GameObject pointerPress
         {
             get { return m_PointerPress; }
@@ -222,16 +140,6 @@ namespace UnityEngine.EventSystems
                 lastPress = m_PointerPress;
                 m_PointerPress = value;
             }
-        }
-
-        public bool IsPointerMoving()
-        {
-            return delta.sqrMagnitude > 0.0f;
-        }
-
-        public bool IsScrolling()
-        {
-            return scrollDelta.sqrMagnitude > 0.0f;
         }
 
         public override string ToString()

@@ -15,7 +15,6 @@ namespace UnityEngine.EventSystems
 
         public GameObject m_FirstSelected;
         private bool m_sendNavigationEvents = true;
-        private int m_DragThreshold = 10;
 
         public EventSystem()
         {
@@ -46,20 +45,6 @@ namespace UnityEngine.EventSystems
             set { m_sendNavigationEvents = value; }
         }
 
-        public int pixelDragThreshold
-        {
-            get { return m_DragThreshold; }
-            set { m_DragThreshold = value; }
-        }
-
-        public BaseInputModule currentInputModule => m_CurrentInputModule;
-
-        public GameObject firstSelectedGameObject
-        {
-            get { return m_FirstSelected; }
-            set { m_FirstSelected = value; }
-        }
-
         public GameObject currentSelectedGameObject
         {
             get
@@ -72,11 +57,6 @@ namespace UnityEngine.EventSystems
                 return m_CurrentSelected;
             }
         }
-
-        [System.Obsolete("lastSelectedGameObject is no longer supported")]
-        public GameObject lastSelectedGameObject => null;
-
-        public bool isFocused => true;
 
         public bool alreadySelecting => m_SelectionGuard;
 
@@ -133,31 +113,6 @@ namespace UnityEngine.EventSystems
         public void SetSelectedGameObject(GameObject selected)
         {
             SetSelectedGameObject(selected, baseEventDataCache);
-        }
-
-        /// <summary>Headless: no geometry, so only the pointer's current raycast target (if the caller set one) is a hit.</summary>
-        public void RaycastAll(PointerEventData eventData, List<RaycastResult> raycastResults)
-        {
-            raycastResults.Clear();
-            if (eventData == null)
-            {
-                return;
-            }
-            RaycastResult hit = eventData.pointerCurrentRaycast;
-            if (hit.gameObject != null && hit.gameObject.activeInHierarchy)
-            {
-                raycastResults.Add(hit);
-            }
-        }
-
-        public bool IsPointerOverGameObject()
-        {
-            return IsPointerOverGameObject(-1);
-        }
-
-        public bool IsPointerOverGameObject(int pointerId)
-        {
-            return m_CurrentInputModule != null && m_CurrentInputModule.IsPointerOverGameObject(pointerId);
         }
 
         protected override void OnEnable()

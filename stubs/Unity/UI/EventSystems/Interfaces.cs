@@ -5,29 +5,20 @@ namespace UnityEngine.EventSystems
     {
     }
 
-    public interface IPointerMoveHandler : IEventSystemHandler
-    {
-        void OnPointerMove(PointerEventData eventData);
-    }
-
     public interface IPointerEnterHandler : IEventSystemHandler
     {
-        void OnPointerEnter(PointerEventData eventData);
     }
 
     public interface IPointerExitHandler : IEventSystemHandler
     {
-        void OnPointerExit(PointerEventData eventData);
     }
 
     public interface IPointerDownHandler : IEventSystemHandler
     {
-        void OnPointerDown(PointerEventData eventData);
     }
 
     public interface IPointerUpHandler : IEventSystemHandler
     {
-        void OnPointerUp(PointerEventData eventData);
     }
 
     public interface IPointerClickHandler : IEventSystemHandler
@@ -37,37 +28,22 @@ namespace UnityEngine.EventSystems
 
     public interface IInitializePotentialDragHandler : IEventSystemHandler
     {
-        void OnInitializePotentialDrag(PointerEventData eventData);
     }
 
     public interface IBeginDragHandler : IEventSystemHandler
     {
-        void OnBeginDrag(PointerEventData eventData);
     }
 
     public interface IDragHandler : IEventSystemHandler
     {
-        void OnDrag(PointerEventData eventData);
     }
 
     public interface IEndDragHandler : IEventSystemHandler
     {
-        void OnEndDrag(PointerEventData eventData);
-    }
-
-    public interface IDropHandler : IEventSystemHandler
-    {
-        void OnDrop(PointerEventData eventData);
     }
 
     public interface IScrollHandler : IEventSystemHandler
     {
-        void OnScroll(PointerEventData eventData);
-    }
-
-    public interface IUpdateSelectedHandler : IEventSystemHandler
-    {
-        void OnUpdateSelected(BaseEventData eventData);
     }
 
     public interface ISelectHandler : IEventSystemHandler

@@ -29,11 +29,6 @@ namespace UnityEngine.EventSystems
             return isActiveAndEnabled;
         }
 
-        public bool IsDestroyed()
-        {
-            return this == null;
-        }
-
         protected virtual void OnValidate()
         {
         }

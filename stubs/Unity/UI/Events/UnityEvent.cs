@@ -7,27 +7,6 @@ namespace UnityEngine.Events
 {
     public delegate void UnityAction();
     public delegate void UnityAction<T0>(T0 arg0);
-    public delegate void UnityAction<T0, T1>(T0 arg0, T1 arg1);
-    public delegate void UnityAction<T0, T1, T2>(T0 arg0, T1 arg1, T2 arg2);
-    public delegate void UnityAction<T0, T1, T2, T3>(T0 arg0, T1 arg1, T2 arg2, T3 arg3);
-
-    public enum UnityEventCallState
-    {
-        Off = 0,
-        EditorAndRuntime = 1,
-        RuntimeOnly = 2
-    }
-
-    public enum PersistentListenerMode
-    {
-        EventDefined,
-        Void,
-        Object,
-        Int,
-        Float,
-        String,
-        Bool
-    }
 
     /// <summary>Base of all UnityEvents: holds the runtime listeners as delegates (no persistent listeners).</summary>
     [Serializable]
@@ -38,8 +17,6 @@ namespace UnityEngine.Events
         protected UnityEventBase()
         {
         }
-
-        internal int ListenerCount => m_Listeners.Count;
 
         protected void AddDelegate(Delegate d)
         {
@@ -68,49 +45,6 @@ namespace UnityEngine.Events
         public void RemoveAllListeners()
         {
             m_Listeners.Clear();
-        }
-
-        public int GetPersistentEventCount()
-        {
-            return 0;
-        }
-
-        public Object GetPersistentTarget(int index)
-        {
-            return null;
-        }
-
-        public string GetPersistentMethodName(int index)
-        {
-            return string.Empty;
-        }
-
-        public void SetPersistentListenerState(int index, UnityEventCallState state)
-        {
-        }
-
-        public UnityEventCallState GetPersistentListenerState(int index)
-        {
-            return UnityEventCallState.RuntimeOnly;
-        }
-
-        public static MethodInfo GetValidMethodInfo(object obj, string functionName, Type[] argumentTypes)
-        {
-            if (obj == null)
-            {
-                return null;
-            }
-            Type type = obj.GetType();
-            while (type != null && type != typeof(object))
-            {
-                MethodInfo m = type.GetMethod(functionName, BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic, null, argumentTypes, null);
-                if (m != null)
-                {
-                    return m;
-                }
-                type = type.BaseType;
-            }
-            return null;
         }
 
         public override string ToString()
@@ -167,84 +101,6 @@ namespace UnityEngine.Events
             foreach (Delegate d in GetInvokeList())
             {
                 ((UnityAction<T0>)d)(arg0);
-            }
-        }
-    }
-
-    [Serializable]
-    public class UnityEvent<T0, T1> : UnityEventBase
-    {
-        public UnityEvent()
-        {
-        }
-
-        public void AddListener(UnityAction<T0, T1> call)
-        {
-            AddDelegate(call);
-        }
-
-        public void RemoveListener(UnityAction<T0, T1> call)
-        {
-            RemoveDelegate(call);
-        }
-
-        public void Invoke(T0 arg0, T1 arg1)
-        {
-            foreach (Delegate d in GetInvokeList())
-            {
-                ((UnityAction<T0, T1>)d)(arg0, arg1);
-            }
-        }
-    }
-
-    [Serializable]
-    public class UnityEvent<T0, T1, T2> : UnityEventBase
-    {
-        public UnityEvent()
-        {
-        }
-
-        public void AddListener(UnityAction<T0, T1, T2> call)
-        {
-            AddDelegate(call);
-        }
-
-        public void RemoveListener(UnityAction<T0, T1, T2> call)
-        {
-            RemoveDelegate(call);
-        }
-
-        public void Invoke(T0 arg0, T1 arg1, T2 arg2)
-        {
-            foreach (Delegate d in GetInvokeList())
-            {
-                ((UnityAction<T0, T1, T2>)d)(arg0, arg1, arg2);
-            }
-        }
-    }
-
-    [Serializable]
-    public class UnityEvent<T0, T1, T2, T3> : UnityEventBase
-    {
-        public UnityEvent()
-        {
-        }
-
-        public void AddListener(UnityAction<T0, T1, T2, T3> call)
-        {
-            AddDelegate(call);
-        }
-
-        public void RemoveListener(UnityAction<T0, T1, T2, T3> call)
-        {
-            RemoveDelegate(call);
-        }
-
-        public void Invoke(T0 arg0, T1 arg1, T2 arg2, T3 arg3)
-        {
-            foreach (Delegate d in GetInvokeList())
-            {
-                ((UnityAction<T0, T1, T2, T3>)d)(arg0, arg1, arg2, arg3);
             }
         }
     }

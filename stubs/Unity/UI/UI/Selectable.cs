@@ -12,8 +12,7 @@ namespace UnityEngine.UI
         {
             None,
             ColorTint,
-            SpriteSwap,
-            Animation
+            SpriteSwap
         }
 
         protected enum SelectionState
@@ -32,44 +31,11 @@ namespace UnityEngine.UI
         private Transition m_Transition = Transition.ColorTint;
         private ColorBlock m_Colors = ColorBlock.defaultColorBlock;
         private SpriteState m_SpriteState;
-        private AnimationTriggers m_AnimationTriggers = new AnimationTriggers();
         private bool m_Interactable = true;
         private Graphic m_TargetGraphic;
 
         public Selectable()
         {
-        }
-
-        /// <summary>Copy of the enabled Selectables.</summary>
-        public static Selectable[] allSelectablesArray
-        {
-            get
-            {
-                Compact();
-                var temp = new Selectable[s_SelectableCount];
-                Array.Copy(s_Selectables, temp, s_SelectableCount);
-                return temp;
-            }
-        }
-
-        public static int allSelectableCount
-        {
-            get
-            {
-                Compact();
-                return s_SelectableCount;
-            }
-        }
-
-        [Obsolete("Replaced with allSelectablesArray to have better performance when disabling a element")]
-        public static List<Selectable> allSelectables => new List<Selectable>(allSelectablesArray);
-
-        public static int AllSelectablesNoAlloc(Selectable[] selectables)
-        {
-            Compact();
-            int copyCount = selectables.Length < s_SelectableCount ? selectables.Length : s_SelectableCount;
-            Array.Copy(s_Selectables, selectables, copyCount);
-            return copyCount;
         }
 
         // Drops destroyed entries (a reset runtime may destroy objects without OnDisable).
@@ -113,12 +79,6 @@ namespace UnityEngine.UI
         {
             get { return m_SpriteState; }
             set { m_SpriteState = value; }
-        }
-
-        public AnimationTriggers animationTriggers
-        {
-            get { return m_AnimationTriggers; }
-            set { m_AnimationTriggers = value; }
         }
 
         public Graphic targetGraphic
@@ -453,24 +413,6 @@ namespace UnityEngine.UI
             }
         }
 
-        protected bool IsHighlighted()
-        {
-            if (!IsActive() || !IsInteractable())
-            {
-                return false;
-            }
-            return isPointerInside && !isPointerDown && !hasSelection;
-        }
-
-        protected bool IsPressed()
-        {
-            if (!IsActive() || !IsInteractable())
-            {
-                return false;
-            }
-            return isPointerDown;
-        }
-
         private void EvaluateAndTransitionToSelectionState()
         {
             if (!IsActive() || !IsInteractable())
@@ -478,37 +420,6 @@ namespace UnityEngine.UI
                 return;
             }
             DoStateTransition(currentSelectionState, false);
-        }
-
-        /// <summary>Left press selects this object (if navigable) and shows the pressed state.</summary>
-        public virtual void OnPointerDown(PointerEventData eventData)
-        {
-            if (eventData.button != PointerEventData.InputButton.Left)
-            {
-                return;
-            }
-            if (IsInteractable() && navigation.mode != Navigation.Mode.None && EventSystem.current != null)
-            {
-                EventSystem.current.SetSelectedGameObject(gameObject, eventData);
-            }
-            isPointerDown = true;
-            EvaluateAndTransitionToSelectionState();
-        }
-
-        public virtual void OnPointerUp(PointerEventData eventData)
-        {
-            if (eventData.button != PointerEventData.InputButton.Left)
-            {
-                return;
-            }
-            isPointerDown = false;
-            EvaluateAndTransitionToSelectionState();
-        }
-
-        public virtual void OnPointerEnter(PointerEventData eventData)
-        {
-            isPointerInside = true;
-            EvaluateAndTransitionToSelectionState();
         }
 
         public virtual void OnPointerExit(PointerEventData eventData)

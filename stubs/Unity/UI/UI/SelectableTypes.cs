@@ -165,16 +165,6 @@ namespace UnityEngine.UI
                    fadeDuration == other.fadeDuration;
         }
 
-        public static bool operator ==(ColorBlock point1, ColorBlock point2)
-        {
-            return point1.Equals(point2);
-        }
-
-        public static bool operator !=(ColorBlock point1, ColorBlock point2)
-        {
-            return !point1.Equals(point2);
-        }
-
         public override int GetHashCode()
         {
             return base.GetHashCode();
@@ -220,19 +210,5 @@ namespace UnityEngine.UI
                    selectedSprite == other.selectedSprite &&
                    disabledSprite == other.disabledSprite;
         }
-    }
-
-    [Serializable]
-    public class AnimationTriggers
-    {
-        public string normalTrigger { get; set; } = "Normal";
-
-        public string highlightedTrigger { get; set; } = "Highlighted";
-
-        public string pressedTrigger { get; set; } = "Pressed";
-
-        public string selectedTrigger { get; set; } = "Selected";
-
-        public string disabledTrigger { get; set; } = "Disabled";
     }
 }

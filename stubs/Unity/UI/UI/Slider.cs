@@ -19,9 +19,6 @@ namespace UnityEngine.UI
         public class SliderEvent : UnityEvent<float>
         {
         }
-
-        private RectTransform m_FillRect;
-        private RectTransform m_HandleRect;
         private Direction m_Direction = Direction.LeftToRight;
         private float m_MinValue;
         private float m_MaxValue = 1;
@@ -31,24 +28,6 @@ namespace UnityEngine.UI
 
         public Slider()
         {
-        }
-
-        public RectTransform fillRect
-        {
-            get { return m_FillRect; }
-            set { m_FillRect = value; }
-        }
-
-        public RectTransform handleRect
-        {
-            get { return m_HandleRect; }
-            set { m_HandleRect = value; }
-        }
-
-        public Direction direction
-        {
-            get { return m_Direction; }
-            set { m_Direction = value; }
         }
 
         public float minValue
@@ -101,19 +80,6 @@ namespace UnityEngine.UI
             Set(input, false);
         }
 
-        public float normalizedValue
-        {
-            get
-            {
-                if (Mathf.Approximately(minValue, maxValue))
-                {
-                    return 0;
-                }
-                return Mathf.InverseLerp(minValue, maxValue, value);
-            }
-            set { this.value = Mathf.Lerp(minValue, maxValue, value); }
-        }
-
         public SliderEvent onValueChanged
         {
             get { return m_OnValueChanged; }
@@ -121,18 +87,6 @@ namespace UnityEngine.UI
         }
 
         protected virtual float stepSize => wholeNumbers ? 1 : (maxValue - minValue) * 0.1f;
-
-        public virtual void Rebuild(CanvasUpdate executing)
-        {
-        }
-
-        public virtual void LayoutComplete()
-        {
-        }
-
-        public virtual void GraphicUpdateComplete()
-        {
-        }
 
         private float ClampValue(float input)
         {
@@ -158,28 +112,9 @@ namespace UnityEngine.UI
             }
         }
 
-        public void SetDirection(Direction direction, bool includeRectLayouts)
-        {
-            m_Direction = direction;
-        }
-
         private bool reverseValue => m_Direction == Direction.RightToLeft || m_Direction == Direction.TopToBottom;
 
         private bool IsHorizontal => m_Direction == Direction.LeftToRight || m_Direction == Direction.RightToLeft;
-
-        public override void OnPointerDown(PointerEventData eventData)
-        {
-            base.OnPointerDown(eventData);
-        }
-
-        public virtual void OnDrag(PointerEventData eventData)
-        {
-        }
-
-        public virtual void OnInitializePotentialDrag(PointerEventData eventData)
-        {
-            eventData.useDragThreshold = false;
-        }
 
         /// <summary>Left/right (or up/down) steps the value; the other axis navigates.</summary>
         public override void OnMove(AxisEventData eventData)
@@ -285,8 +220,6 @@ namespace UnityEngine.UI
         public class ScrollEvent : UnityEvent<float>
         {
         }
-
-        private RectTransform m_HandleRect;
         private Direction m_Direction = Direction.LeftToRight;
         private float m_Value;
         private float m_Size = 0.2f;
@@ -295,18 +228,6 @@ namespace UnityEngine.UI
 
         public Scrollbar()
         {
-        }
-
-        public RectTransform handleRect
-        {
-            get { return m_HandleRect; }
-            set { m_HandleRect = value; }
-        }
-
-        public Direction direction
-        {
-            get { return m_Direction; }
-            set { m_Direction = value; }
         }
 
         public float value
@@ -334,12 +255,6 @@ namespace UnityEngine.UI
             set { m_Size = Mathf.Clamp01(value); }
         }
 
-        public int numberOfSteps
-        {
-            get { return m_NumberOfSteps; }
-            set { m_NumberOfSteps = value; }
-        }
-
         public ScrollEvent onValueChanged
         {
             get { return m_OnValueChanged; }
@@ -349,18 +264,6 @@ namespace UnityEngine.UI
         private float stepSize => m_NumberOfSteps > 1 ? 1f / (m_NumberOfSteps - 1) : 0.1f;
 
         private bool IsHorizontal => m_Direction == Direction.LeftToRight || m_Direction == Direction.RightToLeft;
-
-        public virtual void Rebuild(CanvasUpdate executing)
-        {
-        }
-
-        public virtual void LayoutComplete()
-        {
-        }
-
-        public virtual void GraphicUpdateComplete()
-        {
-        }
 
         private void Set(float input, bool sendCallback = true)
         {
@@ -374,19 +277,6 @@ namespace UnityEngine.UI
             {
                 m_OnValueChanged.Invoke(value);
             }
-        }
-
-        public virtual void OnBeginDrag(PointerEventData eventData)
-        {
-        }
-
-        public virtual void OnDrag(PointerEventData eventData)
-        {
-        }
-
-        public virtual void OnInitializePotentialDrag(PointerEventData eventData)
-        {
-            eventData.useDragThreshold = false;
         }
 
         public override void OnMove(AxisEventData eventData)

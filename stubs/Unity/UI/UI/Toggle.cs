@@ -34,18 +34,6 @@ namespace UnityEngine.UI
         {
         }
 
-        public virtual void Rebuild(CanvasUpdate executing)
-        {
-        }
-
-        public virtual void LayoutComplete()
-        {
-        }
-
-        public virtual void GraphicUpdateComplete()
-        {
-        }
-
         protected override void OnDestroy()
         {
             if (m_Group != null)
@@ -66,16 +54,6 @@ namespace UnityEngine.UI
         {
             SetToggleGroup(null, false);
             base.OnDisable();
-        }
-
-        public ToggleGroup group
-        {
-            get { return m_Group; }
-            set
-            {
-                SetToggleGroup(value, true);
-                PlayEffect(true);
-            }
         }
 
         private void SetToggleGroup(ToggleGroup newGroup, bool setMemberValue)
@@ -280,27 +258,6 @@ namespace UnityEngine.UI
         public Toggle GetFirstActiveToggle()
         {
             return ActiveToggles().FirstOrDefault();
-        }
-
-        public void SetAllTogglesOff(bool sendCallback = true)
-        {
-            bool oldAllowSwitchOff = m_AllowSwitchOff;
-            m_AllowSwitchOff = true;
-            if (sendCallback)
-            {
-                for (var i = 0; i < m_Toggles.Count; i++)
-                {
-                    m_Toggles[i].isOn = false;
-                }
-            }
-            else
-            {
-                for (var i = 0; i < m_Toggles.Count; i++)
-                {
-                    m_Toggles[i].SetIsOnWithoutNotify(false);
-                }
-            }
-            m_AllowSwitchOff = oldAllowSwitchOff;
         }
     }
 }

@@ -346,5 +346,58 @@ namespace Tests
             Assert.Equal(afterCount + (after ? 1 : 0), Int(host, "Heroine[A].AfterCount"));
             Assert.False(Bool(host, "club_in"));
         }
+
+        [Fact]
+        public void AnItemUsedInTheTalkIsSpentRunsItsResultAndReturnsToTheTalk()
+        {
+            var host = StartVisit("A");
+            host.Type("call ClubMain.OnTapTalk", "wait 2");
+            var talk = host.Find<ClubTalk>();
+            Assert.True(talk.buttonItem.interactable);
+            host.Type("call ClubTalk.OnTapItem", "wait 0.5");
+            Assert.True(host.IsOpen<ClubTalkItemSelect>());
+            Assert.False(talk.talkPanel.activeSelf);
+            Tap(host, "読心メガネ");
+            Assert.Equal(0, Int(host, "Item[T1].Num"));
+            Assert.Equal(1, Int(host, "Item[T2].Num"));
+            Assert.True(Bool(host, "club_item_wakaru"));
+            Assert.False(host.IsOpen<ClubTalkItemSelect>());
+            Assert.True(talk.talkPanel.activeSelf);
+            Assert.False(talk.buttonItem.interactable);
+        }
+
+        [Fact]
+        public void HelpIsHiddenInTheTutorialAndShownOnAVisit()
+        {
+            static bool Help(Component view) => view.transform.Find("Help").gameObject.activeSelf;
+            var host = StartTutorialClub();
+            Assert.False(Help(host.Find<ClubEntry>()));
+            host.Type("call ClubEntry.OnTapSelectHeroine A", "wait 2");
+            Assert.False(Help(host.Find<ClubDrink>()));
+            Tap(host, "ビール");
+            host.Type("wait 2");
+            Assert.True(host.IsOpen<ClubMain>());
+            Assert.False(host.Find<ClubMain>().help.activeSelf);
+
+            host = StartVisit("A");
+            Assert.True(Help(host.Find<ClubEntry>()));
+            Assert.True(Help(host.Find<ClubDrink>()));
+            Assert.True(host.IsOpen<ClubMain>());
+            Assert.True(host.Find<ClubMain>().help.activeSelf);
+        }
+
+        [Fact]
+        public void MoreLovePointsPlayTheSparkleEffectOnTheLoveWidgetUntilItHidesItself()
+        {
+            var host = StartVisit("A");
+            var effects = host.Find<ClubStatus>().love.GetComponentsInChildren<ClubLovePointEffect>(true);
+            Set(host, "Heroine[A].LovePoint=Heroine[A].LovePoint+3");
+            host.Find<ClubStatus>().love.UpdateLove();
+            var played = effects.Single(e => e.IsPlaying);
+            Assert.Equal(10, played.transform.childCount);
+            host.Type("wait 1");
+            Assert.False(played.IsPlaying);
+            Assert.False(played.gameObject.activeSelf);
+        }
     }
 }

@@ -409,5 +409,73 @@ namespace Tests
             Assert.Contains("お花見", schedule);
             Assert.DoesNotContain("ゴールデンウィーク", schedule);
         }
+
+        [Fact]
+        public void AClubSpotOnTheMapCostsAnActionAndEntersTheClub()
+        {
+            var host = ToSlgMain();
+            var p = host.Param();
+            p.SetParameterInt("Map[e2].Count", 1);
+            host.Type("call SlgMain.OnTapMap", "wait 0.5");
+            Assert.Equal("e4", p.GetParameterString("map_spot2_id"));
+            host.Type("call SlgMap.OnTapSpot2", "wait 0.5");
+            Assert.Contains("クラブに寄ってみよう", host.Show());
+            host.Find<AdvEngine>().Page.InputSendMessage();
+            host.Wait(2f);
+            Assert.True(host.IsOpen<ClubEntry>());
+            Assert.Equal(2, p.GetParameterInt("status_action"));
+            Assert.Equal(p.GetParameterInt("CLUB_TIME_INIT"), p.GetParameterInt("club_time"));
+            host.Type("call ClubEntry.OnTapSelectHeroine B", "wait 2");
+            Assert.True(p.GetParameterBoolean("club_in"));
+            Assert.True(host.IsOpen<ClubDrink>());
+        }
+
+        [Fact]
+        public void TheDateAndStatusHudMoveForTheMapAndBackForTheMain()
+        {
+            var host = ToSlgMain();
+            var date = (UnityEngine.RectTransform)host.Find<SlgDate>().transform;
+            var status = (UnityEngine.RectTransform)host.Find<SlgStatus>().transform;
+            var atMain = (date.anchoredPosition, status.anchoredPosition);
+            host.Type("call SlgMain.OnTapMap", "wait 0.5");
+            Assert.Equal(new UnityEngine.Vector2(-760, 420), date.anchoredPosition);
+            Assert.Equal(new UnityEngine.Vector2(-760, 300), status.anchoredPosition);
+            host.Type("call SlgMap.OnTapBack", "wait 0.5");
+            Assert.Equal(atMain, (date.anchoredPosition, status.anchoredPosition));
+        }
+
+        [Fact]
+        public void Item31PlaysItsVoiceInThePlayModeThenResumesTheWeekdayBgm()
+        {
+            var host = ToSlgMain();
+            host.Type("call SlgMenu.OnTapItem", "wait 0.5", "call SlgItem.OnTapItem Item31");
+            var item = host.Find<SlgItem>();
+            Assert.True(item.playMode.gameObject.activeInHierarchy);
+            var voice = item.sound.voice.GetComponent<UnityEngine.AudioSource>();
+            Assert.Equal("Item31", voice.clip.name);
+            Assert.True(voice.isPlaying);
+            // The scene's clip is 0.1 s: the overlay closes when it ends.
+            host.Type("wait 1");
+            Assert.False(item.playMode.gameObject.activeInHierarchy);
+            Assert.Equal("Bgm04", item.sound.bgm.CurrentLabel);
+        }
+
+        [Fact]
+        public void SellingAKakejikuSetsTheNgFlagAndSellingTheLuckyCatTheOkFlag()
+        {
+            var host = ToSlgMain();
+            var p = host.Param();
+            p.SetParameterInt("Item[Item9-1].Num", 1);
+            p.SetParameterInt("Item[P13].Num", 1);
+            host.Type("call SlgMain.OnTapMap", "wait 0.5", "call SlgMap.OnTapShop", "wait 0.5");
+            host.Find<AdvEngine>().Page.InputSendMessage();
+            host.Type("wait 0.5", "call SlgShop.OnTapBuy", "wait 0.5", "call SlgShopBuySell.OnTapChangeShopMode", "wait 0.5");
+            host.Type("click itemPrefub_Item9-1", "wait 0.5", "call DialogItem.OnTapYes", "wait 1");
+            Assert.Equal(0, p.GetParameterInt("Item[Item9-1].Num"));
+            Assert.True(p.GetParameterBoolean("shop_kakejiku_ng"));
+            Assert.False(p.GetParameterBoolean("shop_kakejiku_ok"));
+            host.Type("click itemPrefub_P13", "wait 0.5", "call DialogItem.OnTapYes", "wait 1");
+            Assert.True(p.GetParameterBoolean("shop_kakejiku_ok"));
+        }
     }
 }

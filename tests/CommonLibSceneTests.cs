@@ -47,7 +47,6 @@ namespace Tests
             Assert.Equal(-5f, next.transform.Find("ParamAngleY").GetComponent<CubismParameter>().Value);
             Assert.False(CommonLib.Live2D.Live2DParamPreloadStore.TryGet("A", out _));
         }
-    
 
         // Each view opens and closes through its transition: still shown while closing, hidden once it ends.
         [Theory]

@@ -10,7 +10,8 @@ namespace Utage
 {
     // Children it builds (found by name if already there):
     //   "MessageWindow" (click = advance) with TMP "Name" and "Text": the current page's speaker and text;
-    //   "Backlog" (shown while Status == Backlog; click or back closes it) with one TMP "BacklogItem<n>" per entry;
+    //   "Backlog" (shown while Status == Backlog; click or back closes it) with one TMP "BacklogItem<n>" per entry,
+    //   or one copy of the scene's row prefab (an inactive "Backlog/BacklogItem") with the entry in its TMP;
     //   "Selections" with one Button "Selection<n>" (TMP "Text" = choice) per choice while a choice is waited for.
     // Enter/Space (and the wheel down, if Config.IsMouseWheelSendMessage) advance like a click on the message window.
     // The wheel up opens the backlog unless DisableMouseWheelBackLog. A click on the manager itself also advances,
@@ -30,6 +31,7 @@ namespace Utage
         TextMeshProUGUI nameText;
         TextMeshProUGUI messageText;
         GameObject backlog;
+        GameObject backlogRow;
         GameObject selectionsRoot;
         readonly List<GameObject> selectionButtons = new List<GameObject>();
         AdvSelectionManager subscribedSelectionManager;
@@ -225,7 +227,15 @@ namespace Utage
                 AdvBacklog entry = manager.Backlogs[i];
                 string name = entry.MainCharacterNameText;
                 string line = string.IsNullOrEmpty(name) ? entry.Text : name + ": " + entry.Text;
-                CreateText("BacklogItem" + (i + 1), backlog.transform, line);
+                if (backlogRow == null)
+                {
+                    CreateText("BacklogItem" + (i + 1), backlog.transform, line);
+                    continue;
+                }
+                GameObject go = Instantiate(backlogRow, backlog.transform);
+                go.name = "BacklogItem" + (i + 1);
+                go.GetComponentInChildren<TextMeshProUGUI>(true).text = line;
+                go.SetActive(true);
             }
         }
 
@@ -296,6 +306,12 @@ namespace Utage
             }
             backlog.GetComponent<AdvUguiBacklog>().manager = this;
             backlog.SetActive(false);
+            Transform row = backlog.transform.Find("BacklogItem");
+            if (row != null)
+            {
+                backlogRow = row.gameObject;
+                row.SetParent(transform, false);
+            }
 
             selectionsRoot = FindOrCreateChild(transform, "Selections");
         }

@@ -387,6 +387,26 @@ namespace Tests
         }
 
         [Fact]
+        public void TheHelpKeyOpensTheEntrysManualOnAVisitAndIsSuppressedInTheTutorial()
+        {
+            var host = StartTutorialClub();
+            var bar = host.Find<ClubEntry>().GetComponentInChildren<CommonLib.EventSystem.InputDeviceHotkey>(true);
+            Assert.False(bar.HasAnyWiredHotkey());
+            Assert.False(bar.gameObject.activeSelf);
+
+            host = Game.Start();
+            host.Find<Slg>().JumpScenario("ClubVisit");
+            host.Type("wait 1", "key rightTrigger", "wait 0.3");
+            Assert.True(host.IsOpen<Manual>());
+            Assert.Contains("[Manual] 1 2", host.Show());
+            bar = host.Find<ClubEntry>().GetComponentInChildren<CommonLib.EventSystem.InputDeviceHotkey>(true);
+            Assert.False(bar.gameObject.activeSelf);
+            host.Type("key rightButton", "wait 0.3");
+            Assert.False(host.IsOpen<Manual>());
+            Assert.True(bar.gameObject.activeSelf);
+        }
+
+        [Fact]
         public void MoreLovePointsPlayTheSparkleEffectOnTheLoveWidgetUntilItHidesItself()
         {
             var host = StartVisit("A");

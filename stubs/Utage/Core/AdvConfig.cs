@@ -18,30 +18,31 @@ namespace Utage
         public const float DefaultMessageSpeed = 0.5f;
         public const float DefaultAutoBrPageSpeed = 0.5f;
 
+        // The settings the system save keeps (all but skip and auto); InitDefaultAll puts a new one in place.
+        ConfigSaveData data = new ConfigSaveData();
+
         public bool IsSkip { get; set; }
         public bool IsAutoBrPage { get; set; }
-        public bool IsMouseWheelSendMessage { get; set; } = true;
-        public bool IsSkipUnread { get; set; }
-        public bool IsStopSkipInSelection { get; set; } = true;
-        public bool HideMessageWindowOnPlayingVoice { get; set; }
-        public bool IsFullScreen { get; set; }
-        public float MessageSpeed { get; set; } = DefaultMessageSpeed;
-        public float MessageSpeedRead { get; set; } = DefaultMessageSpeed;
-        public float AutoBrPageSpeed { get; set; } = DefaultAutoBrPageSpeed;
-        public float MessageWindowTransparency { get; set; }
-        public float SoundMasterVolume { get; set; } = 1f;
-        public float BgmVolume { get; set; } = 1f;
-        public float SeVolume { get; set; } = 1f;
-        public float AmbienceVolume { get; set; } = 1f;
-        public float VoiceVolume { get; set; } = 1f;
-        public VoiceStopType VoiceStopType { get; set; } = VoiceStopType.OnClick;
+        public bool IsMouseWheelSendMessage { get { return data.IsMouseWheelSendMessage; } set { data.IsMouseWheelSendMessage = value; } }
+        public bool IsSkipUnread { get { return data.IsSkipUnread; } set { data.IsSkipUnread = value; } }
+        public bool IsStopSkipInSelection { get { return data.IsStopSkipInSelection; } set { data.IsStopSkipInSelection = value; } }
+        public bool HideMessageWindowOnPlayingVoice { get { return data.HideMessageWindowOnPlayingVoice; } set { data.HideMessageWindowOnPlayingVoice = value; } }
+        public bool IsFullScreen { get { return data.IsFullScreen; } set { data.IsFullScreen = value; } }
+        public float MessageSpeed { get { return data.MessageSpeed; } set { data.MessageSpeed = value; } }
+        public float MessageSpeedRead { get { return data.MessageSpeedRead; } set { data.MessageSpeedRead = value; } }
+        public float AutoBrPageSpeed { get { return data.AutoBrPageSpeed; } set { data.AutoBrPageSpeed = value; } }
+        public float MessageWindowTransparency { get { return data.MessageWindowTransparency; } set { data.MessageWindowTransparency = value; } }
+        public float SoundMasterVolume { get { return data.SoundMasterVolume; } set { data.SoundMasterVolume = value; } }
+        public float BgmVolume { get { return data.BgmVolume; } set { data.BgmVolume = value; } }
+        public float SeVolume { get { return data.SeVolume; } set { data.SeVolume = value; } }
+        public float AmbienceVolume { get { return data.AmbienceVolume; } set { data.AmbienceVolume = value; } }
+        public float VoiceVolume { get { return data.VoiceVolume; } set { data.VoiceVolume = value; } }
+        public VoiceStopType VoiceStopType { get { return data.VoiceStopType; } set { data.VoiceStopType = value; } }
 
         // Master volumes per tag (e.g. character labels); 1 when not set.
-        readonly Dictionary<string, float> taggedMasterVolumes = new Dictionary<string, float>();
-
         public bool TryGetTaggedMasterVolume(string tag, out float volume)
         {
-            if (tag != null && taggedMasterVolumes.TryGetValue(tag, out volume))
+            if (tag != null && data.TaggedMasterVolumes.TryGetValue(tag, out volume))
             {
                 return true;
             }
@@ -55,7 +56,7 @@ namespace Utage
             {
                 return;
             }
-            taggedMasterVolumes[tag] = Mathf.Clamp01(volume);
+            data.TaggedMasterVolumes[tag] = Mathf.Clamp01(volume);
         }
 
         // Seconds the auto mode waits on a page before going on (faster setting = shorter wait).
@@ -69,22 +70,7 @@ namespace Utage
         {
             IsSkip = false;
             IsAutoBrPage = false;
-            IsMouseWheelSendMessage = true;
-            IsSkipUnread = false;
-            IsStopSkipInSelection = true;
-            HideMessageWindowOnPlayingVoice = false;
-            IsFullScreen = false;
-            MessageSpeed = DefaultMessageSpeed;
-            MessageSpeedRead = DefaultMessageSpeed;
-            AutoBrPageSpeed = DefaultAutoBrPageSpeed;
-            MessageWindowTransparency = 0f;
-            SoundMasterVolume = 1f;
-            BgmVolume = 1f;
-            SeVolume = 1f;
-            AmbienceVolume = 1f;
-            VoiceVolume = 1f;
-            VoiceStopType = VoiceStopType.OnClick;
-            taggedMasterVolumes.Clear();
+            data = new ConfigSaveData();
         }
 
         // ---- system save ----
@@ -106,61 +92,20 @@ namespace Utage
             public float SeVolume { get; set; } = 1f;
             public float AmbienceVolume { get; set; } = 1f;
             public float VoiceVolume { get; set; } = 1f;
-            public int VoiceStopType { get; set; }
+            public VoiceStopType VoiceStopType { get; set; } = VoiceStopType.OnClick;
             public Dictionary<string, float> TaggedMasterVolumes { get; set; } = new Dictionary<string, float>();
         }
 
         public ConfigSaveData ToSaveData()
         {
-            return new ConfigSaveData
-            {
-                IsMouseWheelSendMessage = IsMouseWheelSendMessage,
-                IsSkipUnread = IsSkipUnread,
-                IsStopSkipInSelection = IsStopSkipInSelection,
-                HideMessageWindowOnPlayingVoice = HideMessageWindowOnPlayingVoice,
-                IsFullScreen = IsFullScreen,
-                MessageSpeed = MessageSpeed,
-                MessageSpeedRead = MessageSpeedRead,
-                AutoBrPageSpeed = AutoBrPageSpeed,
-                MessageWindowTransparency = MessageWindowTransparency,
-                SoundMasterVolume = SoundMasterVolume,
-                BgmVolume = BgmVolume,
-                SeVolume = SeVolume,
-                AmbienceVolume = AmbienceVolume,
-                VoiceVolume = VoiceVolume,
-                VoiceStopType = (int)VoiceStopType,
-                TaggedMasterVolumes = new Dictionary<string, float>(taggedMasterVolumes),
-            };
+            return data;
         }
 
         public void ReadSaveData(ConfigSaveData d)
         {
-            if (d == null)
+            if (d != null)
             {
-                return;
-            }
-            IsMouseWheelSendMessage = d.IsMouseWheelSendMessage;
-            IsSkipUnread = d.IsSkipUnread;
-            IsStopSkipInSelection = d.IsStopSkipInSelection;
-            HideMessageWindowOnPlayingVoice = d.HideMessageWindowOnPlayingVoice;
-            IsFullScreen = d.IsFullScreen;
-            MessageSpeed = d.MessageSpeed;
-            MessageSpeedRead = d.MessageSpeedRead;
-            AutoBrPageSpeed = d.AutoBrPageSpeed;
-            MessageWindowTransparency = d.MessageWindowTransparency;
-            SoundMasterVolume = d.SoundMasterVolume;
-            BgmVolume = d.BgmVolume;
-            SeVolume = d.SeVolume;
-            AmbienceVolume = d.AmbienceVolume;
-            VoiceVolume = d.VoiceVolume;
-            VoiceStopType = (VoiceStopType)d.VoiceStopType;
-            taggedMasterVolumes.Clear();
-            if (d.TaggedMasterVolumes != null)
-            {
-                foreach (KeyValuePair<string, float> kv in d.TaggedMasterVolumes)
-                {
-                    taggedMasterVolumes[kv.Key] = kv.Value;
-                }
+                data = d;
             }
         }
     }

@@ -11,7 +11,7 @@ namespace UserScripts
     /// 滞在時間（club_time / CLUB_TIME_MAX）をUIに表示する MonoBehaviour。
     ///
     /// UpdateTime(n) で滞在時間を n 消費してゲージを更新する（0 なら表示更新のみ）。
-    /// ときめきの増加ではバウンドとキラキラを再生する（ClubLove と同じ）。
+    /// ときめきの増加ではキラキラを再生する。
     /// </summary>
     public class ClubTokimeki : MonoBehaviour
     {
@@ -59,28 +59,6 @@ namespace UserScripts
         [SerializeField]
         public List<GameObject> timeFills = new List<GameObject>();
 
-        [Header("Bounce")]
-
-        [Tooltip("バウンドさせる対象。未設定なら自身。")]
-        [SerializeField]
-        private Transform bounceTarget;
-
-        /// <summary>最初のポンの最大スケール倍率(大きさ)。1=変化なし。</summary>
-        [SerializeField]
-        private float bounceScale = 1.3f;
-
-        /// <summary>バウンド全体の時間(秒)</summary>
-        [SerializeField]
-        private float bounceDuration = 0.4f;
-
-        /// <summary>弾む回数</summary>
-        [SerializeField]
-        private int bounceCount = 2;
-
-        /// <summary>弾みの減衰の強さ</summary>
-        [SerializeField]
-        private float bounceDamping = 1.5f;
-
         [Header("Time Animation")]
 
         /// <summary>時間ゲージが減る/増える演出の秒数</summary>
@@ -103,19 +81,13 @@ namespace UserScripts
         /// <summary>prevTokimeki を初期化済みか</summary>
         private bool tokimekiInitialized;
 
-        /// <summary>静止時スケール</summary>
-        private Vector3 restScale = Vector3.one;
-        private bool restScaleCaptured;
-
-        private Coroutine bounceCoroutine;
         private Coroutine timeCoroutine;
 
         public bool IsAnimating
         {
             get
             {
-                return bounceCoroutine != null ||
-                       timeCoroutine != null ||
+                return timeCoroutine != null ||
                        (tokimekiEffect != null && tokimekiEffect.IsPlaying) ||
                        (timeEffect != null && timeEffect.IsPlaying);
             }
@@ -127,7 +99,6 @@ namespace UserScripts
             {
                 slg = GetComponentInParent<Slg>(true);
             }
-            CaptureRestScale();
         }
 
         /// <summary>有効化時に基準値を取り直して表示を更新する</summary>
@@ -150,19 +121,10 @@ namespace UserScripts
 
         private void OnDisable()
         {
-            if (bounceCoroutine != null)
-            {
-                StopCoroutine(bounceCoroutine);
-                bounceCoroutine = null;
-            }
             if (timeCoroutine != null)
             {
                 StopCoroutine(timeCoroutine);
                 timeCoroutine = null;
-            }
-            if (restScaleCaptured)
-            {
-                ResolveTarget().localScale = restScale;
             }
         }
 
@@ -207,7 +169,7 @@ namespace UserScripts
             CheckTokimekiIncrease(tokimeki);
         }
 
-        /// <summary>ときめきの増加でバウンドとキラキラ。初回は基準値を取るだけ。</summary>
+        /// <summary>ときめきの増加でキラキラ。初回は基準値を取るだけ。</summary>
         private void CheckTokimekiIncrease(int tokimeki)
         {
             if (!tokimekiInitialized)
@@ -224,7 +186,6 @@ namespace UserScripts
                 return;
             }
 
-            PlayBounce();
             if (tokimekiEffect != null)
             {
                 tokimekiEffect.Play();
@@ -367,73 +328,6 @@ namespace UserScripts
         private bool HasClub()
         {
             return param != null && param.club != null;
-        }
-
-        // ===== バウンド(ClubLove と同じ) =====
-
-        /// <summary>ときめき増加時の「ポン」</summary>
-        public void PlayBounce()
-        {
-            if (!isActiveAndEnabled)
-            {
-                return;
-            }
-
-            CaptureRestScale();
-
-            if (bounceCoroutine != null)
-            {
-                StopCoroutine(bounceCoroutine);
-                bounceCoroutine = null;
-            }
-            bounceCoroutine = StartCoroutine(BounceRoutine());
-        }
-
-        private void CaptureRestScale()
-        {
-            if (restScaleCaptured)
-            {
-                return;
-            }
-            restScale = ResolveTarget().localScale;
-            restScaleCaptured = true;
-        }
-
-        private Transform ResolveTarget()
-        {
-            return bounceTarget != null ? bounceTarget : transform;
-        }
-
-        private IEnumerator BounceRoutine()
-        {
-            Transform target = ResolveTarget();
-
-            float amp = bounceScale - 1f;
-            float total = Mathf.Max(0.0001f, bounceDuration);
-            int humps = Mathf.Max(1, bounceCount);
-            float damping = Mathf.Max(0f, bounceDamping);
-
-            // 最初の山(b = 1/(2n))で減衰が1になるように正規化する
-            float maxBase = 1f / (2f * humps);
-            float norm = Mathf.Pow(1f - maxBase, damping);
-            if (norm < 0.0001f)
-            {
-                norm = 1f;
-            }
-
-            float t = 0f;
-            while (t < total)
-            {
-                t += Time.unscaledDeltaTime;
-                float b = Mathf.Clamp01(t / total);
-                float decay = Mathf.Pow(1f - b, damping) / norm;
-                float wave = Mathf.Abs(Mathf.Sin(Mathf.PI * humps * b));
-                target.localScale = restScale * (1f + amp * decay * wave);
-                yield return null;
-            }
-
-            target.localScale = restScale;
-            bounceCoroutine = null;
         }
     }
 }

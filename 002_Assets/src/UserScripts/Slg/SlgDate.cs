@@ -9,7 +9,7 @@ namespace UserScripts
 {
     /// <summary>
     /// 日付 HUD（manage_month 月 / manage_week 週）
-    /// 表示位置は View 名ごとに positionTargets で切り替える
+    /// 表示位置は View 名ごとに自身の SlgUiPositionTarget で切り替える
     /// </summary>
     public class SlgDate : UguiView
     {
@@ -22,9 +22,6 @@ namespace UserScripts
         [SerializeField] public TextMeshProUGUI textWeek;
         // Slg.SubUiSetActive が GetComponentInChildren で取得してアニメーション種別を設定する
         [SerializeField] public DoTweenAnimator animator;
-
-        [Header("Layout")]
-        [SerializeField] public List<SlgUiPositionTarget> positionTargets = new List<SlgUiPositionTarget>();
 
         public override void Open(UguiView prevView)
         {
@@ -57,37 +54,7 @@ namespace UserScripts
 
         public void ApplyPosition(string viewName)
         {
-            List<SlgUiPositionTarget> targets = GetTargets();
-            if (slg != null)
-            {
-                slg.ApplyUiPositions(viewName, targets);
-                return;
-            }
-
-            for (int i = 0; i < targets.Count; i++)
-            {
-                if (targets[i] != null)
-                {
-                    targets[i].ApplyPosition(viewName);
-                }
-            }
-        }
-
-        private List<SlgUiPositionTarget> GetTargets()
-        {
-            if (positionTargets != null && positionTargets.Count > 0)
-            {
-                return positionTargets;
-            }
-
-            // 未設定なら自身の SlgUiPositionTarget を使う
-            List<SlgUiPositionTarget> own = new List<SlgUiPositionTarget>();
-            SlgUiPositionTarget target = GetComponent<SlgUiPositionTarget>();
-            if (target != null)
-            {
-                own.Add(target);
-            }
-            return own;
+            slg.ApplyUiPositions(viewName, new List<SlgUiPositionTarget>(GetComponents<SlgUiPositionTarget>()));
         }
     }
 }

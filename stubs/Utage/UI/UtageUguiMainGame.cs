@@ -1,4 +1,4 @@
-// Stand-in for Utage's UtageUguiMainGame: the ADV main-game view; on open it boots the engine by its BootType.
+// Stand-in for Utage's UtageUguiMainGame: the ADV main-game view; on open it runs CoWaitOpen, which boots the engine by its BootType.
 using System.Collections;
 using UnityEngine;
 using UtageExtensions;
@@ -47,27 +47,11 @@ namespace Utage
             Open();
         }
 
-        public virtual void OpenStartLabel(string label)
-        {
-            ClearBootData();
-            bootType = BootType.Manual;
-            scenarioLabel = label;
-            Open();
-        }
-
         public virtual void OpenLoadGame(AdvSaveData loadData)
         {
             ClearBootData();
             bootType = BootType.LoadGame;
             this.loadData = loadData;
-            Open();
-        }
-
-        public virtual void OpenSceneGallery(string label)
-        {
-            ClearBootData();
-            bootType = BootType.SceneGallery;
-            scenarioLabel = label;
             Open();
         }
 
@@ -79,57 +63,14 @@ namespace Utage
             scenarioLabel = "";
         }
 
+        // The boot by BootType and the routing at the scenario's end are the game's (UtageUguiMainGameCustom overrides both).
         protected virtual IEnumerator CoWaitOpen()
         {
-            while (Engine.IsWaitBootLoading)
-            {
-                yield return null;
-            }
-            switch (bootType)
-            {
-                case BootType.Title:
-                    if (Engine.UiManager != null)
-                    {
-                        Engine.UiManager.Open();
-                    }
-                    break;
-                case BootType.Scenario:
-                    Engine.StartGame(scenarioLabel);
-                    break;
-                case BootType.LoadGame:
-                    Engine.OpenLoadGame(loadData);
-                    break;
-                case BootType.SceneGallery:
-                    Engine.StartSceneGallery(scenarioLabel);
-                    break;
-                case BootType.Manual:
-                    Engine.StartGame(scenarioLabel);
-                    break;
-            }
-            ClearBootData();
-            isInit = true;
+            yield break;
         }
 
-        // When the scenario ends, go back to the title (or the gallery after a scene replay).
         protected virtual void Update()
         {
-            if (!isInit || Engine == null)
-            {
-                return;
-            }
-            if (!Engine.IsEndScenario)
-            {
-                return;
-            }
-            Close();
-            if (Engine.IsSceneGallery && gallery != null)
-            {
-                gallery.Open();
-            }
-            else if (title != null)
-            {
-                title.Open(this);
-            }
         }
     }
 }

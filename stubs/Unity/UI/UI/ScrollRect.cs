@@ -25,8 +25,6 @@ namespace UnityEngine.UI
         private bool m_Vertical = true;
         private MovementType m_MovementType = MovementType.Elastic;
         private RectTransform m_Viewport;
-        private Scrollbar m_HorizontalScrollbar;
-        private Scrollbar m_VerticalScrollbar;
         private ScrollRectEvent m_OnValueChanged = new ScrollRectEvent();
 
         private Vector2 m_NormalizedPosition = new Vector2(0f, 1f);
@@ -86,17 +84,7 @@ namespace UnityEngine.UI
             set { SetNormalizedPosition(value, 1); }
         }
 
-        private void SetHorizontalNormalizedPosition(float value)
-        {
-            SetNormalizedPosition(value, 0);
-        }
-
-        private void SetVerticalNormalizedPosition(float value)
-        {
-            SetNormalizedPosition(value, 1);
-        }
-
-        /// <summary>Stores the position (clamped unless Unrestricted), syncs the scrollbar, fires onValueChanged if it moved.</summary>
+        /// <summary>Stores the position (clamped unless Unrestricted), fires onValueChanged if it moved.</summary>
         protected virtual void SetNormalizedPosition(float value, int axis)
         {
             if (m_MovementType != MovementType.Unrestricted)
@@ -111,18 +99,10 @@ namespace UnityEngine.UI
             if (axis == 0)
             {
                 m_NormalizedPosition = new Vector2(value, m_NormalizedPosition.y);
-                if (m_HorizontalScrollbar != null)
-                {
-                    m_HorizontalScrollbar.SetValueWithoutNotify(value);
-                }
             }
             else
             {
                 m_NormalizedPosition = new Vector2(m_NormalizedPosition.x, value);
-                if (m_VerticalScrollbar != null)
-                {
-                    m_VerticalScrollbar.SetValueWithoutNotify(value);
-                }
             }
             m_OnValueChanged.Invoke(m_NormalizedPosition);
         }
@@ -137,31 +117,8 @@ namespace UnityEngine.UI
             return base.IsActive() && m_Content != null;
         }
 
-        protected override void OnEnable()
-        {
-            base.OnEnable();
-            if (m_Horizontal && m_HorizontalScrollbar != null)
-            {
-                m_HorizontalScrollbar.onValueChanged.RemoveListener(SetHorizontalNormalizedPosition);
-                m_HorizontalScrollbar.onValueChanged.AddListener(SetHorizontalNormalizedPosition);
-            }
-            if (m_Vertical && m_VerticalScrollbar != null)
-            {
-                m_VerticalScrollbar.onValueChanged.RemoveListener(SetVerticalNormalizedPosition);
-                m_VerticalScrollbar.onValueChanged.AddListener(SetVerticalNormalizedPosition);
-            }
-        }
-
         protected override void OnDisable()
         {
-            if (m_HorizontalScrollbar != null)
-            {
-                m_HorizontalScrollbar.onValueChanged.RemoveListener(SetHorizontalNormalizedPosition);
-            }
-            if (m_VerticalScrollbar != null)
-            {
-                m_VerticalScrollbar.onValueChanged.RemoveListener(SetVerticalNormalizedPosition);
-            }
             m_Dragging = false;
             m_Scrolling = false;
             m_Velocity = Vector2.zero;

@@ -1,4 +1,4 @@
-// Stand-in for Unity's UnityEngine.UI.Slider and Scrollbar: clamped values with onValueChanged; move input steps the value.
+// Stand-in for Unity's UnityEngine.UI.Slider (a clamped value with onValueChanged; move input steps it) and Scrollbar (its handle size).
 using System;
 using UnityEngine.Events;
 using UnityEngine.EventSystems;
@@ -206,150 +206,14 @@ namespace UnityEngine.UI
         }
     }
 
-    public class Scrollbar : Selectable, IBeginDragHandler, IDragHandler, IInitializePotentialDragHandler, ICanvasElement
+    public class Scrollbar : Selectable
     {
-        public enum Direction
-        {
-            LeftToRight,
-            RightToLeft,
-            BottomToTop,
-            TopToBottom
-        }
-
-        [Serializable]
-        public class ScrollEvent : UnityEvent<float>
-        {
-        }
-        private Direction m_Direction = Direction.LeftToRight;
-        private float m_Value;
         private float m_Size = 0.2f;
-        private int m_NumberOfSteps;
-        private ScrollEvent m_OnValueChanged = new ScrollEvent();
-
-        public Scrollbar()
-        {
-        }
-
-        public float value
-        {
-            get
-            {
-                float val = m_Value;
-                if (m_NumberOfSteps > 1)
-                {
-                    val = Mathf.Round(val * (m_NumberOfSteps - 1)) / (m_NumberOfSteps - 1);
-                }
-                return val;
-            }
-            set { Set(value); }
-        }
-
-        public virtual void SetValueWithoutNotify(float input)
-        {
-            Set(input, false);
-        }
 
         public float size
         {
             get { return m_Size; }
             set { m_Size = Mathf.Clamp01(value); }
-        }
-
-        public ScrollEvent onValueChanged
-        {
-            get { return m_OnValueChanged; }
-            set { m_OnValueChanged = value; }
-        }
-
-        private float stepSize => m_NumberOfSteps > 1 ? 1f / (m_NumberOfSteps - 1) : 0.1f;
-
-        private bool IsHorizontal => m_Direction == Direction.LeftToRight || m_Direction == Direction.RightToLeft;
-
-        private void Set(float input, bool sendCallback = true)
-        {
-            float currentValue = m_Value;
-            m_Value = Mathf.Clamp01(input);
-            if (currentValue == value)
-            {
-                return;
-            }
-            if (sendCallback)
-            {
-                m_OnValueChanged.Invoke(value);
-            }
-        }
-
-        public override void OnMove(AxisEventData eventData)
-        {
-            if (!IsActive() || !IsInteractable())
-            {
-                base.OnMove(eventData);
-                return;
-            }
-            bool reverse = m_Direction == Direction.RightToLeft || m_Direction == Direction.TopToBottom;
-            switch (eventData.moveDir)
-            {
-                case MoveDirection.Left:
-                case MoveDirection.Right:
-                    if (IsHorizontal && (eventData.moveDir == MoveDirection.Left ? FindSelectableOnLeft() : FindSelectableOnRight()) == null)
-                    {
-                        float d = eventData.moveDir == MoveDirection.Left ? -stepSize : stepSize;
-                        Set(reverse ? value - d : value + d);
-                    }
-                    else
-                    {
-                        base.OnMove(eventData);
-                    }
-                    break;
-                case MoveDirection.Up:
-                case MoveDirection.Down:
-                    if (!IsHorizontal && (eventData.moveDir == MoveDirection.Up ? FindSelectableOnUp() : FindSelectableOnDown()) == null)
-                    {
-                        float d = eventData.moveDir == MoveDirection.Down ? -stepSize : stepSize;
-                        Set(reverse ? value - d : value + d);
-                    }
-                    else
-                    {
-                        base.OnMove(eventData);
-                    }
-                    break;
-            }
-        }
-
-        public override Selectable FindSelectableOnLeft()
-        {
-            if (navigation.mode == Navigation.Mode.Automatic && IsHorizontal)
-            {
-                return null;
-            }
-            return base.FindSelectableOnLeft();
-        }
-
-        public override Selectable FindSelectableOnRight()
-        {
-            if (navigation.mode == Navigation.Mode.Automatic && IsHorizontal)
-            {
-                return null;
-            }
-            return base.FindSelectableOnRight();
-        }
-
-        public override Selectable FindSelectableOnUp()
-        {
-            if (navigation.mode == Navigation.Mode.Automatic && !IsHorizontal)
-            {
-                return null;
-            }
-            return base.FindSelectableOnUp();
-        }
-
-        public override Selectable FindSelectableOnDown()
-        {
-            if (navigation.mode == Navigation.Mode.Automatic && !IsHorizontal)
-            {
-                return null;
-            }
-            return base.FindSelectableOnDown();
         }
     }
 }

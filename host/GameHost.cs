@@ -79,6 +79,18 @@ namespace Host
             int sp = line.IndexOf(' ');
             string cmd = sp < 0 ? line : line.Substring(0, sp);
             string arg = sp < 0 ? "" : line.Substring(sp + 1).Trim();
+            try
+            {
+                return Run(cmd, arg);
+            }
+            catch (Exception e)
+            {
+                return cmd + " failed: " + (e.InnerException ?? e).Message;
+            }
+        }
+
+        string Run(string cmd, string arg)
+        {
             string result = "";
             switch (cmd)
             {
@@ -95,7 +107,11 @@ namespace Host
                     }
                     break;
                 case "wait":
-                    Wait(float.Parse(arg, CultureInfo.InvariantCulture));
+                    if (!float.TryParse(arg, NumberStyles.Float, CultureInfo.InvariantCulture, out float seconds))
+                    {
+                        return "usage: wait SECONDS";
+                    }
+                    Wait(seconds);
                     return "";
                 case "show":
                     return Show();
@@ -109,16 +125,45 @@ namespace Host
             return result;
         }
 
+        // A pointer click on the active object of that name, or else on the active button whose own label reads it.
         public string Click(string name)
         {
-            var go = FindActive(name);
+            var go = FindActive(name) ?? FindByLabel(name);
             if (go == null)
             {
                 return "no active object: " + name;
             }
+            Press(go);
+            return "";
+        }
+
+        static void Press(GameObject go)
+        {
             var data = new PointerEventData(EventSystem.current);
             ExecuteEvents.ExecuteHierarchy(go, data, ExecuteEvents.pointerClickHandler);
-            return "";
+        }
+
+        // The active button whose own label reads text (an enabled one before a disabled one; the last opened wins).
+        static GameObject FindByLabel(string text)
+        {
+            var found = UnityEngine.Object.FindObjectsByType<UnityEngine.UI.Selectable>(FindObjectsInactive.Exclude, FindObjectsSortMode.None)
+                .Where(s => OwnTexts(s).Any(x => x.Trim() == text)).ToList();
+            return (found.LastOrDefault(s => s.IsInteractable()) ?? found.LastOrDefault())?.gameObject;
+        }
+
+        // The shown texts of a button that are its own (not those of a button inside it).
+        static List<string> OwnTexts(UnityEngine.UI.Selectable s)
+        {
+            return s.GetComponentsInChildren<Component>(false).Where(c => c is TMPro.TMP_Text || c is UnityEngine.UI.Text)
+                .Where(c => c.GetComponentInParent<UnityEngine.UI.Selectable>() == s)
+                .Select(c => c is TMPro.TMP_Text t ? t.text : ((UnityEngine.UI.Text)c).text)
+                .Where(x => !string.IsNullOrWhiteSpace(x)).ToList();
+        }
+
+        // How show names a button: by its label, else by its name.
+        static string Label(UnityEngine.UI.Selectable s)
+        {
+            return OwnTexts(s).Select(x => x.Replace("\n", " ")).FirstOrDefault() ?? s.name;
         }
 
         // The active object of that name; a path "A/B" narrows it by its parents. The last opened wins.
@@ -151,7 +196,9 @@ namespace Host
             return found;
         }
 
-        // A button's inspector-wired handler: Type.Method on the active component of that type (any one if none is active).
+        // What a player's click on the button wired to that handler does: presses the active, interactable button (or
+        // toggle) one of whose listeners calls Type.Method on a component of that type (with arg, the one whose listener
+        // holds that value or whose label reads it), and nothing else.
         public string Call(string spec)
         {
             int sp = spec.IndexOf(' ');
@@ -164,67 +211,206 @@ namespace Host
             }
             string typeName = target.Substring(0, dot);
             string methodName = target.Substring(dot + 1);
-            var comps = UnityEngine.Object.FindObjectsByType<MonoBehaviour>(FindObjectsInactive.Include, FindObjectsSortMode.None)
-                .Where(c => c.GetType().Name == typeName || c.GetType().FullName == typeName).ToList();
-            var comp = comps.LastOrDefault(c => c.isActiveAndEnabled) ?? comps.FirstOrDefault();
-            if (comp == null)
+            var wired = UnityEngine.Object.FindObjectsByType<UnityEngine.UI.Selectable>(FindObjectsInactive.Exclude, FindObjectsSortMode.None)
+                .Where(s => s.IsActive() && s.IsInteractable())
+                .Where(s => Listeners(s).Any(d => Calls(d, typeName, methodName, arg, OwnTexts(s))))
+                .LastOrDefault();
+            if (wired == null)
             {
-                return "no component: " + typeName;
+                return "no active button wired to " + spec;
             }
-            var methods = comp.GetType().GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)
-                .Where(m => m.Name == methodName && m.GetParameters().Length == (arg == null ? 0 : 1)).ToList();
-            if (methods.Count == 0)
-            {
-                return "no method: " + target;
-            }
-            var method = methods[0];
-            object[] args = arg == null ? null : new[] { Convert(arg, method.GetParameters()[0].ParameterType) };
-            method.Invoke(comp, args);
+            Press(wired.gameObject);
             return "";
         }
 
-        static object Convert(string s, Type t)
+        static readonly FieldInfo ListenersField = typeof(UnityEngine.Events.UnityEventBase).GetField("m_Listeners", BindingFlags.Instance | BindingFlags.NonPublic);
+
+        // The listeners of a button's click or a toggle's change.
+        static IEnumerable<Delegate> Listeners(UnityEngine.UI.Selectable s)
         {
-            if (t == typeof(string))
-            {
-                return s;
-            }
-            if (t.IsEnum)
-            {
-                return Enum.Parse(t, s, true);
-            }
-            return System.Convert.ChangeType(s, t, CultureInfo.InvariantCulture);
+            UnityEngine.Events.UnityEventBase e = s is UnityEngine.UI.Button b ? b.onClick : s is UnityEngine.UI.Toggle t ? t.onValueChanged : null;
+            return e == null ? Enumerable.Empty<Delegate>() : (List<Delegate>)ListenersField.GetValue(e);
         }
 
-        // The screen: each open view with the texts and buttons shown in it.
+        // Whether a listener calls Type.Method: as its own method on its target, in the body of a lambda on a component
+        // (() => OnTapItem(captured)), through a delegate it holds, or as a MethodInfo it invokes on a component it holds
+        // (the scene's inspector wiring).
+        static bool Calls(Delegate d, string typeName, string methodName, string arg, List<string> labels)
+        {
+            var held = new List<object>();
+            Captured(d.Target, held, 0);
+            bool onType = held.OfType<Component>().Any(c => IsType(c.GetType(), typeName));
+            if (!onType)
+            {
+                return held.OfType<Delegate>().Any(x => x != d && Calls(x, typeName, methodName, arg, labels));
+            }
+            bool calls = d.Method.Name == methodName
+                || (d.Method.Name.StartsWith("<") && CalledMethods(d.Method).Any(m => m.Name == methodName))
+                || held.OfType<MethodInfo>().Any(m => m.Name == methodName);
+            if (!calls)
+            {
+                return held.OfType<Delegate>().Any(x => x != d && Calls(x, typeName, methodName, arg, labels));
+            }
+            return arg == null || labels.Contains(arg) || held.Any(x => Reads(x, arg));
+        }
+
+        static bool IsType(Type t, string name)
+        {
+            for (; t != null; t = t.BaseType)
+            {
+                if (t.Name == name || t.FullName == name)
+                {
+                    return true;
+                }
+            }
+            return false;
+        }
+
+        // The delegate's target and what a compiler-made closure holds (its captured values, nested closures and this).
+        static void Captured(object o, List<object> held, int depth)
+        {
+            if (o == null || depth > 3)
+            {
+                return;
+            }
+            if (o is object[] array)
+            {
+                held.AddRange(array.Where(x => x != null));
+                return;
+            }
+            held.Add(o);
+            if (!o.GetType().Name.Contains("<>"))
+            {
+                return;
+            }
+            foreach (var f in o.GetType().GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic))
+            {
+                Captured(f.GetValue(o), held, depth + 1);
+            }
+        }
+
+        // Whether a held value is arg, or a plain object one of whose public values is (a row's data with its Id).
+        static bool Reads(object o, string arg)
+        {
+            if (o is string || o.GetType().IsPrimitive || o.GetType().IsEnum)
+            {
+                return System.Convert.ToString(o, CultureInfo.InvariantCulture) == arg;
+            }
+            if (o is UnityEngine.Object || o is Delegate || o is MemberInfo || o.GetType().Name.Contains("<>"))
+            {
+                return false;
+            }
+            return o.GetType().GetFields(BindingFlags.Instance | BindingFlags.Public).Select(f => f.GetValue(o))
+                .Concat(o.GetType().GetProperties(BindingFlags.Instance | BindingFlags.Public).Where(p => p.GetIndexParameters().Length == 0).Select(p => p.GetValue(o)))
+                .Any(v => (v is string || (v != null && v.GetType().IsPrimitive)) && System.Convert.ToString(v, CultureInfo.InvariantCulture) == arg);
+        }
+
+        // The methods a lambda's body calls (its call and callvirt instructions).
+        static IEnumerable<MethodBase> CalledMethods(MethodInfo m)
+        {
+            byte[] il = m.GetMethodBody()?.GetILAsByteArray() ?? new byte[0];
+            for (int i = 0; i + 4 < il.Length; i++)
+            {
+                if (il[i] != 0x28 && il[i] != 0x6F)
+                {
+                    continue;
+                }
+                MethodBase called = null;
+                try
+                {
+                    called = m.Module.ResolveMethod(BitConverter.ToInt32(il, i + 1));
+                }
+                catch (Exception)
+                {
+                }
+                if (called != null)
+                {
+                    yield return called;
+                }
+            }
+        }
+
+        // The screen: each open screen and HUD with its texts and enabled buttons (by label).
+        // A screen is an active object carrying a game or Utage component that is a view, a scene root or a root's child;
+        // it shows what lies under it and in no screen inside it.
         public string Show()
         {
-            var sb = new StringBuilder();
-            foreach (var view in UnityEngine.Object.FindObjectsByType<Utage.UguiView>(FindObjectsInactive.Exclude, FindObjectsSortMode.None))
+            var screens = new List<Transform>();
+            var shown = new Dictionary<Transform, List<string>>();
+            foreach (var t in UnityEngine.Object.FindObjectsByType<Transform>(FindObjectsInactive.Exclude, FindObjectsSortMode.None))
             {
-                sb.Append("[").Append(view.name).Append("]");
-                var texts = view.GetComponentsInChildren<TMPro.TMP_Text>(false).Select(x => x.text)
-                    .Concat(view.GetComponentsInChildren<UnityEngine.UI.Text>(false).Select(x => x.text))
-                    .Where(x => !string.IsNullOrEmpty(x));
-                foreach (var text in texts)
+                if (IsScreen(t))
                 {
-                    sb.Append(" ").Append(text.Replace("\n", " "));
+                    screens.Add(t);
+                    shown[t] = new List<string>();
                 }
-                foreach (var button in view.GetComponentsInChildren<UnityEngine.UI.Selectable>(false).Where(x => x.IsInteractable()))
+            }
+            var labelled = new HashSet<Component>();
+            var buttons = UnityEngine.Object.FindObjectsByType<UnityEngine.UI.Selectable>(FindObjectsInactive.Exclude, FindObjectsSortMode.None)
+                .Where(x => x.isActiveAndEnabled && x.IsInteractable()).ToList();
+            foreach (var button in buttons)
+            {
+                labelled.UnionWith(button.GetComponentsInChildren<Component>(false).Where(c => c.GetComponentInParent<UnityEngine.UI.Selectable>() == button
+                    && (c is TMPro.TMP_Text || c is UnityEngine.UI.Text) && Label(button) == TextOf(c).Replace("\n", " ")));
+            }
+            foreach (var c in UnityEngine.Object.FindObjectsByType<Component>(FindObjectsInactive.Exclude, FindObjectsSortMode.None))
+            {
+                if ((c is TMPro.TMP_Text || c is UnityEngine.UI.Text) && ((Behaviour)c).enabled && !labelled.Contains(c)
+                    && !string.IsNullOrEmpty(TextOf(c)) && ScreenOf(c.transform) is Transform screen && shown.ContainsKey(screen))
                 {
-                    sb.Append(" (").Append(button.name).Append(")");
+                    shown[screen].Add(TextOf(c).Replace("\n", " "));
+                }
+            }
+            foreach (var button in buttons)
+            {
+                if (ScreenOf(button.transform) is Transform screen && shown.ContainsKey(screen))
+                {
+                    shown[screen].Add("(" + Label(button) + ")");
+                }
+            }
+            var sb = new StringBuilder();
+            foreach (var screen in screens.Where(x => shown[x].Count > 0 || IsOpened(x)))
+            {
+                sb.Append("[").Append(screen.name).Append("]");
+                foreach (string x in shown[screen])
+                {
+                    sb.Append(" ").Append(x);
                 }
                 sb.AppendLine();
             }
-            var ui = UnityEngine.Object.FindFirstObjectByType<Utage.AdvUguiManager>();
-            if (ui != null)
+            return sb.ToString();
+        }
+
+        static string TextOf(Component c)
+        {
+            return c is TMPro.TMP_Text t ? t.text : ((UnityEngine.UI.Text)c).text;
+        }
+
+        static bool IsScreen(Transform t)
+        {
+            return t.GetComponents<MonoBehaviour>().Any(c => c is Utage.UguiView
+                || ((c.GetType().Assembly == typeof(UserScripts.Slg).Assembly || c.GetType().Assembly == typeof(Utage.UguiView).Assembly)
+                    && (t.parent == null || t.parent.parent == null)));
+        }
+
+        // A screen that the game opens (a view, or a part with its own Open or Show), shown even when it holds nothing.
+        static bool IsOpened(Transform t)
+        {
+            return t.GetComponents<MonoBehaviour>().Any(c => c is Utage.UguiView
+                || c.GetType().GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.DeclaredOnly).Any(m => m.Name == "Open" || m.Name == "Show"));
+        }
+
+        // The nearest screen at or above t.
+        static Transform ScreenOf(Transform t)
+        {
+            for (; t != null; t = t.parent)
             {
-                foreach (var text in ui.GetComponentsInChildren<TMPro.TMP_Text>(false).Where(x => !string.IsNullOrEmpty(x.text)))
+                if (IsScreen(t))
                 {
-                    sb.Append("<").Append(text.transform.parent != null ? text.transform.parent.name : "").Append("> ").AppendLine(text.text);
+                    return t;
                 }
             }
-            return sb.ToString();
+            return null;
         }
     }
 }

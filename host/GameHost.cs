@@ -154,16 +154,27 @@ namespace Host
         // The shown texts of a button that are its own (not those of a button inside it).
         static List<string> OwnTexts(UnityEngine.UI.Selectable s)
         {
-            return s.GetComponentsInChildren<Component>(false).Where(c => c is TMPro.TMP_Text || c is UnityEngine.UI.Text)
-                .Where(c => c.GetComponentInParent<UnityEngine.UI.Selectable>() == s)
-                .Select(c => c is TMPro.TMP_Text t ? t.text : ((UnityEngine.UI.Text)c).text)
-                .Where(x => !string.IsNullOrWhiteSpace(x)).ToList();
+            return OwnTextParts(s).Select(TextOf).ToList();
         }
 
-        // How show names a button: by its label, else by its name.
+        static List<Component> OwnTextParts(UnityEngine.UI.Selectable s)
+        {
+            return s.GetComponentsInChildren<Component>(false).Where(c => c is TMPro.TMP_Text || c is UnityEngine.UI.Text)
+                .Where(c => c.GetComponentInParent<UnityEngine.UI.Selectable>() == s && !string.IsNullOrWhiteSpace(TextOf(c))).ToList();
+        }
+
+        // How show names a button: by its label (its text named as a name, such as itemName, else its first text), else
+        // by its name.
+        static Component LabelPart(UnityEngine.UI.Selectable s)
+        {
+            var parts = OwnTextParts(s);
+            return parts.FirstOrDefault(c => c.name.ToLowerInvariant().Contains("name")) ?? parts.FirstOrDefault();
+        }
+
         static string Label(UnityEngine.UI.Selectable s)
         {
-            return OwnTexts(s).Select(x => x.Replace("\n", " ")).FirstOrDefault() ?? s.name;
+            var part = LabelPart(s);
+            return part != null ? TextOf(part).Replace("\n", " ") : s.name;
         }
 
         // The active object of that name; a path "A/B" narrows it by its parents. The last opened wins.
@@ -330,9 +341,8 @@ namespace Host
             }
         }
 
-        // The screen: each open screen and HUD with its texts and enabled buttons (by label).
-        // A screen is an active object carrying a game or Utage component that is a view, a scene root or a root's child;
-        // it shows what lies under it and in no screen inside it.
+        // The screen: each open screen and HUD with its texts and enabled buttons (by label; ">" marks the key focus).
+        // Each screen shows what lies under it and in no screen inside it; one that is no view shows only when it holds something.
         public string Show()
         {
             var screens = new List<Transform>();
@@ -345,14 +355,9 @@ namespace Host
                     shown[t] = new List<string>();
                 }
             }
-            var labelled = new HashSet<Component>();
             var buttons = UnityEngine.Object.FindObjectsByType<UnityEngine.UI.Selectable>(FindObjectsInactive.Exclude, FindObjectsSortMode.None)
                 .Where(x => x.isActiveAndEnabled && x.IsInteractable()).ToList();
-            foreach (var button in buttons)
-            {
-                labelled.UnionWith(button.GetComponentsInChildren<Component>(false).Where(c => c.GetComponentInParent<UnityEngine.UI.Selectable>() == button
-                    && (c is TMPro.TMP_Text || c is UnityEngine.UI.Text) && Label(button) == TextOf(c).Replace("\n", " ")));
-            }
+            var labelled = new HashSet<Component>(buttons.Select(LabelPart).Where(x => x != null));
             foreach (var c in UnityEngine.Object.FindObjectsByType<Component>(FindObjectsInactive.Exclude, FindObjectsSortMode.None))
             {
                 if ((c is TMPro.TMP_Text || c is UnityEngine.UI.Text) && ((Behaviour)c).enabled && !labelled.Contains(c)
@@ -365,11 +370,12 @@ namespace Host
             {
                 if (ScreenOf(button.transform) is Transform screen && shown.ContainsKey(screen))
                 {
-                    shown[screen].Add("(" + Label(button) + ")");
+                    bool focused = EventSystem.current != null && EventSystem.current.currentSelectedGameObject == button.gameObject;
+                    shown[screen].Add((focused ? ">(" : "(") + Label(button) + ")");
                 }
             }
             var sb = new StringBuilder();
-            foreach (var screen in screens.Where(x => shown[x].Count > 0 || IsOpened(x)))
+            foreach (var screen in screens.Where(x => shown[x].Count > 0 || x.GetComponent<Utage.UguiView>() != null))
             {
                 sb.Append("[").Append(screen.name).Append("]");
                 foreach (string x in shown[screen])
@@ -386,18 +392,19 @@ namespace Host
             return c is TMPro.TMP_Text t ? t.text : ((UnityEngine.UI.Text)c).text;
         }
 
+        // A screen: an active object carrying a view, the message window, a game part that opens itself (a public Open,
+        // Show or ...Show), or a game part at the scene's root.
         static bool IsScreen(Transform t)
         {
-            return t.GetComponents<MonoBehaviour>().Any(c => c is Utage.UguiView
+            return t.GetComponents<MonoBehaviour>().Any(c => c is Utage.UguiView || c is Utage.AdvUguiMessageWindow
                 || ((c.GetType().Assembly == typeof(UserScripts.Slg).Assembly || c.GetType().Assembly == typeof(Utage.UguiView).Assembly)
-                    && (t.parent == null || t.parent.parent == null)));
+                    && (t.parent == null || OpensItself(c.GetType()))));
         }
 
-        // A screen that the game opens (a view, or a part with its own Open or Show), shown even when it holds nothing.
-        static bool IsOpened(Transform t)
+        static bool OpensItself(Type t)
         {
-            return t.GetComponents<MonoBehaviour>().Any(c => c is Utage.UguiView
-                || c.GetType().GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.DeclaredOnly).Any(m => m.Name == "Open" || m.Name == "Show"));
+            return t.GetMethods(BindingFlags.Instance | BindingFlags.Public).Any(m => !m.IsSpecialName && m.DeclaringType.Assembly != typeof(GameObject).Assembly
+                && (m.Name == "Open" || m.Name.EndsWith("Show")));
         }
 
         // The nearest screen at or above t.

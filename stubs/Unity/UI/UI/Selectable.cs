@@ -1,4 +1,4 @@
-// Stand-in for Unity's UnityEngine.UI.Selectable: interactable state (with CanvasGroups), selection through EventSystem, navigation, state transitions; no rendering.
+// Stand-in for Unity's UnityEngine.UI.Selectable: interactable state (with CanvasGroups), selection through EventSystem, navigation (selectables at one place, for want of layout, in hierarchy order), state transitions; no rendering.
 using System;
 using System.Collections.Generic;
 using UnityEngine.EventSystems;
@@ -290,6 +290,7 @@ namespace UnityEngine.UI
             bool wantsWrapAround = navigation.wrapAround && (m_Navigation.mode == Navigation.Mode.Vertical || m_Navigation.mode == Navigation.Mode.Horizontal);
             Selectable bestPick = null;
             Selectable bestFurthestPick = null;
+            Selectable columnPick = null;
 
             Compact();
             for (int i = 0; i < s_SelectableCount; ++i)
@@ -304,6 +305,17 @@ namespace UnityEngine.UI
                     continue;
                 }
                 Vector3 myVector = sel.transform.position - pos;
+                // No layout is computed here: selectables at one place stand as a column in hierarchy order, so down
+                // finds the next of them and up the one before.
+                if (myVector.sqrMagnitude < 1e-6f)
+                {
+                    int side = System.Math.Sign(CompareOrder(sel.transform, transform));
+                    if (dir.y != 0 && side == (dir.y < 0 ? 1 : -1) && (columnPick == null || CompareOrder(sel.transform, columnPick.transform) * side < 0))
+                    {
+                        columnPick = sel;
+                    }
+                    continue;
+                }
                 float dot = Vector3.Dot(dir, myVector);
                 float score;
                 if (wantsWrapAround && dot < 0)
@@ -327,11 +339,41 @@ namespace UnityEngine.UI
                     bestPick = sel;
                 }
             }
+            if (columnPick != null)
+            {
+                return columnPick;
+            }
             if (wantsWrapAround && bestPick == null)
             {
                 return bestFurthestPick;
             }
             return bestPick;
+        }
+
+        // Hierarchy order: negative if a comes before b (roots in the order they were made).
+        private static int CompareOrder(Transform a, Transform b)
+        {
+            List<Transform> pa = PathOf(a);
+            List<Transform> pb = PathOf(b);
+            for (int i = 0; i < pa.Count && i < pb.Count; i++)
+            {
+                if (pa[i] != pb[i])
+                {
+                    return i == 0 ? pa[0].GetInstanceID().CompareTo(pb[0].GetInstanceID())
+                        : pa[i - 1].m_Children.IndexOf(pa[i]).CompareTo(pa[i - 1].m_Children.IndexOf(pb[i]));
+                }
+            }
+            return pa.Count.CompareTo(pb.Count);
+        }
+
+        private static List<Transform> PathOf(Transform t)
+        {
+            List<Transform> path = new List<Transform>();
+            for (; t != null; t = t.parent)
+            {
+                path.Insert(0, t);
+            }
+            return path;
         }
 
         public virtual Selectable FindSelectableOnLeft()

@@ -20,6 +20,11 @@ namespace Tests
             host.Type("key downArrow", "key Enter", "wait 0.5");
             Assert.True(host.IsOpen<UtageUguiSaveLoadCustom>());
             Assert.False(host.IsOpen<UtageUguiTitleCustom>());
+
+            // The Enter that starts the game does not also pass the opening's first text.
+            host = Game.Start();
+            host.Type("key Enter", "wait 0.5");
+            Assert.Contains("春。この町で一人暮らし", host.Show());
         }
 
         [Fact]

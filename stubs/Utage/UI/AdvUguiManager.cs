@@ -13,7 +13,9 @@ namespace Utage
     //   "Backlog" (shown while Status == Backlog; click or back closes it) with one TMP "BacklogItem<n>" per entry,
     //   or one copy of the scene's row prefab (an inactive "Backlog/BacklogItem") with the entry in its TMP;
     //   "Selections" with one Button "Selection<n>" (TMP "Text" = choice) per choice while a choice is waited for.
-    // Enter/Space (and the wheel down, if Config.IsMouseWheelSendMessage) advance like a click on the message window.
+    // Enter/Space (and the wheel down, if Config.IsMouseWheelSendMessage) advance like a click on the message window,
+    // but not a text shown in that frame (Utage types a new text out over frames: the key that pressed a UI button and
+    // began the text does not also pass it).
     // The wheel up opens the backlog unless DisableMouseWheelBackLog. A click on the manager itself also advances,
     // or shows the message window again when it is hidden.
     public class AdvUguiManager : AdvUiManager, IPointerClickHandler
@@ -37,6 +39,8 @@ namespace Utage
         AdvSelectionManager subscribedSelectionManager;
         bool selectionsDirty;
         int backlogShownCount = -1;
+        int seenTextCount;
+        int textShownFrame = -1;
 
         protected virtual void Awake()
         {
@@ -64,6 +68,11 @@ namespace Utage
         {
             EnsureUi();
             SubscribeSelection();
+            if (Engine != null && Engine.Page != null && Engine.Page.TextCount != seenTextCount)
+            {
+                seenTextCount = Engine.Page.TextCount;
+                textShownFrame = Time.frameCount;
+            }
             HandleInput();
             RefreshUi();
         }
@@ -90,7 +99,7 @@ namespace Utage
                     {
                         Status = UiStatus.Backlog;
                     }
-                    else if (IsKeyAdvance() || (wheel < 0 && Engine != null && Engine.Config.IsMouseWheelSendMessage))
+                    else if ((IsKeyAdvance() && textShownFrame != Time.frameCount) || (wheel < 0 && Engine != null && Engine.Config.IsMouseWheelSendMessage))
                     {
                         OnInputSendMessage();
                     }

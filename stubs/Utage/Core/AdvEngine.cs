@@ -154,7 +154,8 @@ namespace Utage
 
         // Boots from the book: sheet `Param` (Label Type Value [FileType]), struct sheets `Name{}` (row 1 column
         // names, row 2 column types [":FileType"], then rows; key = first cell), `Localize` (Key Text), optional `Sound`
-        // (Label Type FileName), every other sheet = scenario (Command Arg1..Arg6 Text).
+        // (Label Type FileName), `CgGallery` (Label FileName Category) and `SceneGallery` (Label Title Category),
+        // every other sheet = scenario (Command Arg1..Arg6 Text).
         // Params are reset to the sheet defaults on the first boot (then the system save is read);
         // a later boot keeps the current values and adds new keys.
         public void BootFromStringGridDictionary(StringGridDictionary dict)
@@ -167,6 +168,8 @@ namespace Utage
             defaults.Clear();
             dataManager.ScenarioDataTbl.Clear();
             dataManager.SettingDataManager.SoundSetting.Clear();
+            dataManager.SettingDataManager.CgGallerySetting.Clear();
+            dataManager.SettingDataManager.SceneGallerySetting.Clear();
             foreach (string name in dict.Keys)
             {
                 StringGrid grid = dict[name];
@@ -185,6 +188,14 @@ namespace Utage
                 else if (name == "Sound")
                 {
                     BookReader.ReadSoundSheet(grid, dataManager.SettingDataManager.SoundSetting);
+                }
+                else if (name == "CgGallery")
+                {
+                    BookReader.ReadCgGallerySheet(grid, dataManager.SettingDataManager.CgGallerySetting);
+                }
+                else if (name == "SceneGallery")
+                {
+                    BookReader.ReadSceneGallerySheet(grid, dataManager.SettingDataManager.SceneGallerySetting);
                 }
                 else
                 {
@@ -266,6 +277,10 @@ namespace Utage
         // Called by the player at every label start: the label start is the save point (as Utage's autosave).
         internal void OnLabelStarted(string label)
         {
+            if (dataManager.SettingDataManager.SceneGallerySetting.Exists(x => x.ScenarioLabel == label))
+            {
+                systemSaveData.GalleryData.AddSceneLabel(label);
+            }
             savePointParam = param.Clone();
             savePointLabel = label;
             if (SaveManager.IsAutoSave && isBooted)
@@ -359,6 +374,17 @@ namespace Utage
         public void WriteSystemData()
         {
             systemSaveData.Write(this);
+        }
+
+        // The scenario's BgEvent showed the CG: the gallery unlocks it (kept in the system save).
+        internal void OnCgShown(string label)
+        {
+            if (!dataManager.SettingDataManager.CgGallerySetting.Exists(x => x.Key == label))
+            {
+                Debug.LogError("[Utage] BgEvent: no CG " + label + " in the book");
+                return;
+            }
+            systemSaveData.GalleryData.AddCgLabel(label);
         }
 
         internal bool IsRead(string key)
@@ -561,6 +587,50 @@ namespace Utage
                     continue;
                 }
                 language.SetText(key, row.GetCell(cText).Replace("\\n", "\n"));
+            }
+        }
+
+        public static void ReadCgGallerySheet(StringGrid grid, List<AdvCgGallerySettingData> list)
+        {
+            if (grid.Rows.Count == 0)
+            {
+                return;
+            }
+            Dictionary<string, int> cols = HeaderColumns(grid.Rows[0]);
+            int cLabel = Col(cols, "Label", 0);
+            int cFile = Col(cols, "FileName", 1);
+            int cCategory = Col(cols, "Category", 2);
+            for (int r = 1; r < grid.Rows.Count; r++)
+            {
+                StringGridRow row = grid.Rows[r];
+                string label = row.GetCell(cLabel).Trim();
+                if (label.Length == 0 || row.IsCommentOut)
+                {
+                    continue;
+                }
+                list.Add(new AdvCgGallerySettingData { Key = label, FileName = row.GetCell(cFile).Trim(), Category = row.GetCell(cCategory).Trim() });
+            }
+        }
+
+        public static void ReadSceneGallerySheet(StringGrid grid, List<AdvSceneGallerySettingData> list)
+        {
+            if (grid.Rows.Count == 0)
+            {
+                return;
+            }
+            Dictionary<string, int> cols = HeaderColumns(grid.Rows[0]);
+            int cLabel = Col(cols, "Label", 0);
+            int cTitle = Col(cols, "Title", 1);
+            int cCategory = Col(cols, "Category", 2);
+            for (int r = 1; r < grid.Rows.Count; r++)
+            {
+                StringGridRow row = grid.Rows[r];
+                string label = AdvScenarioPlayer.NormalizeLabel(row.GetCell(cLabel));
+                if (label.Length == 0 || row.IsCommentOut)
+                {
+                    continue;
+                }
+                list.Add(new AdvSceneGallerySettingData { ScenarioLabel = label, Title = row.GetCell(cTitle).Trim(), Category = row.GetCell(cCategory).Trim() });
             }
         }
 

@@ -1,4 +1,5 @@
-// Stand-in for Utage's save system (AdvSaveManager, AdvSaveData, AdvSystemSaveData): save slots and the system save as JSON files in a directory.
+// Stand-in for Utage's save system (AdvSaveManager, AdvSaveData, AdvSystemSaveData with the gallery's unlock record): save slots and the
+// system save as JSON files in a directory.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -380,7 +381,40 @@ namespace Utage
         }
     }
 
-    // The system save: config, system params and read texts, in <DirectoryName>/system.json.
+    // The gallery's unlock record: the CGs the scenario has shown and the scene labels it has played.
+    public class AdvGalleryData
+    {
+        internal readonly List<string> cgLabels = new List<string>();
+        internal readonly List<string> sceneLabels = new List<string>();
+
+        public bool CheckCgLabel(string label)
+        {
+            return cgLabels.Contains(label);
+        }
+
+        public bool CheckSceneLabel(string label)
+        {
+            return sceneLabels.Contains(label);
+        }
+
+        internal void AddCgLabel(string label)
+        {
+            if (!cgLabels.Contains(label))
+            {
+                cgLabels.Add(label);
+            }
+        }
+
+        internal void AddSceneLabel(string label)
+        {
+            if (!sceneLabels.Contains(label))
+            {
+                sceneLabels.Add(label);
+            }
+        }
+    }
+
+    // The system save: config, system params, read texts and the gallery record, in <DirectoryName>/system.json.
     public class AdvSystemSaveData
     {
         [Serializable]
@@ -389,7 +423,11 @@ namespace Utage
             public AdvConfig.ConfigSaveData Config { get; set; }
             public AdvParamSaveFile Param { get; set; } = new AdvParamSaveFile();
             public List<string> ReadTexts { get; set; } = new List<string>();
+            public List<string> GalleryCg { get; set; } = new List<string>();
+            public List<string> GalleryScene { get; set; } = new List<string>();
         }
+
+        public AdvGalleryData GalleryData { get; } = new AdvGalleryData();
 
         string directoryName;
 
@@ -412,7 +450,7 @@ namespace Utage
 
         public bool DontSave { get; set; }
 
-        // Writes config, system params and read texts of the engine.
+        // Writes config, system params, read texts and the gallery record of the engine.
         public void Write(AdvEngine engine)
         {
             if (DontSave || engine == null)
@@ -426,6 +464,8 @@ namespace Utage
                     Config = engine.Config.ToSaveData(),
                     Param = AdvParamSaveFile.From(engine.Param, AdvParamData.FileType.System),
                     ReadTexts = new List<string>(engine.ReadTexts),
+                    GalleryCg = new List<string>(GalleryData.cgLabels),
+                    GalleryScene = new List<string>(GalleryData.sceneLabels),
                 };
                 Directory.CreateDirectory(DirectoryName);
                 File.WriteAllText(FilePath, JsonSerializer.Serialize(f, AdvSaveManager.JsonOptions));
@@ -436,7 +476,7 @@ namespace Utage
             }
         }
 
-        // Reads the file into the engine (config, system params, read texts). False when there is none.
+        // Reads the file into the engine (config, system params, read texts, gallery record). False when there is none.
         public bool Read(AdvEngine engine)
         {
             if (engine == null || !File.Exists(FilePath))
@@ -464,6 +504,14 @@ namespace Utage
                     {
                         engine.ReadTexts.Add(s);
                     }
+                }
+                foreach (string s in f.GalleryCg ?? new List<string>())
+                {
+                    GalleryData.AddCgLabel(s);
+                }
+                foreach (string s in f.GalleryScene ?? new List<string>())
+                {
+                    GalleryData.AddSceneLabel(s);
                 }
                 return true;
             }

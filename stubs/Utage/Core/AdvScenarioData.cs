@@ -1,4 +1,5 @@
-// Stand-in for Utage's scenario data (AdvDataManager, AdvSettingDataManager, AdvScenarioData, AdvScenarioLabelData, AdvCommandSendMessage): the sheets of the book, split into labels of command rows.
+// Stand-in for Utage's scenario data (AdvDataManager, AdvSettingDataManager, AdvScenarioData, AdvScenarioLabelData, AdvCommandSendMessage,
+// the gallery's CG and scene rows): the sheets of the book, split into labels of command rows.
 using System;
 using System.Collections.Generic;
 using UnityEngine;
@@ -151,6 +152,43 @@ namespace Utage
         public AdvParamManager DefaultParam { get; } = new AdvParamManager();
 
         public AdvSoundSetting SoundSetting { get; } = new AdvSoundSetting();
+
+        // The CG rows of the book (sheet `CgGallery`), in sheet order.
+        public List<AdvCgGallerySettingData> CgGallerySetting { get; } = new List<AdvCgGallerySettingData>();
+
+        // The scene rows of the book (sheet `SceneGallery`), in sheet order.
+        public List<AdvSceneGallerySettingData> SceneGallerySetting { get; } = new List<AdvSceneGallerySettingData>();
+    }
+
+    // A CG of the book: its label (what the scenario's BgEvent shows), its file and its gallery category.
+    public class AdvCgGallerySettingData
+    {
+        Texture texture;
+
+        public string Key { get; set; } = "";
+        public string FileName { get; set; } = "";
+        public string Category { get; set; } = "";
+
+        // The CG's picture. No art is loaded headless: a blank texture named after the file.
+        public Texture Texture
+        {
+            get
+            {
+                if (texture == null)
+                {
+                    texture = new Texture2D(4, 4) { name = FileName };
+                }
+                return texture;
+            }
+        }
+    }
+
+    // A scene of the book: the scenario label it replays, its title and its gallery category.
+    public class AdvSceneGallerySettingData
+    {
+        public string ScenarioLabel { get; set; } = "";
+        public string Title { get; set; } = "";
+        public string Category { get; set; } = "";
     }
 
     // The scenario and setting data of the engine.

@@ -1,4 +1,5 @@
-// Stand-in for Utage's AdvScenarioPlayer: plays a label's rows in order (text, SendMessage, Param, Jump, Selection, EndScenario) and raises its events.
+// Stand-in for Utage's AdvScenarioPlayer: plays a label's rows in order (text, SendMessage, Param, Jump, Selection, EndScenario,
+// BgEvent for a CG) and raises its events.
 using System;
 using System.Collections.Generic;
 using System.Reflection;
@@ -340,6 +341,11 @@ namespace Utage
             else if (row.IsCommand("Text"))
             {
                 ShowText(row);
+            }
+            else if (row.IsCommand("BgEvent"))
+            {
+                // Nothing is drawn; the CG counts as seen.
+                Engine.OnCgShown(row.Arg1);
             }
             else
             {

@@ -55,6 +55,15 @@ namespace Utage
             Open();
         }
 
+        // Scene gallery: CoWaitOpen takes the SceneGallery path and replays the label.
+        public virtual void OpenSceneGallery(string scenarioLabel)
+        {
+            ClearBootData();
+            bootType = BootType.SceneGallery;
+            this.scenarioLabel = scenarioLabel;
+            Open();
+        }
+
         protected virtual void ClearBootData()
         {
             bootType = BootType.Title;

@@ -215,7 +215,7 @@ namespace Tests
 
             host.Type("call AdvEngine.JumpScenario SysItemGet", "wait 0.5");
             Assert.True(host.IsOpen<DialogItemScenario>());
-            Assert.Contains("栄養ドリンク", host.Show());
+            Assert.Contains("『栄養ドリンク』を手に入れた！", host.Show());
             host.Type("call DialogItemScenario.OnTapOk", "wait 0.5");
             Assert.False(host.IsOpen<DialogItemScenario>());
             Assert.True(InputUtil.EnableInput);
@@ -238,7 +238,10 @@ namespace Tests
             Assert.Equal(4, p.GetParameterInt("Item[SYS1].Num"));
             Assert.Equal(48000 + 400, p.GetParameterInt("manage_money"));
 
-            host.Type("call SlgItem.OnTapItem SYS1", "wait 0.3", "call DialogItem.OnTapYes", "wait 1");
+            host.Type("call SlgItem.OnTapItem SYS1", "wait 0.3");
+            Assert.Contains("使用しますか？", host.Show());
+            Assert.DoesNotContain("{0}", host.Show());
+            host.Type("call DialogItem.OnTapYes", "wait 1");
             Assert.Equal(3, p.GetParameterInt("Item[SYS1].Num"));
             Assert.Equal(talk + 5, p.GetParameterInt("status_talk"));
         }

@@ -1,5 +1,6 @@
 using System.Linq;
 using Host;
+using UnityEngine;
 using UnityEngine.UI;
 using UserScripts;
 using Utage;
@@ -126,6 +127,25 @@ namespace Tests
             Assert.True(host.IsOpen<SlgShop>());
         }
 
+        // The sale week (the third, when the sale icon shows) sells at 70%: the ShopBuySell label sets shop_sale.
+        [Theory]
+        [InlineData(1, 47000)]
+        [InlineData(3, 47900)]
+        public void TheShopSellsAtItsSalePriceInTheThirdWeek(int week, int money)
+        {
+            var host = ToSlgMain();
+            var p = host.Param();
+            p.SetParameterInt("manage_week", week);
+            host.Type("call SlgMain.OnTapMap", "wait 0.5", "call SlgMap.OnTapShop", "wait 0.5");
+            host.Find<AdvEngine>().Page.InputSendMessage();
+            host.Wait(0.5f);
+            host.Type("call SlgShop.OnTapBuy", "wait 0.5");
+            Assert.Equal(week == 3, p.GetParameterBoolean("shop_sale"));
+            Assert.Equal(week == 3, host.Find<SlgShopBuySell>().IconSale.activeSelf);
+            host.Type("click itemPrefub_Item2", "wait 0.5", "call DialogItem.OnTapYes", "wait 1");
+            Assert.Equal(money, p.GetParameterInt("manage_money"));
+        }
+
         [Fact]
         public void WorkingAJobPaysBaseAndBonusCostsItsActionsGivesItsStatusAndItemAndOkGoesBackToTheMap()
         {
@@ -149,6 +169,7 @@ namespace Tests
             Assert.Equal(12, p.GetParameterInt("status_talk"));
             Assert.Equal(1, p.GetParameterInt("Item[Item2].Num"));
             Assert.True(p.GetParameterBoolean("Job[w1].SameDayDone"));
+            Assert.DoesNotContain(StubRuntime.Logs, l => l.Key == LogType.Error);
 
             host.Type("call SlgJob.OnTapOk", "wait 1.5");
             Assert.True(host.IsOpen<SlgMap>());
@@ -176,6 +197,7 @@ namespace Tests
             Assert.Equal(jobsDone, p.GetParameterInt("Map[e20].Count"));
         }
 
+        // Fished as a later job, it is not taken over by the job sub-event e20 (the izakaya's).
         [Theory]
         [InlineData(0)]
         [InlineData(1)]
@@ -185,10 +207,12 @@ namespace Tests
         {
             var host = ToSlgMain();
             var p = host.Param();
+            p.SetParameterInt("job_count", 1);
             host.Type("call SlgMain.OnTapMap", "wait 0.5", "call SlgMap.OnTapJob", "wait 0.5");
             p.SetParameterInt("job_w21_result", outcome);
             TapJob(host, "漁");
             Assert.Equal(0, p.GetParameterInt("status_action"));
+            Assert.Equal(0, p.GetParameterInt("Map[e20].Count"));
             switch (outcome)
             {
                 case 0:

@@ -68,7 +68,7 @@ namespace Tests
         static void Set(GameHost host, string exp) => host.Param().CalcExpression(host.Param().CreateExpression(exp));
 
         [Fact]
-        public void TutorialClubRunsFoodTalkSkinshipDrinkAndResultThenRestoresTheSnapshotAndPlaysM2()
+        public void TutorialClubRunsFoodTalkSkinshipTheReorderPromptAndResultThenRestoresTheSnapshotAndPlaysM2()
         {
             var host = StartTutorialClub();
             var entry = host.Find<ClubEntry>();
@@ -110,7 +110,12 @@ namespace Tests
             Assert.True(Bool(host, "club_skinship_last_success"));
             Assert.Equal(3, Int(host, "club_time"));
 
-            host.Type("call ClubMain.OnTapDrink", "wait 4");
+            // The sip after the skinship empties the glass: the reorder prompt, where only leaving is open, then the exit page.
+            Assert.True(host.IsOpen<ClubExtendDrink>());
+            Assert.False(host.Find<ClubExtendDrink>().buttonExtendDrink.interactable);
+            host.Type("call ClubExtendDrink.OnTapExit", "wait 3");
+            Assert.True(host.IsOpen<Manual>());
+            host.Type("key rightButton", "wait 3");
             Assert.True(host.IsOpen<ClubResult>());
             Assert.Contains("白石のの 0円", Screen(host));
 
@@ -290,14 +295,14 @@ namespace Tests
         public void AnEmptyGlassAsksForAnotherDrinkAndLeavingPlaysTheByeBeforeTheResult()
         {
             var host = StartVisit("A", "ビール");
-            host.Type("call ClubMain.OnTapDrink", "wait 3", "call ClubMain.OnTapDrink", "wait 3", "call ClubMain.OnTapDrink", "wait 4");
+            host.Type("call ClubMain.OnTapDrink", "wait 3", "call ClubMain.OnTapDrink", "wait 4");
             Assert.True(host.IsOpen<ClubExtendDrink>());
             host.Type("call ClubExtendDrink.OnTapExtendDrink", "wait 2");
             Assert.True(host.IsOpen<ClubDrink>());
             Tap(host, "ビール");
             host.Type("wait 2");
             Assert.Equal(2, Int(host, "club_drink_count"));
-            host.Type("call ClubMain.OnTapDrink", "wait 3", "call ClubMain.OnTapDrink", "wait 3", "call ClubMain.OnTapDrink", "wait 4");
+            host.Type("call ClubMain.OnTapDrink", "wait 3", "call ClubMain.OnTapDrink", "wait 4");
             host.Type("call ClubExtendDrink.OnTapExit", "wait 4");
             Assert.False(Bool(host, "club_extend_drink"));
             Assert.True(host.IsOpen<ClubResult>());

@@ -88,13 +88,13 @@ namespace Tests
             Assert.Equal("D1", Str(host, "club_select_drink"));
             Assert.True(host.IsOpen<ClubMain>());
 
-            host.Type("call ClubMain.OnTapFood", "wait 1");
+            host.Type("click commandFood", "wait 1");
             Assert.False(Tap(host, "フルーツ盛り"));
             Tap(host, "おつまみ");
             host.Type("wait 2");
             Assert.Equal(5, Int(host, "club_tokimeki"));
 
-            host.Type("call ClubMain.OnTapTalk", "wait 2");
+            host.Type("click commandTalk", "wait 2");
             Assert.Equal(4, Int(host, "club_time"));
             Tap(host, "かわいいね");
             Tap(host, "もっと聞かせて");
@@ -104,7 +104,7 @@ namespace Tests
             Assert.Equal(6, Int(host, "Heroine[A].LovePoint"));
             Assert.True(Bool(host, "TalkA[N0A3-5].ReadFlg"));
 
-            host.Type("call ClubMain.OnTapSkinship", "wait 1");
+            host.Type("click commandSkinship", "wait 1");
             Tap(host, "なでる");
             host.Type("wait 2");
             Assert.True(Bool(host, "club_skinship_last_success"));
@@ -125,6 +125,7 @@ namespace Tests
             Assert.Equal(0, Int(host, "club_drink_count"));
             Assert.False(Bool(host, "system_tutorial"));
             Assert.False(Bool(host, "club_in"));
+            Assert.DoesNotContain(StubRuntime.Logs, l => l.Key == LogType.Error);
         }
 
         [Fact]
@@ -295,14 +296,14 @@ namespace Tests
         public void AnEmptyGlassAsksForAnotherDrinkAndLeavingPlaysTheByeBeforeTheResult()
         {
             var host = StartVisit("A", "ビール");
-            host.Type("call ClubMain.OnTapDrink", "wait 3", "call ClubMain.OnTapDrink", "wait 4");
+            host.Type("click commandDrink", "wait 3", "click commandDrink", "wait 4");
             Assert.True(host.IsOpen<ClubExtendDrink>());
             host.Type("call ClubExtendDrink.OnTapExtendDrink", "wait 2");
             Assert.True(host.IsOpen<ClubDrink>());
             Tap(host, "ビール");
             host.Type("wait 2");
             Assert.Equal(2, Int(host, "club_drink_count"));
-            host.Type("call ClubMain.OnTapDrink", "wait 3", "call ClubMain.OnTapDrink", "wait 4");
+            host.Type("click commandDrink", "wait 3", "click commandDrink", "wait 4");
             host.Type("call ClubExtendDrink.OnTapExit", "wait 4");
             Assert.False(Bool(host, "club_extend_drink"));
             Assert.True(host.IsOpen<ClubResult>());

@@ -68,7 +68,7 @@ namespace Tests
         static void Set(GameHost host, string exp) => host.Param().CalcExpression(host.Param().CreateExpression(exp));
 
         [Fact]
-        public void TutorialClubRunsFoodTalkSkinshipDrinkAndResultThenRestoresTheSnapshotAndPlaysM2()
+        public void TutorialClubRunsFoodTalkSkinshipTheReorderPromptAndResultThenRestoresTheSnapshotAndPlaysM2()
         {
             var host = StartTutorialClub();
             var entry = host.Find<ClubEntry>();
@@ -88,13 +88,13 @@ namespace Tests
             Assert.Equal("D1", Str(host, "club_select_drink"));
             Assert.True(host.IsOpen<ClubMain>());
 
-            host.Type("call ClubMain.OnTapFood", "wait 1");
+            host.Type("click commandFood", "wait 1");
             Assert.False(Tap(host, "フルーツ盛り"));
             Tap(host, "おつまみ");
             host.Type("wait 2");
             Assert.Equal(5, Int(host, "club_tokimeki"));
 
-            host.Type("call ClubMain.OnTapTalk", "wait 2");
+            host.Type("click commandTalk", "wait 2");
             Assert.Equal(4, Int(host, "club_time"));
             Tap(host, "かわいいね");
             Tap(host, "もっと聞かせて");
@@ -104,13 +104,18 @@ namespace Tests
             Assert.Equal(6, Int(host, "Heroine[A].LovePoint"));
             Assert.True(Bool(host, "TalkA[N0A3-5].ReadFlg"));
 
-            host.Type("call ClubMain.OnTapSkinship", "wait 1");
+            host.Type("click commandSkinship", "wait 1");
             Tap(host, "なでる");
             host.Type("wait 2");
             Assert.True(Bool(host, "club_skinship_last_success"));
             Assert.Equal(3, Int(host, "club_time"));
 
-            host.Type("call ClubMain.OnTapDrink", "wait 4");
+            // The sip after the skinship empties the glass: the reorder prompt, where only leaving is open, then the exit page.
+            Assert.True(host.IsOpen<ClubExtendDrink>());
+            Assert.False(host.Find<ClubExtendDrink>().buttonExtendDrink.interactable);
+            host.Type("call ClubExtendDrink.OnTapExit", "wait 3");
+            Assert.True(host.IsOpen<Manual>());
+            host.Type("key rightButton", "wait 3");
             Assert.True(host.IsOpen<ClubResult>());
             Assert.Contains("白石のの 0円", Screen(host));
 
@@ -120,6 +125,7 @@ namespace Tests
             Assert.Equal(0, Int(host, "club_drink_count"));
             Assert.False(Bool(host, "system_tutorial"));
             Assert.False(Bool(host, "club_in"));
+            Assert.DoesNotContain(StubRuntime.Logs, l => l.Key == LogType.Error);
         }
 
         [Fact]
@@ -290,14 +296,14 @@ namespace Tests
         public void AnEmptyGlassAsksForAnotherDrinkAndLeavingPlaysTheByeBeforeTheResult()
         {
             var host = StartVisit("A", "ビール");
-            host.Type("call ClubMain.OnTapDrink", "wait 3", "call ClubMain.OnTapDrink", "wait 3", "call ClubMain.OnTapDrink", "wait 4");
+            host.Type("click commandDrink", "wait 3", "click commandDrink", "wait 4");
             Assert.True(host.IsOpen<ClubExtendDrink>());
             host.Type("call ClubExtendDrink.OnTapExtendDrink", "wait 2");
             Assert.True(host.IsOpen<ClubDrink>());
             Tap(host, "ビール");
             host.Type("wait 2");
             Assert.Equal(2, Int(host, "club_drink_count"));
-            host.Type("call ClubMain.OnTapDrink", "wait 3", "call ClubMain.OnTapDrink", "wait 3", "call ClubMain.OnTapDrink", "wait 4");
+            host.Type("click commandDrink", "wait 3", "click commandDrink", "wait 4");
             host.Type("call ClubExtendDrink.OnTapExit", "wait 4");
             Assert.False(Bool(host, "club_extend_drink"));
             Assert.True(host.IsOpen<ClubResult>());

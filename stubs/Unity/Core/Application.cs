@@ -23,12 +23,6 @@ namespace UnityEngine
 
         public static event Action quitting;
 
-        public static event Func<bool> wantsToQuit;
-
-        public static event Action<bool> focusChanged;
-
-        public static event Action lowMemory;
-
         /// <summary>Settable (stand-in only): the host points it at the game's Assets folder.</summary>
         public static string dataPath
         {
@@ -61,8 +55,6 @@ namespace UnityEngine
 
         public static string productName { get; set; } = "Game";
 
-        public static int targetFrameRate { get; set; } = -1;
-
         public static void Quit()
         {
             Quit(0);
@@ -85,10 +77,6 @@ namespace UnityEngine
             logMessageReceived = null;
             logMessageReceivedThreaded = null;
             quitting = null;
-            wantsToQuit = null;
-            focusChanged = null;
-            lowMemory = null;
-            targetFrameRate = -1;
             isFocused = true;
         }
     }

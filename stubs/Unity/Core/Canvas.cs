@@ -14,12 +14,6 @@ namespace UnityEngine
     [RequireComponent(typeof(RectTransform))]
     public sealed class Canvas : Behaviour
     {
-        public delegate void WillRenderCanvases();
-
-        public static event WillRenderCanvases preWillRenderCanvases;
-
-        public static event WillRenderCanvases willRenderCanvases;
-
         public RenderMode renderMode { get; set; } = RenderMode.ScreenSpaceOverlay;
 
         public Camera worldCamera { get; set; }
@@ -28,8 +22,6 @@ namespace UnityEngine
 
         public static void ForceUpdateCanvases()
         {
-            preWillRenderCanvases?.Invoke();
-            willRenderCanvases?.Invoke();
         }
     }
 

@@ -2,7 +2,6 @@
 using System;
 using System.Collections.Generic;
 using System.Reflection;
-using UnityEngine.SceneManagement;
 
 namespace UnityEngine
 {
@@ -48,7 +47,6 @@ namespace UnityEngine
             m_Transform = new RectTransform();
             m_Transform.m_GameObject = this;
             m_Components.Add(m_Transform);
-            scene = SceneManager.GetActiveScene();
             if (register)
             {
                 StubRuntime.Register(this);
@@ -100,8 +98,6 @@ namespace UnityEngine
         }
 
         public int layer { get; set; }
-
-        public Scene scene { get; internal set; }
 
         public bool CompareTag(string tag)
         {

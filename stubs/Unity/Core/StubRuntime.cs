@@ -6,7 +6,6 @@ using System.Diagnostics;
 using System.Linq;
 using System.Reflection;
 using System.Threading;
-using UnityEngine.SceneManagement;
 
 namespace UnityEngine
 {
@@ -43,16 +42,6 @@ namespace UnityEngine
         /// <summary>Set by Application.Quit().</summary>
         public static bool QuitRequested { get; set; }
 
-        /// <summary>When true, exceptions thrown by game callbacks are rethrown from Step instead of being logged (Unity logs them).</summary>
-        public static bool ThrowExceptions { get; set; }
-
-        /// <summary>When true (default) and async void methods are pending, Step waits so frames do not outrun real time
-        /// (lets `await Task.Delay(ms)` finish after about ms of game time).</summary>
-        public static bool PaceAsyncToRealTime { get; set; } = true;
-
-        /// <summary>Exceptions raised by game callbacks, coroutines and async continuations since the last Reset.</summary>
-        public static readonly List<Exception> Exceptions = new List<Exception>();
-
         /// <summary>Messages logged through Debug.Log* since the last Reset (type and text; at most the last 10000).</summary>
         public static readonly List<KeyValuePair<LogType, string>> Logs = new List<KeyValuePair<LogType, string>>();
 
@@ -67,12 +56,6 @@ namespace UnityEngine
                 Logs.Add(new KeyValuePair<LogType, string>(type, text));
             }
         }
-
-        /// <summary>Raised at the start of every Step, before any game code runs.</summary>
-        public static event Action OnFrameStart;
-
-        /// <summary>Raised at the end of every Step (after LateUpdate, end-of-frame coroutines, destroys and StubInput.EndFrame()).</summary>
-        public static event Action OnFrameEnd;
 
         /// <summary>Raised by Reset after every object is destroyed (and after StubInput.Reset()), so other stub parts clear their statics.</summary>
         public static event Action OnReset;
@@ -95,17 +78,18 @@ namespace UnityEngine
 
         // ------------------------------------------------------------------ frame loop
 
-        /// <summary>Runs one frame: Time advance (frameCount, time, deltaTime), OnFrameStart, pending Start calls, Update,
+        /// <summary>Runs one frame: Time advance (frameCount, time, deltaTime), pending Start calls, Update,
         /// the SynchronizationContext queue (async continuations), Invoke timers, coroutines, Start for objects made this
-        /// frame, LateUpdate, WaitForEndOfFrame coroutines, Destroy at end of frame, StubInput.EndFrame, OnFrameEnd.</summary>
+        /// frame, LateUpdate, WaitForEndOfFrame coroutines, Destroy at end of frame, StubInput.EndFrame.
+        /// While async void methods are pending, it waits so frames do not outrun real time
+        /// (lets `await Task.Delay(ms)` finish after about ms of game time).</summary>
         public static void Step()
         {
             EnsureInstalled();
             s_FrameIndex++;
             Time.BeginFrame(FrameTime);
-            OnFrameStart?.Invoke();
 
-            if (PaceAsyncToRealTime && s_Context.Outstanding > 0)
+            if (s_Context.Outstanding > 0)
             {
                 double target = s_LastStepWall + FrameTime;
                 double now = s_Wall.Elapsed.TotalSeconds;
@@ -126,7 +110,6 @@ namespace UnityEngine
             CoroutineScheduler.RunEndOfFramePass(s_FrameIndex);
             ProcessDestroys();
             s_InputEndFrame.Value?.Invoke();
-            OnFrameEnd?.Invoke();
         }
 
         // The input stand-in (stubs/Unity/Misc) is driven through its static EndFrame/Reset, looked up by name.
@@ -137,7 +120,7 @@ namespace UnityEngine
             return m == null ? null : (Action)Delegate.CreateDelegate(typeof(Action), m);
         }
 
-        /// <summary>Destroys every object and clears the engine's statics (time, PlayerPrefs, scene, logs, pending work).</summary>
+        /// <summary>Destroys every object and clears the engine's statics (time, PlayerPrefs, logs, pending work).</summary>
         public static void Reset()
         {
             EnsureInstalled();
@@ -151,7 +134,7 @@ namespace UnityEngine
                     }
                     catch (Exception e)
                     {
-                        Exceptions.Add(e);
+                        Debug.LogException(e);
                     }
                 }
             }
@@ -172,7 +155,6 @@ namespace UnityEngine
             PlayerPrefs.ClearAll();
             Screen.ResetDefaults();
             Application.ResetState();
-            SceneManager.ResetState();
             Random.InitState(0);
             try
             {
@@ -181,7 +163,6 @@ namespace UnityEngine
             }
             finally
             {
-                Exceptions.Clear();
                 lock (Logs)
                 {
                     Logs.Clear();
@@ -431,14 +412,9 @@ namespace UnityEngine
             }
         }
 
-        /// <summary>Logs an exception from game code as Unity does (or rethrows it when ThrowExceptions is set).</summary>
+        /// <summary>Logs an exception from game code as Unity does.</summary>
         public static void ReportException(Exception e)
         {
-            Exceptions.Add(e);
-            if (ThrowExceptions)
-            {
-                System.Runtime.ExceptionServices.ExceptionDispatchInfo.Capture(e).Throw();
-            }
             Debug.LogException(e);
         }
 

@@ -15,8 +15,6 @@ namespace UnityEngine
 
         public static float unscaledDeltaTime { get; private set; } = 1f / 60f;
 
-        public static float fixedDeltaTime { get; set; } = 0.02f;
-
         public static float realtimeSinceStartup
         {
             get { return unscaledTime; }
@@ -55,7 +53,6 @@ namespace UnityEngine
             unscaledDeltaTime = StubRuntime.FrameTime;
             frameCount = 0;
             s_TimeScale = 1f;
-            fixedDeltaTime = 0.02f;
         }
     }
 }

@@ -99,21 +99,8 @@ namespace UnityEngine
             if (p != null)
             {
                 p.m_Children.Add(this);
-                if (m_GameObject != null && p.m_GameObject != null)
-                {
-                    SetSceneRecursive(p.m_GameObject.scene);
-                }
             }
             hasChanged = true;
-        }
-
-        private void SetSceneRecursive(SceneManagement.Scene scene)
-        {
-            m_GameObject.scene = scene;
-            foreach (Transform c in m_Children)
-            {
-                c.SetSceneRecursive(scene);
-            }
         }
 
         public Transform GetChild(int index)

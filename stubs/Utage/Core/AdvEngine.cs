@@ -327,11 +327,6 @@ namespace Utage
             WriteSystemData();
         }
 
-        public void QuickSave()
-        {
-            WriteSaveData(SaveManager.QuickSaveData);
-        }
-
         // Loads the slot: normal params and struct tables from the slot (system params stay), backlog cleared;
         // plays the saved label from its start, or stays without a scenario when the save had none.
         public void OpenLoadGame(AdvSaveData data)

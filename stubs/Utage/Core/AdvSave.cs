@@ -115,7 +115,6 @@ namespace Utage
         public enum SaveDataType
         {
             Default,
-            Quick,
             Auto,
         }
 
@@ -267,7 +266,6 @@ namespace Utage
 
         string directoryName;
         AdvSaveData autoSaveData;
-        AdvSaveData quickSaveData;
         readonly List<AdvSaveData> saveDataList = new List<AdvSaveData>();
 
         // Folder of the slot files (default: <persistentDataPath>/Save). Setting it re-reads the slots.
@@ -286,7 +284,6 @@ namespace Utage
                 directoryName = value;
                 saveDataList.Clear();
                 autoSaveData = null;
-                quickSaveData = null;
             }
         }
 
@@ -302,15 +299,6 @@ namespace Utage
             {
                 EnsureSlots();
                 return autoSaveData;
-            }
-        }
-
-        public AdvSaveData QuickSaveData
-        {
-            get
-            {
-                EnsureSlots();
-                return quickSaveData;
             }
         }
 
@@ -346,8 +334,6 @@ namespace Utage
         {
             autoSaveData = new AdvSaveData(AdvSaveData.SaveDataType.Auto, SlotPath("save_auto.json"));
             autoSaveData.Read();
-            quickSaveData = new AdvSaveData(AdvSaveData.SaveDataType.Quick, SlotPath("save_quick.json"));
-            quickSaveData.Read();
             saveDataList.Clear();
             for (int i = 0; i < saveSlotNum; i++)
             {

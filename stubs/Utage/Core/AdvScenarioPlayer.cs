@@ -97,12 +97,6 @@ namespace Utage
             OnPauseScenario.Invoke(this);
         }
 
-        // Resumes a paused scenario where it stopped.
-        public void Resume()
-        {
-            isPausing = false;
-        }
-
         // Advances the text the player waits on (message window click, Enter, Space, pad South).
         // The advance takes effect in the engine's next Update; a second call before that is ignored.
         // True if the request was taken.

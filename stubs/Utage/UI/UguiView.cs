@@ -132,18 +132,6 @@ namespace Utage
             Back();
         }
 
-        public void ToggleOpen(bool isOpen)
-        {
-            if (isOpen)
-            {
-                Open();
-            }
-            else
-            {
-                Close();
-            }
-        }
-
         protected virtual void CancelClosing()
         {
             if (coClosing != null)

@@ -28,37 +28,5 @@ namespace UnityEngine.EventSystems
         {
             return isActiveAndEnabled;
         }
-
-        protected virtual void OnValidate()
-        {
-        }
-
-        protected virtual void Reset()
-        {
-        }
-
-        protected virtual void OnRectTransformDimensionsChange()
-        {
-        }
-
-        protected virtual void OnBeforeTransformParentChanged()
-        {
-        }
-
-        protected virtual void OnTransformParentChanged()
-        {
-        }
-
-        protected virtual void OnDidApplyAnimationProperties()
-        {
-        }
-
-        protected virtual void OnCanvasGroupChanged()
-        {
-        }
-
-        protected virtual void OnCanvasHierarchyChanged()
-        {
-        }
     }
 }

@@ -162,11 +162,6 @@ namespace UnityEngine.UI
             base.OnDisable();
         }
 
-        protected override void OnCanvasGroupChanged()
-        {
-            OnSetProperty();
-        }
-
         /// <summary>Interactable itself and not blocked by a non-interactable CanvasGroup above it.</summary>
         public virtual bool IsInteractable()
         {

@@ -29,19 +29,8 @@ namespace Tests
             Assert.Equal(8, host.Param().GetParameterInt("debug_step"));
         }
 
-        public static TheoryData<DoTweenAnimator.AnimationType> Types()
-        {
-            var data = new TheoryData<DoTweenAnimator.AnimationType>();
-            foreach (DoTweenAnimator.AnimationType t in System.Enum.GetValues(typeof(DoTweenAnimator.AnimationType)))
-            {
-                data.Add(t);
-            }
-            return data;
-        }
-
-        [Theory]
-        [MemberData(nameof(Types))]
-        public void HudAnimatorOpensAndClosesWithEachAnimationType(DoTweenAnimator.AnimationType type)
+        [Fact]
+        public void HudAnimatorOpensAndClosesWithEachAnimationType()
         {
             var host = Game.Start();
             host.Type("call AdvEngine.JumpScenario ToolsHud", "wait 1");
@@ -50,23 +39,26 @@ namespace Tests
             var rt = (RectTransform)anim.transform;
             Vector2 home = rt.anchoredPosition;
 
-            anim.SetAnimationType(type);
-            anim.Replay();
-            host.Type("wait 0.1");
-            Assert.True(anim.IsAnimating);
-            Assert.True(UiAnimationGuard.IsAnimating);
-            host.Type("wait 1");
-            Assert.False(anim.IsAnimating);
-            Assert.False(UiAnimationGuard.IsAnimating);
-            Assert.Equal(home, rt.anchoredPosition);
-            Assert.Equal(Vector3.one, rt.localScale);
-            Assert.Equal(1f, anim.GetComponent<CanvasGroup>().alpha);
+            foreach (DoTweenAnimator.AnimationType type in System.Enum.GetValues(typeof(DoTweenAnimator.AnimationType)))
+            {
+                anim.SetAnimationType(type);
+                anim.Replay();
+                host.Type("wait 0.1");
+                Assert.True(anim.IsAnimating, type.ToString());
+                Assert.True(UiAnimationGuard.IsAnimating, type.ToString());
+                host.Type("wait 1");
+                Assert.False(anim.IsAnimating, type.ToString());
+                Assert.False(UiAnimationGuard.IsAnimating, type.ToString());
+                Assert.Equal(home, rt.anchoredPosition);
+                Assert.Equal(Vector3.one, rt.localScale);
+                Assert.Equal(1f, anim.GetComponent<CanvasGroup>().alpha);
 
-            bool closed = false;
-            anim.PlayClose(() => closed = true);
-            host.Type("wait 1");
-            Assert.True(closed);
-            Assert.Equal(0f, anim.GetComponent<CanvasGroup>().alpha);
+                bool closed = false;
+                anim.PlayClose(() => closed = true);
+                host.Type("wait 1");
+                Assert.True(closed, type.ToString());
+                Assert.Equal(0f, anim.GetComponent<CanvasGroup>().alpha);
+            }
         }
 
         [Fact]
@@ -83,7 +75,8 @@ namespace Tests
             Assert.False(fade.IsTransitioning);
             Assert.False(fade.gameObject.activeSelf);
         }
-            [Fact]
+
+        [Fact]
         public void GlyphBlinkScaleAndBubbleAnimatorsMoveThenSettleWhenStopped()
         {
             var host = Game.Start();
@@ -120,7 +113,8 @@ namespace Tests
             host.Type("wait 0.5");
             Assert.Equal(1f, start.transform.localScale.x, 3);
         }
-            [Fact]
+
+        [Fact]
         public void ChatViewPlaysItsBubblesOverTheBlurredBackdropThenCloses()
         {
             var host = Game.Start();

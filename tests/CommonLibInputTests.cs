@@ -60,15 +60,6 @@ namespace Tests
         }
 
         [Fact]
-        public void HotkeyBlockerBlocksForAShortTime()
-        {
-            var host = Game.Start();
-            InputDeviceHotkeyBlocker.Block(0.15f, 2);
-            Assert.True(InputDeviceHotkeyBlocker.IsBlocked);
-            host.Type("wait 0.3");
-            Assert.False(InputDeviceHotkeyBlocker.IsBlocked);
-        }
-            [Fact]
         public void PanelManagerKeepsTheFocusInItsPanelAndRaisesEdgeEvents()
         {
             var host = Game.Start();

@@ -1,5 +1,4 @@
 using CommonLib.EventSystem;
-using Live2D.Cubism.Core;
 using UnityEngine;
 using UserScripts;
 using Xunit;
@@ -30,22 +29,6 @@ namespace Tests
             InputActionManagerController.SetAllDisabled(false);
             host.Type("wait 0.1");
             Assert.True(talk.inputActionManager.enabled);
-        }
-
-        [Fact]
-        public void Live2DParamReachesTheSceneModelAndAPreloadReachesTheNextModel()
-        {
-            var host = Game.Start("Live2DTest");
-            var model = host.Find<CubismModel>();
-            host.Type("call AdvEngine.JumpScenario TestLive2DParam", "wait 0.2");
-            Assert.Equal(10f, model.transform.Find("ParamAngleX").GetComponent<CubismParameter>().Value);
-
-            host.Type("call AdvEngine.JumpScenario TestLive2DPreload", "wait 0.2");
-            Assert.Equal(0f, model.transform.Find("ParamAngleY").GetComponent<CubismParameter>().Value); // stored only
-            var next = Object.Instantiate(model.gameObject, (Transform)null); // the next character prefab Utage builds
-            host.Type("wait 0.1");
-            Assert.Equal(-5f, next.transform.Find("ParamAngleY").GetComponent<CubismParameter>().Value);
-            Assert.False(CommonLib.Live2D.Live2DParamPreloadStore.TryGet("A", out _));
         }
 
         // Each view opens and closes through its transition: still shown while closing, hidden once it ends.

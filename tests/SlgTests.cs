@@ -321,6 +321,9 @@ namespace Tests
             slg.AddHeroineLovePoint("A", 23);
             Assert.Equal(23, p.GetParameterInt("Heroine[A].LovePoint"));
             Assert.Equal(4, p.GetParameterInt("Heroine[A].Love"));
+            host.Type("call SlgMain.OnTapLove", "wait 0.5");
+            Assert.Contains(" 4 (loveGauge)", host.Show().Split('\n').Single(l => l.StartsWith("[SlgLove]")));
+            Assert.Equal(4f, host.Find<SlgLove>().loveGauge.value);
             slg.AddHeroineLovePoint("A", 1000);
             Assert.Equal(500, p.GetParameterInt("Heroine[A].LovePoint"));
             Assert.Equal(100, p.GetParameterInt("Heroine[A].Love"));
@@ -329,7 +332,8 @@ namespace Tests
             Assert.Equal("銀の腕時計", p.GetParameterString("Item[Item3].ItemName"));
             Assert.Equal(15, p.GetParameterInt("status_sake"));
         }
-            [Fact]
+
+        [Fact]
         public void TheMenuBadgesShowAReadyMissionAndTheMissionsClaimItsReward()
         {
             var host = ToSlgMain();
@@ -408,6 +412,13 @@ namespace Tests
             string schedule = host.Show();
             Assert.Contains("お花見", schedule);
             Assert.DoesNotContain("ゴールデンウィーク", schedule);
+            // New until the schedule has been seen: the row's and the menu's badges go once it closes.
+            Assert.True(host.Find<SlgSchedule>().GetComponentInChildren<ScheduleItem>().iconNew.activeSelf);
+            host.Type("key Escape", "wait 0.5");
+            Assert.False(host.IsOpen<SlgSchedule>());
+            Assert.False(host.Find<SlgMenu>().IconSchedule.activeSelf);
+            host.Type("call SlgMenu.OnTapSchedule", "wait 0.5");
+            Assert.False(host.Find<SlgSchedule>().GetComponentInChildren<ScheduleItem>().iconNew.activeSelf);
         }
 
         [Fact]

@@ -127,8 +127,8 @@ namespace Tests
                     Assert.Equal(1, p.GetParameterInt("macro_character_cheek"));
                     break;
                 case "TestLive2D":
-                    Assert.True(CommonLib.Live2D.Live2DParamPreloadStore.TryGet("A", out var map));
-                    Assert.Equal(10f, map["ParamAngleX"]);
+                    var model = host.Find<Live2D.Cubism.Core.CubismModel>();
+                    Assert.Equal(10f, model.transform.Find("ParamAngleX").GetComponent<Live2D.Cubism.Core.CubismParameter>().Value);
                     break;
                 case "TestClubGameStart":
                     Assert.True(host.IsOpen<ClubGameA>());

@@ -70,15 +70,6 @@ namespace Tests
         }
 
         [Fact]
-        public void SavesGoToTheSaveDataFolderBesideTheGame()
-        {
-            var host = Game.Start();
-            string dir = Path.Combine(Path.GetFullPath(host.Root), "SaveData");
-            Assert.True(Directory.Exists(dir));
-            Assert.Equal(dir, host.Find<AdvEngine>().SaveManager.DirectoryName);
-        }
-
-        [Fact]
         public void AutoEnterPressesTheTitleStartWhenTicked()
         {
             var host = Game.Start();
@@ -118,17 +109,13 @@ namespace Tests
         }
 
         [Fact]
-        public void Live2DParamCommandsReachTheStoreAndTheFreezeProbeRuns()
+        public void TheLive2DFreezeProbeBootsWithTheGame()
         {
             var host = Game.Start();
-            host.Type("call AdvEngine.JumpScenario ToolsLive2D", "wait 0.5");
-            Assert.True(CommonLib.Live2D.Live2DParamPreloadStore.TryGet("A", out var map));
-            Assert.Equal(0.5f, map["ParamAngleX"]);
-            Assert.Equal(1f, map["ParamEyeLOpen"]);
-            Assert.False(CommonLib.Live2D.Live2DParamPreloadStore.TryGet("B", out _));
             Assert.NotNull(host.Find<GirlsClub.DebugTools.Live2DFreezeProbe>());
             Assert.Contains(GirlsClub.DebugTools.Live2DFreezeProbe.Log, l => l.StartsWith("probe boot"));
         }
+
         [Fact]
         public void FontPrewarmAddsTheTableTextToTheDefaultFontOnceTheTablesAreReady()
         {

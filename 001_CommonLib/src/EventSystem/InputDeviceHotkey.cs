@@ -8,7 +8,7 @@ namespace CommonLib.EventSystem
 {
     /// <summary>
     /// 画面ごとのキー/パッドのヒントバー。
-    /// 子の各ホットキー（例: TriggerRight）は押下で対応ボタンをクリックし、表示は最後に使った入力デバイスで切り替える。
+    /// 子の各ホットキー（例: TriggerRight）は押下で対応ボタンをクリックする。
     /// 無効（enabled = false）の間は非表示・入力無効（ダイアログ、バックログ、ジョブ進行中など）。
     /// </summary>
     public class InputDeviceHotkey : MonoBehaviour
@@ -35,19 +35,11 @@ namespace CommonLib.EventSystem
         [Header("Hotkeys")]
         [SerializeField] private List<Hotkey> hotkeys = new List<Hotkey>();
 
-        [Header("Device")]
-        [Tooltip("キーボード操作時に表示するヒント")]
-        [SerializeField] private GameObject keyboardHints;
-        [Tooltip("ゲームパッド操作時に表示するヒント")]
-        [SerializeField] private GameObject gamepadHints;
-
         private CanvasGroup canvasGroup;
-        private bool usingGamepad;
 
         private void Awake()
         {
             canvasGroup = GetComponent<CanvasGroup>();
-            ApplyDeviceVisual();
         }
 
         private void OnEnable()
@@ -70,8 +62,6 @@ namespace CommonLib.EventSystem
 
         private void Update()
         {
-            DetectDevice();
-
             if (InputDeviceHotkeyBlocker.IsBlocked) return;
 
             foreach (var h in hotkeys)
@@ -121,41 +111,6 @@ namespace CommonLib.EventSystem
             canvasGroup.alpha = visible ? 1f : 0f;
             canvasGroup.interactable = visible;
             canvasGroup.blocksRaycasts = visible;
-        }
-
-        // 最後に操作されたデバイスでヒント表示を切り替える
-        private void DetectDevice()
-        {
-            bool padPressed = false;
-            bool keyPressed = false;
-
-            var gamepad = Gamepad.current;
-            if (gamepad != null)
-            {
-                padPressed = gamepad.buttonSouth.wasPressedThisFrame || gamepad.buttonEast.wasPressedThisFrame
-                    || gamepad.dpad.up.wasPressedThisFrame || gamepad.dpad.down.wasPressedThisFrame
-                    || gamepad.dpad.left.wasPressedThisFrame || gamepad.dpad.right.wasPressedThisFrame;
-            }
-
-            var keyboard = Keyboard.current;
-            if (keyboard != null)
-            {
-                keyPressed = keyboard.enterKey.wasPressedThisFrame || keyboard.spaceKey.wasPressedThisFrame
-                    || keyboard.upArrowKey.wasPressedThisFrame || keyboard.downArrowKey.wasPressedThisFrame
-                    || keyboard.leftArrowKey.wasPressedThisFrame || keyboard.rightArrowKey.wasPressedThisFrame;
-            }
-
-            if (padPressed == keyPressed) return;
-            if (usingGamepad == padPressed) return;
-
-            usingGamepad = padPressed;
-            ApplyDeviceVisual();
-        }
-
-        private void ApplyDeviceVisual()
-        {
-            if (keyboardHints != null) keyboardHints.SetActive(!usingGamepad);
-            if (gamepadHints != null) gamepadHints.SetActive(usingGamepad);
         }
     }
 }

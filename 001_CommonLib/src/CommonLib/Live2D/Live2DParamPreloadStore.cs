@@ -7,8 +7,7 @@ namespace CommonLib.Live2D
 {
     /// <summary>
     /// SendMessage（PreloadLive2DParam / Live2DParam）で受けた Live2D パラメータを、キャラクター別（A/B/C…）に保持する。
-    /// 保持した値は、次に Cubism モデルが生成された時にそのモデルへ適用され、消費される。
-    /// 立ち絵生成側から TryGet / TryConsume で直接取り出すこともできる。
+    /// 保持した値は、次に Cubism モデルが生成された時に UtageSendMessageCustom の一括適用でモデルへ適用され、消費される。
     /// </summary>
     public static class Live2DParamPreloadStore
     {
@@ -20,9 +19,6 @@ namespace CommonLib.Live2D
         private static readonly HashSet<CubismModel> knownModels = new HashSet<CubismModel>();
 
         private static Watcher watcher;
-
-        /// <summary>保持中のキャラクター数</summary>
-        public static int Count => store.Count;
 
         /// <summary>
         /// キャラクターの最新パラメータを保持する（同じIDは後の値で上書き）
@@ -52,62 +48,12 @@ namespace CommonLib.Live2D
         }
 
         /// <summary>
-        /// 保持中の値を取得する（消費しない）
-        /// </summary>
-        public static bool TryGet(string characterKey, out Dictionary<string, float> map)
-        {
-            map = null;
-            if (string.IsNullOrEmpty(characterKey)) return false;
-            if (!store.TryGetValue(characterKey, out var current)) return false;
-            map = new Dictionary<string, float>(current, StringComparer.OrdinalIgnoreCase);
-            return true;
-        }
-
-        /// <summary>
-        /// 保持中の値を取得して消費する
-        /// </summary>
-        public static bool TryConsume(string characterKey, out Dictionary<string, float> map)
-        {
-            if (!TryGet(characterKey, out map)) return false;
-            store.Remove(characterKey);
-            return true;
-        }
-
-        /// <summary>
         /// すべて破棄する
         /// </summary>
-        public static void Clear()
+        private static void Clear()
         {
             store.Clear();
             knownModels.Clear();
-        }
-
-        /// <summary>
-        /// 保持中の全パラメータをモデルへ適用する（IDで一致したものだけ）。適用した数を返す。
-        /// </summary>
-        public static int ApplyTo(CubismModel model)
-        {
-            if (model == null || store.Count == 0) return 0;
-            var ps = model.Parameters;
-            if (ps == null) return 0;
-
-            int applied = 0;
-            foreach (var map in store.Values)
-            {
-                for (int i = 0; i < ps.Length; i++)
-                {
-                    var p = ps[i];
-                    if (p == null) continue;
-                    string key = (p.Id != null) ? p.Id.ToString() : p.name;
-                    if (string.IsNullOrEmpty(key)) continue;
-                    if (map.TryGetValue(key, out var v))
-                    {
-                        p.Value = v;
-                        applied++;
-                    }
-                }
-            }
-            return applied;
         }
 
         private static void SnapshotExistingModels()
@@ -135,11 +81,15 @@ namespace CommonLib.Live2D
             {
                 if (m == null || knownModels.Contains(m)) continue;
                 knownModels.Add(m);
-                ApplyTo(m);
                 appliedAny = true;
             }
             if (appliedAny)
             {
+                var sender = UnityEngine.Object.FindFirstObjectByType<UserScripts.UtageSendMessageCustom>();
+                foreach (var map in store.Values)
+                {
+                    sender?.ApplyOnceToAllCubismModels(map);
+                }
                 Clear();
             }
         }

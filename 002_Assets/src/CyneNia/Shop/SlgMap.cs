@@ -245,7 +245,7 @@ namespace UserScripts
             return set;
         }
 
-        private void MarkUsedToday(string id)
+        internal void MarkUsedToday(string id)
         {
             if (string.IsNullOrEmpty(id)) return;
             HashSet<string> set = ParseIdSet(GetAdvString(ParamMapUsedTodayIds));
@@ -315,7 +315,7 @@ namespace UserScripts
             return default;
         }
 
-        private string GetAdvString(string paramName)
+        internal string GetAdvString(string paramName)
         {
             if (adv == null || adv.Engine == null) return "";
             return adv.Engine.Param.GetParameterString(paramName);
@@ -327,7 +327,7 @@ namespace UserScripts
             return adv.Engine.Param.GetParameterBoolean(paramName);
         }
 
-        private void SetAdvString(string paramName, string value)
+        internal void SetAdvString(string paramName, string value)
         {
             if (adv == null || adv.Engine == null) return;
             adv.Engine.Param.SetParameter(paramName, value ?? "");
@@ -960,7 +960,7 @@ namespace UserScripts
             slg.AddHeroineLovePoint(HeroineIdC, deltaC);
         }
 
-        private static int ParseLovePointDelta(string rawValue)
+        internal static int ParseLovePointDelta(string rawValue)
         {
             if (string.IsNullOrEmpty(rawValue)) return 0;
             string trimmed = rawValue.Trim();

@@ -15,14 +15,6 @@ namespace UserScripts
     /// </summary>
     public class ClubTokimeki : MonoBehaviour
     {
-        /// <summary>情報管理本体</summary>
-        [SerializeField]
-        public Adv adv;
-
-        /// <summary>指揮(未設定時は親から取得)</summary>
-        [SerializeField]
-        public Slg slg;
-
         /// <summary>セーブ情報</summary>
         [SerializeField]
         public Param param;
@@ -90,14 +82,6 @@ namespace UserScripts
                 return timeCoroutine != null ||
                        (tokimekiEffect != null && tokimekiEffect.IsPlaying) ||
                        (timeEffect != null && timeEffect.IsPlaying);
-            }
-        }
-
-        private void Awake()
-        {
-            if (slg == null)
-            {
-                slg = GetComponentInParent<Slg>(true);
             }
         }
 

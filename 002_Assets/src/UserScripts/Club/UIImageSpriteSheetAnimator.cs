@@ -34,18 +34,6 @@ namespace UserScripts
         // 最終コマまで再生してから止める
         private bool stopAtEnd;
 
-        /// <summary>再生中か</summary>
-        public bool IsPlaying => playing;
-
-        /// <summary>現在のコマ番号</summary>
-        public int FrameIndex => frameIndex;
-
-        public Sprite[] Frames
-        {
-            get { return frames; }
-            set { frames = value ?? new Sprite[0]; }
-        }
-
         private Image TargetImage
         {
             get

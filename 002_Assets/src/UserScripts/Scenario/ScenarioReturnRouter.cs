@@ -33,12 +33,6 @@ namespace UserScripts
         private string pendingTag = "";
         private bool hasPending;
 
-        /// <summary>戻り待ちがあるか</summary>
-        public bool HasPending => hasPending;
-
-        /// <summary>戻り待ちのタグ</summary>
-        public string PendingTag => hasPending ? pendingTag : "";
-
         private void Awake()
         {
             if (instance != null && instance != this)

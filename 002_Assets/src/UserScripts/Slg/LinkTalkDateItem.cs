@@ -12,15 +12,7 @@ namespace UserScripts
 
         public void SetItem(LinkData data)
         {
-            if (dateText == null)
-            {
-                dateText = GetComponentInChildren<TextMeshProUGUI>(true);
-            }
-
-            if (dateText != null)
-            {
-                dateText.text = data.Date ?? "";
-            }
+            dateText.text = data.Date ?? "";
         }
     }
 }

@@ -20,28 +20,13 @@ namespace UserScripts
 
         public void SetItem(LinkCommandData data, string heroineKey)
         {
-            if (messageText == null)
-            {
-                messageText = GetComponentInChildren<TextMeshProUGUI>(true);
-            }
+            messageText.text = data.Message ?? "";
+            timeText.text = data.Time ?? "";
 
-            if (messageText != null)
+            Sprite icon = GetIcon(heroineKey);
+            if (icon != null)
             {
-                messageText.text = data.Message ?? "";
-            }
-
-            if (timeText != null)
-            {
-                timeText.text = data.Time ?? "";
-            }
-
-            if (iconImage != null)
-            {
-                Sprite icon = GetIcon(heroineKey);
-                if (icon != null)
-                {
-                    iconImage.sprite = icon;
-                }
+                iconImage.sprite = icon;
             }
         }
 

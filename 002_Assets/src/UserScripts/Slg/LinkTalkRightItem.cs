@@ -13,20 +13,8 @@ namespace UserScripts
 
         public void SetItem(LinkCommandData data)
         {
-            if (messageText == null)
-            {
-                messageText = GetComponentInChildren<TextMeshProUGUI>(true);
-            }
-
-            if (messageText != null)
-            {
-                messageText.text = data.Message ?? "";
-            }
-
-            if (timeText != null)
-            {
-                timeText.text = data.Time ?? "";
-            }
+            messageText.text = data.Message ?? "";
+            timeText.text = data.Time ?? "";
         }
     }
 }

@@ -13,15 +13,7 @@ namespace UserScripts
 
         public void SetItem(LinkCommandData data)
         {
-            if (messageText == null)
-            {
-                messageText = GetComponentInChildren<TextMeshProUGUI>(true);
-            }
-
-            if (messageText != null)
-            {
-                messageText.text = data.Message ?? "";
-            }
+            messageText.text = data.Message ?? "";
         }
     }
 }

@@ -15,32 +15,12 @@ namespace UserScripts
 
         public void SetItem(ScheduleData data)
         {
-            if (nameText == null)
-            {
-                nameText = GetComponentInChildren<TextMeshProUGUI>(true);
-            }
-
-            if (dateText != null)
-            {
-                dateText.text = (data.Month > 0 && data.Week > 0)
-                    ? string.Format("{0}月{1}週目", data.Month, data.Week)
-                    : "";
-            }
-
-            if (nameText != null)
-            {
-                nameText.text = data.Name ?? "";
-            }
-
-            if (detailText != null)
-            {
-                detailText.text = data.Detail ?? "";
-            }
-
-            if (iconNew != null)
-            {
-                iconNew.SetActive(!data.ReadFlg);
-            }
+            dateText.text = (data.Month > 0 && data.Week > 0)
+                ? string.Format("{0}月{1}週目", data.Month, data.Week)
+                : "";
+            nameText.text = data.Name ?? "";
+            detailText.text = data.Detail ?? "";
+            iconNew.SetActive(!data.ReadFlg);
         }
     }
 }

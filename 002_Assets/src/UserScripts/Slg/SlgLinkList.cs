@@ -9,10 +9,8 @@ namespace UserScripts
     /// LINK のトークルーム一覧（ヒロインごと）
     /// 新着があればトーク（SlgLinkTalk）、無ければ履歴（SlgLinkListTalk）を開く
     /// </summary>
-    public class SlgLinkList : UguiView
+    public class SlgLinkList : SlgBackView
     {
-        [Header("Ref")]
-        [SerializeField] public Slg slg;
         [SerializeField] public Param param;
 
         [Header("UI")]
@@ -21,26 +19,10 @@ namespace UserScripts
 
         private static readonly string[] HeroineOrder = { "A", "B", "C" };
 
-        // 開いた（戻ってきた）フレーム。同じフレームの戻る入力はトーク側のもの
-        private int openedFrame = -1;
-
         public override void Open(UguiView prevView)
         {
             base.Open(prevView);
             Refresh();
-        }
-
-        private void OnEnable()
-        {
-            openedFrame = Time.frameCount;
-        }
-
-        protected virtual void Update()
-        {
-            if (SlgBackInput.IsPressed(openedFrame, slg != null ? slg.manual : null))
-            {
-                OnTapBack();
-            }
         }
 
         public override void OnTapBack()
@@ -59,7 +41,7 @@ namespace UserScripts
         public void Refresh()
         {
             openedFrame = Time.frameCount;
-            ClearContent();
+            ClearContent(content);
 
             if (slg == null || slg.link == null || content == null || itemPrefab == null)
             {
@@ -96,22 +78,9 @@ namespace UserScripts
             go.SetActive(true);
             go.transform.localScale = Vector3.one;
 
-            SlgLinkListItem item = go.GetComponent<SlgLinkListItem>();
-            if (item == null)
-            {
-                item = go.AddComponent<SlgLinkListItem>();
-            }
-            item.SetItem(GetDisplayName(heroine, latest), latest, hasNew);
+            go.GetComponent<SlgLinkListItem>().SetItem(GetDisplayName(heroine, latest), latest, hasNew);
 
             Button button = go.GetComponent<Button>();
-            if (button == null)
-            {
-                button = go.GetComponentInChildren<Button>(true);
-            }
-            if (button == null)
-            {
-                button = go.AddComponent<Button>();
-            }
 
             string captured = heroine;
             button.onClick.RemoveAllListeners();
@@ -210,19 +179,6 @@ namespace UserScripts
                 return data.DisplayName;
             }
             return heroine;
-        }
-
-        private void ClearContent()
-        {
-            if (content == null)
-            {
-                return;
-            }
-
-            for (int i = content.transform.childCount - 1; i >= 0; i--)
-            {
-                Destroy(content.transform.GetChild(i).gameObject);
-            }
         }
     }
 }

@@ -15,30 +15,10 @@ namespace UserScripts
 
         public void SetItem(string displayName, LinkData latest, bool hasNew)
         {
-            if (nameText == null)
-            {
-                nameText = GetComponentInChildren<TextMeshProUGUI>(true);
-            }
-
-            if (nameText != null)
-            {
-                nameText.text = displayName ?? "";
-            }
-
-            if (dateText != null)
-            {
-                dateText.text = latest.Date ?? "";
-            }
-
-            if (detailText != null)
-            {
-                detailText.text = latest.Detail ?? "";
-            }
-
-            if (iconNew != null)
-            {
-                iconNew.SetActive(hasNew);
-            }
+            nameText.text = displayName ?? "";
+            dateText.text = latest.Date ?? "";
+            detailText.text = latest.Detail ?? "";
+            iconNew.SetActive(hasNew);
         }
     }
 }

@@ -10,10 +10,8 @@ namespace UserScripts
     /// ヒロインの好感度・プロフィール画面
     /// Profile{} のプロフィールと Heroine{} の好感度（Love 0-100）をヒロインごとに表示し、左右で切り替える
     /// </summary>
-    public class SlgLove : UguiView
+    public class SlgLove : SlgBackView
     {
-        [Header("Ref")]
-        [SerializeField] public Slg slg;
         [SerializeField] public Param param;
 
         [Header("UI")]
@@ -43,32 +41,15 @@ namespace UserScripts
         private readonly List<ProfileData> profiles = new List<ProfileData>();
         private int currentIndex;
 
-        // 開いたフレーム（同じフレームの戻る入力は他画面のもの）
-        private int openedFrame = -1;
-
         public override void Open(UguiView prevView)
         {
             base.Open(prevView);
-            openedFrame = Time.frameCount;
             LoadProfiles();
             Refresh();
 
             if (slg != null && slg.manual != null)
             {
                 slg.manual.Show(this, hotkey);
-            }
-        }
-
-        private void OnEnable()
-        {
-            openedFrame = Time.frameCount;
-        }
-
-        protected virtual void Update()
-        {
-            if (SlgBackInput.IsPressed(openedFrame, slg != null ? slg.manual : null))
-            {
-                Back();
             }
         }
 
@@ -80,22 +61,6 @@ namespace UserScripts
         public void OnTapShiftRight()
         {
             Shift(1);
-        }
-
-        /// <summary>
-        /// ヒロイン指定（"A" / "B" / "C"）
-        /// </summary>
-        public void OnTapHeroine(string heroine)
-        {
-            for (int i = 0; i < profiles.Count; i++)
-            {
-                if (profiles[i].Heroine == heroine)
-                {
-                    currentIndex = i;
-                    Refresh();
-                    return;
-                }
-            }
         }
 
         private void Shift(int delta)

@@ -10,10 +10,8 @@ namespace UserScripts
     /// Cond が成立した予定を表示し（ShowFlg）、閉じるときに表示した予定を既読にする（ReadFlg）
     /// メニューのバッジは ParamTbl.CheckSchedule（ShowFlg かつ未読）
     /// </summary>
-    public class SlgSchedule : UguiView
+    public class SlgSchedule : SlgBackView
     {
-        [Header("Ref")]
-        [SerializeField] public Slg slg;
         [SerializeField] public Param param;
 
         [Header("UI")]
@@ -28,31 +26,14 @@ namespace UserScripts
         // 今回表示した予定（閉じるときに既読にする）
         private readonly List<string> shownIds = new List<string>();
 
-        // 開いたフレーム（同じフレームの戻る入力は他画面のもの）
-        private int openedFrame = -1;
-
         public override void Open(UguiView prevView)
         {
             base.Open(prevView);
-            openedFrame = Time.frameCount;
             Refresh();
 
             if (slg != null && slg.manual != null)
             {
                 slg.manual.Show(this, hotkey);
-            }
-        }
-
-        private void OnEnable()
-        {
-            openedFrame = Time.frameCount;
-        }
-
-        protected virtual void Update()
-        {
-            if (SlgBackInput.IsPressed(openedFrame, slg != null ? slg.manual : null))
-            {
-                Back();
             }
         }
 
@@ -67,7 +48,7 @@ namespace UserScripts
         /// </summary>
         public void Refresh()
         {
-            ClearContent();
+            ClearContent(content);
             shownIds.Clear();
 
             if (param == null || param.tbl == null)
@@ -129,12 +110,7 @@ namespace UserScripts
             go.SetActive(true);
             go.transform.localScale = Vector3.one;
 
-            ScheduleItem item = go.GetComponent<ScheduleItem>();
-            if (item == null)
-            {
-                item = go.AddComponent<ScheduleItem>();
-            }
-            item.SetItem(data);
+            go.GetComponent<ScheduleItem>().SetItem(data);
         }
 
         private void ApplyReadFlg()
@@ -157,19 +133,6 @@ namespace UserScripts
             if (slg != null && slg.menu != null)
             {
                 slg.menu.RefreshScheduleIcon();
-            }
-        }
-
-        private void ClearContent()
-        {
-            if (content == null)
-            {
-                return;
-            }
-
-            for (int i = content.transform.childCount - 1; i >= 0; i--)
-            {
-                Destroy(content.transform.GetChild(i).gameObject);
             }
         }
     }

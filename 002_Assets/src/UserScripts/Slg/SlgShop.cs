@@ -11,10 +11,8 @@ namespace UserScripts
     /// マップから来たとき、その日のショップイベント（map_shop_id）があれば先に再生し、
     /// 戻り（SlgMap の "OpenShop"）でこの画面を開く。出るときは "ShopMapEvent" で SlgMap ラベルを経てマップへ戻る
     /// </summary>
-    public class SlgShop : UguiView
+    public class SlgShop : SlgBackView
     {
-        [Header("Ref")]
-        [SerializeField] public Slg slg;
         [SerializeField] public Param param;
         [SerializeField] public Sound sound;
 
@@ -25,7 +23,6 @@ namespace UserScripts
 
         private const string MapViewName = "SlgMap";
         private const string ParamMapShopId = "map_shop_id";
-        private const string ParamMapUsedTodayIds = "map_spot_used_today_ids";
         private const string ReturnTagOpenShop = "OpenShop";
         private const string ReturnTagShopMapEvent = "ShopMapEvent";
         private const string HeroineIdA = "A";
@@ -36,13 +33,6 @@ namespace UserScripts
         private bool fromMap;
         // 今回の来店でショップイベントを再生したか
         private bool mapEventPlayed;
-        // 開いたフレーム（同じフレームの戻る入力は他画面のもの）
-        private int openedFrame = -1;
-
-        private AdvEngine Engine
-        {
-            get { return slg != null ? slg.Engine : null; }
-        }
 
         /// <summary>
         /// マップのショップボタンから
@@ -80,24 +70,10 @@ namespace UserScripts
             }
 
             base.Open(prevView);
-            openedFrame = Time.frameCount;
 
             if (slg != null && slg.manual != null)
             {
                 slg.manual.Show(this, inputDeviceHotkey != null ? inputDeviceHotkey.gameObject : null);
-            }
-        }
-
-        private void OnEnable()
-        {
-            openedFrame = Time.frameCount;
-        }
-
-        protected virtual void Update()
-        {
-            if (SlgBackInput.IsPressed(openedFrame, slg != null ? slg.manual : null))
-            {
-                Back();
             }
         }
 
@@ -175,7 +151,7 @@ namespace UserScripts
 
         private SubEventData FindShopEvent()
         {
-            string id = GetAdvString(ParamMapShopId);
+            string id = slg != null && slg.map != null ? slg.map.GetAdvString(ParamMapShopId) : "";
             if (string.IsNullOrEmpty(id) || param == null || param.tbl == null)
             {
                 return default;
@@ -196,15 +172,15 @@ namespace UserScripts
             mapEventPlayed = true;
 
             param.tbl.SetSubEventCount(target.Id, target.Count + 1);
-            MarkUsedToday(target.Id);
+            slg.map.MarkUsedToday(target.Id);
             // 同じ日に同じショップイベントを再抽選させない
-            SetAdvString(ParamMapShopId, "");
+            slg.map.SetAdvString(ParamMapShopId, "");
 
             slg.ExecuteResultExpression(target.ResultParam);
             slg.ExecuteResultExpression(target.ResultItem);
-            slg.AddHeroineLovePoint(HeroineIdA, ParseInt(target.ResultParamA));
-            slg.AddHeroineLovePoint(HeroineIdB, ParseInt(target.ResultParamB));
-            slg.AddHeroineLovePoint(HeroineIdC, ParseInt(target.ResultParamC));
+            slg.AddHeroineLovePoint(HeroineIdA, SlgMap.ParseLovePointDelta(target.ResultParamA));
+            slg.AddHeroineLovePoint(HeroineIdB, SlgMap.ParseLovePointDelta(target.ResultParamB));
+            slg.AddHeroineLovePoint(HeroineIdC, SlgMap.ParseLovePointDelta(target.ResultParamC));
 
             if (sound != null && sound.bgm != null)
             {
@@ -213,53 +189,6 @@ namespace UserScripts
 
             // 戻りで SlgMap が slg.shop.Open() を呼ぶ
             slg.JumpScenario(target.Id, slg.map, ReturnTagOpenShop);
-        }
-
-        private void MarkUsedToday(string id)
-        {
-            string csv = GetAdvString(ParamMapUsedTodayIds);
-            List<string> ids = new List<string>();
-            if (!string.IsNullOrEmpty(csv))
-            {
-                foreach (string part in csv.Split(','))
-                {
-                    string trimmed = part.Trim();
-                    if (!string.IsNullOrEmpty(trimmed) && !ids.Contains(trimmed))
-                    {
-                        ids.Add(trimmed);
-                    }
-                }
-            }
-
-            if (!ids.Contains(id))
-            {
-                ids.Add(id);
-            }
-            SetAdvString(ParamMapUsedTodayIds, string.Join(",", ids));
-        }
-
-        private static int ParseInt(string raw)
-        {
-            int value;
-            return (!string.IsNullOrEmpty(raw) && int.TryParse(raw.Trim(), out value)) ? value : 0;
-        }
-
-        private string GetAdvString(string key)
-        {
-            if (Engine == null || Engine.Param == null)
-            {
-                return "";
-            }
-            return Engine.Param.GetParameterString(key);
-        }
-
-        private void SetAdvString(string key, string value)
-        {
-            if (Engine == null || Engine.Param == null)
-            {
-                return;
-            }
-            Engine.Param.SetParameter(key, value ?? "");
         }
     }
 }

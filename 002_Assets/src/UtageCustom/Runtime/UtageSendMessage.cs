@@ -19,14 +19,8 @@ namespace UtageCustom
         protected AdvEngine engine;
         public AdvEngine Engine => this.GetAdvEngineCacheFindIfMissing(ref engine);
 
-        /// <summary>
-        /// シーン内の受け手
-        /// </summary>
-        public static UtageSendMessage Instance { get; private set; }
-
         protected virtual void Awake()
         {
-            Instance = this;
             RegisterSendMessageTarget();
         }
 
@@ -34,14 +28,6 @@ namespace UtageCustom
         {
             // Awake 時にエンジンが未準備だった場合に備えてもう一度
             RegisterSendMessageTarget();
-        }
-
-        protected virtual void OnDestroy()
-        {
-            if (Instance == this)
-            {
-                Instance = null;
-            }
         }
 
         /// <summary>

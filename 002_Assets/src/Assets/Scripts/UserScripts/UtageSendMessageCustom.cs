@@ -362,7 +362,7 @@ namespace UserScripts
         /// 現在シーンにいる全 CubismModel に対して、CubismParameter名(Id)からマッチする値を即時反映する。
         /// （非アクティブなGameObject配下のCubismModelも拾える）
         /// </summary>
-        private void ApplyOnceToAllCubismModels(System.Collections.Generic.Dictionary<string, float> map)
+        internal void ApplyOnceToAllCubismModels(System.Collections.Generic.Dictionary<string, float> map)
         {
             var models = UnityEngine.Object.FindObjectsByType<CubismModel>(FindObjectsInactive.Include, FindObjectsSortMode.None);
             if (models == null || models.Length == 0)

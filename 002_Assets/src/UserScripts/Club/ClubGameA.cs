@@ -3,7 +3,6 @@ using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
 using Utage;
-using UtageExtensions;
 
 namespace UserScripts
 {
@@ -16,14 +15,8 @@ namespace UserScripts
     /// - シナリオの SendMessage「ClubGameAOnReturnFromScenario」で画面に戻る
     /// - 「ClubGameAOnReturnFromScenarioGameEnd」で終了してクラブのメインへ戻る
     /// </summary>
-    public class ClubGameA : UguiView
+    public class ClubGameA : ClubMiniGame
     {
-        [Header("Ref")]
-        [SerializeField] protected AdvEngine engine;
-        [SerializeField] public Slg slg;
-        [SerializeField] public Club club;
-        [SerializeField] public Param param;
-
         [Header("Scenario")]
         [Tooltip("カードを出した時にジャンプするラベル")]
         [SerializeField] private string cardScenarioLabel = "ClubGame*GameACard";
@@ -35,14 +28,6 @@ namespace UserScripts
         [SerializeField] public TextMeshProUGUI textHeroineHint;    // ヒロインのヒント番号
         [SerializeField] public GameObject heroineFace;             // ヒロインの表情表示（FaceShow）
         [SerializeField] public List<Button> cardButtons = new List<Button>(); // カード（番号 = 並び順 + 1）
-
-        public AdvEngine Engine => this.GetAdvEngineCacheFindIfMissing(ref engine);
-
-        /// <summary>ゲーム中か（Open から終了まで）</summary>
-        public bool IsPlaying { get; private set; }
-
-        // 二重タップ防止
-        private bool cardTapped;
 
         /// <summary>
         /// 新しいゲームを始める（SendMessage ClubGameStart）
@@ -89,12 +74,12 @@ namespace UserScripts
         /// </summary>
         public void OnTapCard(int cardNo)
         {
-            if (!IsPlaying || cardTapped || param == null || param.club == null || slg == null)
+            if (!IsPlaying || tapped || param == null || param.club == null || slg == null)
             {
                 return;
             }
-            cardTapped = true;
-            SetCardButtonsInteractable(false);
+            tapped = true;
+            SetButtonsInteractable(false);
 
             param.club.GameA_ClubPlayerCard = cardNo;
             param.club.GameA_CardPlayerTurnCount = param.club.GameA_CardPlayerTurnCount + 1;
@@ -107,26 +92,8 @@ namespace UserScripts
             slg.JumpScenario(cardScenarioLabel, null, "");
         }
 
-        private void ShowGame()
+        protected override void Refresh(ClubParam p)
         {
-            cardTapped = false;
-            base.Open();
-            Refresh();
-            SetCardButtonsInteractable(true);
-            PauseScenario();
-        }
-
-        /// <summary>
-        /// 表示をパラメータから更新
-        /// </summary>
-        public void Refresh()
-        {
-            if (param == null || param.club == null)
-            {
-                return;
-            }
-            ClubParam p = param.club;
-
             SetText(textRound, p.GameA_ClubRound.ToString());
             SetText(textTurnCount, p.GameA_CardPlayerTurnCount.ToString());
             SetText(textPlayerCard, p.GameA_ClubPlayerCard > 0 ? p.GameA_ClubPlayerCard.ToString() : "-");
@@ -137,16 +104,7 @@ namespace UserScripts
             }
         }
 
-        // ゲーム画面の操作中はシナリオを止めておく（シナリオの終了でメインへ戻されないように）
-        private void PauseScenario()
-        {
-            if (Engine != null && Engine.ScenarioPlayer != null)
-            {
-                Engine.ScenarioPlayer.Pause();
-            }
-        }
-
-        private void SetCardButtonsInteractable(bool interactable)
+        protected override void SetButtonsInteractable(bool interactable)
         {
             foreach (var button in cardButtons)
             {
@@ -183,14 +141,6 @@ namespace UserScripts
             p.GameA_ClubHintHeroineFaceShow = false;
             p.GameA_ClubHintHeroineFaceId = 0;
             p.GameA_HintCaller = 0;
-        }
-
-        private static void SetText(TextMeshProUGUI text, string value)
-        {
-            if (text != null)
-            {
-                text.text = value;
-            }
         }
     }
 }

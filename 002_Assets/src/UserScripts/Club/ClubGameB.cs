@@ -3,7 +3,6 @@ using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
 using Utage;
-using UtageExtensions;
 
 namespace UserScripts
 {
@@ -17,16 +16,10 @@ namespace UserScripts
     /// - シナリオの SendMessage「ClubGameBOnReturnFromScenario」で画面に戻る。
     ///   GameB_Phase が "End"、GameB_Result が設定済み、またはどちらかのゲージが 0 ならゲーム終了 → クラブのメインへ
     /// </summary>
-    public class ClubGameB : UguiView
+    public class ClubGameB : ClubMiniGame
     {
         public const string PhaseSelect = "Select";
         public const string PhaseEnd = "End";
-
-        [Header("Ref")]
-        [SerializeField] protected AdvEngine engine;
-        [SerializeField] public Slg slg;
-        [SerializeField] public Club club;
-        [SerializeField] public Param param;
 
         [Header("Scenario")]
         [Tooltip("選択肢を選んだ時にジャンプするラベル")]
@@ -51,17 +44,9 @@ namespace UserScripts
         [SerializeField] public List<Button> selectButtons = new List<Button>();
         [SerializeField] public List<TextMeshProUGUI> selectLabels = new List<TextMeshProUGUI>();
 
-        public AdvEngine Engine => this.GetAdvEngineCacheFindIfMissing(ref engine);
-
-        /// <summary>ゲーム中か（Open から終了まで）</summary>
-        public bool IsPlaying { get; private set; }
-
         // ゲージの最大（ゲーム開始時の値）
         private int playerGaugeMax;
         private int heroineGaugeMax;
-
-        // 二重タップ防止
-        private bool selectTapped;
 
         /// <summary>
         /// 新しいゲームを始める（SendMessage ClubGameStart）
@@ -125,7 +110,7 @@ namespace UserScripts
         /// </summary>
         public void OnTapSelect(int index)
         {
-            if (!IsPlaying || selectTapped || param == null || param.club == null || slg == null)
+            if (!IsPlaying || tapped || param == null || param.club == null || slg == null)
             {
                 return;
             }
@@ -133,8 +118,8 @@ namespace UserScripts
             {
                 return;
             }
-            selectTapped = true;
-            SetSelectButtonsInteractable(false);
+            tapped = true;
+            SetButtonsInteractable(false);
 
             ClubParam p = param.club;
             p.GameB_SelectText = selects[index];
@@ -170,26 +155,8 @@ namespace UserScripts
             }
         }
 
-        private void ShowGame()
+        protected override void Refresh(ClubParam p)
         {
-            selectTapped = false;
-            base.Open();
-            Refresh();
-            SetSelectButtonsInteractable(true);
-            PauseScenario();
-        }
-
-        /// <summary>
-        /// 表示をパラメータから更新
-        /// </summary>
-        public void Refresh()
-        {
-            if (param == null || param.club == null)
-            {
-                return;
-            }
-            ClubParam p = param.club;
-
             SetGauge(playerGauge, p.GameB_PlayerGauge, ref playerGaugeMax);
             SetGauge(heroineGauge, p.GameB_HeroineGauge, ref heroineGaugeMax);
             SetText(textPlayerGauge, p.GameB_PlayerGauge.ToString());
@@ -221,16 +188,7 @@ namespace UserScripts
             slider.value = Mathf.Clamp(value, 0, max);
         }
 
-        // ゲーム画面の操作中はシナリオを止めておく（シナリオの終了でメインへ戻されないように）
-        private void PauseScenario()
-        {
-            if (Engine != null && Engine.ScenarioPlayer != null)
-            {
-                Engine.ScenarioPlayer.Pause();
-            }
-        }
-
-        private void SetSelectButtonsInteractable(bool interactable)
+        protected override void SetButtonsInteractable(bool interactable)
         {
             for (int i = 0; i < selectButtons.Count; i++)
             {
@@ -239,14 +197,6 @@ namespace UserScripts
                 bool used = selects != null && i < selects.Length;
                 button.gameObject.SetActive(used);
                 button.interactable = interactable && used;
-            }
-        }
-
-        private static void SetText(TextMeshProUGUI text, string value)
-        {
-            if (text != null)
-            {
-                text.text = value;
             }
         }
     }

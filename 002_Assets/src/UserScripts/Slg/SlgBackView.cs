@@ -34,6 +34,21 @@ namespace UserScripts
         }
 
         /// <summary>
+        /// 呼び出し元へ戻る（無ければ SlgMain）
+        /// </summary>
+        public static void OpenPrevOrMain(UguiView back, Slg slg)
+        {
+            if (back != null)
+            {
+                back.Open();
+            }
+            else if (slg != null && slg.main != null)
+            {
+                slg.main.Open();
+            }
+        }
+
+        /// <summary>
         /// 一覧の行を消す
         /// </summary>
         protected static void ClearContent(GameObject content)

@@ -57,19 +57,7 @@ namespace UserScripts
             UguiView back = prevView;
             Close();
 
-            if (back != null)
-            {
-                back.Open();
-            }
-            else if (slg != null && slg.main != null)
-            {
-                slg.main.Open();
-            }
-        }
-
-        public override void OnTapBack()
-        {
-            Back();
+            SlgBackView.OpenPrevOrMain(back, slg);
         }
 
         // ==============

@@ -130,19 +130,7 @@ namespace UserScripts
                 return;
             }
 
-            if (back != null)
-            {
-                back.Open();
-            }
-            else if (slg != null && slg.main != null)
-            {
-                slg.main.Open();
-            }
-        }
-
-        public override void OnTapBack()
-        {
-            Back();
+            OpenPrevOrMain(back, slg);
         }
 
         // ==============

@@ -2,6 +2,7 @@ using System.Linq;
 using CommonLib.Animator;
 using CommonLib.Manager;
 using CommonLib.View;
+using Utage;
 using UnityEngine;
 using UserScripts;
 using Xunit;
@@ -16,7 +17,7 @@ namespace Tests
             var host = Game.Start();
             var dialog = host.Find<UtageSendMessageCustom>().dialog;
             var animator = dialog.GetComponent<CommonLib.Animator.UguiViewAnimator>();
-            host.Type("call AdvEngine.JumpScenario ToolsDialog");
+            host.Do<AdvEngine>(x => x.JumpScenario("ToolsDialog"));
             Assert.True(dialog.gameObject.activeInHierarchy);
             host.Type("wait 0.5");
             Assert.False(animator.IsPlaying);
@@ -33,7 +34,8 @@ namespace Tests
         public void HudAnimatorOpensAndClosesWithEachAnimationType()
         {
             var host = Game.Start();
-            host.Type("call AdvEngine.JumpScenario ToolsHud", "wait 1");
+            host.Do<AdvEngine>(x => x.JumpScenario("ToolsHud"));
+            host.Wait(1f);
             var anim = host.Find<SlgDate>().GetComponentInChildren<DoTweenAnimator>();
             Assert.True(anim.isActiveAndEnabled);
             var rt = (RectTransform)anim.transform;
@@ -124,7 +126,8 @@ namespace Tests
                 if (type == LogType.Error || type == LogType.Exception) errors.Add(text);
             };
             var chat = host.Find<ChatMessageView>();
-            host.Type("call ChatMessageView.Open", "call ChatMessageView.Begin");
+            host.Do<ChatMessageView>(x => x.Open());
+            host.Do<ChatMessageView>(x => x.Begin());
             chat.AddLeft("こんばんは");
             chat.AddRight("やあ");
             var blur = chat.GetComponentInChildren<BackgroundBlur>(true);
@@ -135,7 +138,8 @@ namespace Tests
             blur.RefreshBehindTargets();
             imageBlur.RefreshBehindTargets();
             imageBlur.SetTintColor(Color.gray);
-            host.Type("call ChatMessageView.Play", "wait 0.3");
+            host.Do<ChatMessageView>(x => x.Play());
+            host.Wait(0.3f);
             var texts = chat.GetComponentsInChildren<TMPro.TMP_Text>(true).Select(t => t.text).ToList();
             Assert.Contains("こんばんは", texts);
             host.Type("wait 3");
@@ -144,7 +148,9 @@ namespace Tests
             Assert.Empty(errors);
 
             // Nothing added: a warning, and the view closes.
-            host.Type("call ChatMessageView.Open", "call ChatMessageView.Begin", "call ChatMessageView.Play");
+            host.Do<ChatMessageView>(x => x.Open());
+            host.Do<ChatMessageView>(x => x.Begin());
+            host.Do<ChatMessageView>(x => x.Play());
             Assert.False(chat.gameObject.activeSelf);
         }
     }

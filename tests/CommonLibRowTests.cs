@@ -1,4 +1,5 @@
 using CommonLib.Manager;
+using CommonLib.View;
 using Host;
 using UnityEngine;
 using UnityEngine.EventSystems;
@@ -49,7 +50,8 @@ namespace Tests
             // Two pages more: the second stops at the bottom.
             host.Type("key downArrow", "wait 0.5", "key downArrow", "wait 0.5");
             Assert.Equal(0f, scroll.verticalNormalizedPosition, 2);
-            host.Type("call ScrollRectPageInput.ScrollUpOnePage", "wait 0.5");
+            host.Do<ScrollRectPageInput>(x => x.ScrollUpOnePage());
+            host.Wait(0.5f);
             Assert.Equal(0.4f, scroll.verticalNormalizedPosition, 2);
 
             // A row laid out near the content's bottom edge: scrolling to it brings it into the viewport.
@@ -81,7 +83,8 @@ namespace Tests
         {
             var host = ToSlgMain();
             host.Param().SetParameter("Item[SYS1].Num", 9);
-            host.Type("call SlgMain.Open", "wait 0.5");
+            host.Do<SlgMain>(x => x.Open());
+            host.Wait(0.5f);
             host.Type("click shitRightButton", "click shitRightButton");
             Assert.Contains("[Manual] 3 3", host.Show());
             host.Type("click shitLeftButton");

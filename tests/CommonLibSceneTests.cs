@@ -14,12 +14,15 @@ namespace Tests
             var talk = host.Find<ClubTalkDebug>();
             var present = host.Find<ClubPresent>();
             present.GetComponent<Canvas>().sortingOrder = 10;
-            host.Type("call ClubTalkDebug.Open", "call ClubPresent.Open", "wait 0.2");
+            host.Do<ClubTalkDebug>(x => x.Open());
+            host.Do<ClubPresent>(x => x.Open());
+            host.Wait(0.2f);
             Assert.True(present.inputActionManager.enabled);
             Assert.False(talk.inputActionManager.enabled);
             Assert.False(talk.inputActionManager.GetComponent<CanvasGroup>().interactable);
 
-            host.Type("call ClubPresent.Close", "wait 0.5");
+            host.Do<ClubPresent>(x => x.Close());
+            host.Wait(0.5f);
             Assert.True(talk.inputActionManager.enabled);
 
             // Everything off (a dialog is up), then back.
@@ -42,13 +45,15 @@ namespace Tests
             var transition = (Utage.ITransition)Object.FindFirstObjectByType(transitionType, FindObjectsInactive.Include);
             var go = ((Component)transition).gameObject;
             Assert.Equal(view, go.name);
-            host.Type("call " + view + ".Open");
+            go.GetComponent<Utage.UguiView>().Open();
+            host.Wait(0.1f);
             Assert.True(go.activeSelf);
             Assert.True(transition.IsPlaying);
             host.Type("wait 0.5");
             Assert.False(transition.IsPlaying);
 
-            host.Type("call " + view + ".Close");
+            go.GetComponent<Utage.UguiView>().Close();
+            host.Wait(0.1f);
             Assert.True(go.activeSelf);
             host.Type("wait 0.5");
             Assert.False(go.activeSelf);

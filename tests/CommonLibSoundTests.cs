@@ -21,8 +21,10 @@ namespace Tests
             ((UnityEngine.Events.UnityEvent)typeof(SeManager).GetField("onPlayed", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic)
                 .GetValue(sound.se)).AddListener(() => played.Add("se"));
 
-            host.Type("call BgmManager.Play Bgm04", "call SeManager.PlayByKey Click", "call VoiceManager.PlayByKey Item31",
-                "call AmbienceManager.PlayByKey Club");
+            host.Do<BgmManager>(x => x.Play("Bgm04"));
+            host.Do<SeManager>(x => x.PlayByKey("Click"));
+            host.Do<VoiceManager>(x => x.PlayByKey("Item31"));
+            host.Do<AmbienceManager>(x => x.PlayByKey("Club"));
             Assert.True(sm.IsPlayingBgm());
             Assert.Equal("Bgm04", sound.bgm.CurrentLabel);
             Assert.Single(played);
@@ -34,11 +36,14 @@ namespace Tests
             Assert.Equal(0.25f, amb.volume);
 
             // Keys the tables don't hold play nothing.
-            host.Type("call BgmManager.Play NoSuchBgm", "call SeManager.PlayByKey NoSuchSe");
+            host.Do<BgmManager>(x => x.Play("NoSuchBgm"));
+            host.Do<SeManager>(x => x.PlayByKey("NoSuchSe"));
             Assert.Equal("Bgm04", sound.bgm.CurrentLabel);
             Assert.Single(played);
 
-            host.Type("call BgmManager.Stop", "call AmbienceManager.Stop", "wait 0.5");
+            host.Do<BgmManager>(x => x.Stop());
+            host.Do<AmbienceManager>(x => x.Stop());
+            host.Wait(0.5f);
             Assert.False(sm.IsPlayingBgm());
             Assert.False(sound.ambience.IsPlaying);
         }

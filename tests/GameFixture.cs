@@ -51,6 +51,15 @@ namespace Tests
             return string.Join("\n", lines.Select(host.Run));
         }
 
+        // A test's own call into the game (a scenario jump, a debug tool, a sound), on the active component of that type,
+        // followed by a tenth of a second of play as a typed command is.
+        public static void Do<T>(this GameHost host, Action<T> act) where T : Component
+        {
+            var all = UnityEngine.Object.FindObjectsByType<T>(FindObjectsInactive.Include, FindObjectsSortMode.None);
+            act(all.LastOrDefault(c => c.gameObject.activeInHierarchy) ?? all.First());
+            host.Wait(0.1f);
+        }
+
         public static bool IsOpen<T>(this GameHost host) where T : Component
         {
             var c = host.Find<T>();

@@ -56,8 +56,9 @@ namespace Tests
         public void LoadPlaysTheSavedScenarioLabelAgain()
         {
             var host = StartAtSlgMain();
-            host.Type("call AdvEngine.JumpScenario SysDialogDone", "wait 0.5",
-                "click buttonMenu", "call MenuGroup.OnTapSave", "wait 0.3", "click Slot2/button", "call UtageUguiSaveLoadCustom.OnTapBack",
+            host.Do<AdvEngine>(x => x.JumpScenario("SysDialogDone"));
+            host.Wait(0.5f);
+            host.Type("click buttonMenu", "call MenuGroup.OnTapSave", "wait 0.3", "click Slot2/button", "call UtageUguiSaveLoadCustom.OnTapBack",
                 "key Enter", "wait 0.5");
             Assert.True(host.Find<AdvEngine>().IsEndScenario);
             host.Type("click buttonMenu", "call MenuGroup.OnTapLoad", "wait 0.3", "click Slot2/button", "call Dialog.OnTapYes", "wait 2");
@@ -87,7 +88,7 @@ namespace Tests
             Assert.True(host.IsOpen<UtageUguiConfigCustom>());
             Slider(config, "sliderBgmVolume").value = 0.25f;
             Slider(config, "sliderSeVolume").value = 0.5f;
-            host.Type("call UtageUguiConfigCustom.set_IsFinishCount False");
+            host.Do<UtageUguiConfigCustom>(x => x.IsFinishCount = false);
             Assert.Equal(0.25f, engine.Config.BgmVolume);
             Assert.Equal(0.5f, engine.Config.SeVolume);
             Assert.False(host.Param().GetParameterBoolean("system_finish_count"));
@@ -112,10 +113,10 @@ namespace Tests
             var host = Game.Start();
             host.Type("click buttonConfig", "wait 0.3");
             var tabs = host.Find<UtageUguiConfigTabPanelsCustom>();
-            host.Type("call UtageUguiConfigTabPanelsCustom.OnChangedTabIndex 1");
+            host.Do<UtageUguiConfigTabPanelsCustom>(x => x.OnChangedTabIndex(1));
             Assert.False(tabs.transform.Find("tabPanels0").gameObject.activeSelf);
             Assert.True(tabs.transform.Find("tabPanels1").gameObject.activeSelf);
-            host.Type("call UtageUguiConfigTabPanelsCustom.OnChangedTabIndex 5");
+            host.Do<UtageUguiConfigTabPanelsCustom>(x => x.OnChangedTabIndex(5));
             Assert.True(tabs.transform.Find("tabPanels1").gameObject.activeSelf);
 
             var screen = host.Find<CommonLib.Manager.ScreenManager>();
@@ -133,7 +134,10 @@ namespace Tests
         {
             var host = Game.Start();
             host.Param().SetParameter("system_trial", false);
-            host.Type("call UtageUguiTitleCustom.Open", "wait 0.5", "click buttonGallery", "wait 0.3");
+            host.Do<UtageUguiTitleCustom>(x => x.Open());
+            host.Wait(0.5f);
+            host.Type("click buttonGallery");
+            host.Wait(0.3f);
             Assert.False(host.Find<UtageUguiTitleCustom>().buttonGallery.interactable);
             Assert.False(host.IsOpen<UtageUguiGalleryCustom>());
             Assert.IsType<UguiToggleGroupIndexedCustom>(host.Find<UtageUguiGalleryCustom>().CategoryToggleGroup);
@@ -183,7 +187,8 @@ namespace Tests
             var host = StartAtSlgMain();
             var p = host.Param();
             p.SetParameter("Item[SYS1].Num", 9);
-            host.Type("call SlgMain.Open", "wait 0.5");
+            host.Do<SlgMain>(x => x.Open());
+            host.Wait(0.5f);
             Assert.True(host.IsOpen<Manual>());
             Assert.False(InputUtil.EnableInput);
             Assert.True(p.GetParameterBoolean("Manual[SYS-M1].ReadFlg"));
@@ -196,7 +201,8 @@ namespace Tests
             Assert.False(host.IsOpen<Manual>());
             Assert.True(InputUtil.EnableInput);
 
-            host.Type("call SlgMain.Open", "wait 0.5");
+            host.Do<SlgMain>(x => x.Open());
+            host.Wait(0.5f);
             Assert.False(host.IsOpen<Manual>());
             host.Type("click buttonMenu", "call MenuGroup.OnTapManual", "wait 0.3");
             Assert.Contains("[Manual] 1 3", host.Show());
@@ -206,14 +212,16 @@ namespace Tests
         public void AlertsBlockInputUntilClosedThenRunTheirCallback()
         {
             var host = StartAtSlgMain();
-            host.Type("call AdvEngine.JumpScenario SysDialog", "wait 0.5");
+            host.Do<AdvEngine>(x => x.JumpScenario("SysDialog"));
+            host.Wait(0.5f);
             Assert.Contains("お知らせです", host.Show());
             Assert.False(InputUtil.EnableInput);
             host.Type("call Dialog.OnTapOk", "wait 0.5");
             Assert.True(InputUtil.EnableInput);
             Assert.Contains("お知らせを閉じた。", host.Show());
 
-            host.Type("call AdvEngine.JumpScenario SysItemGet", "wait 0.5");
+            host.Do<AdvEngine>(x => x.JumpScenario("SysItemGet"));
+            host.Wait(0.5f);
             Assert.True(host.IsOpen<DialogItemScenario>());
             Assert.Contains("『栄養ドリンク』を手に入れた！", host.Show());
             host.Type("call DialogItemScenario.OnTapOk", "wait 0.5");
@@ -262,14 +270,16 @@ namespace Tests
         {
             var host = StartAtSlgMain();
             var finish = host.Find<Adv>().finishCount;
-            host.Type("call AdvEngine.JumpScenario SysFinishCount", "wait 1");
+            host.Do<AdvEngine>(x => x.JumpScenario("SysFinishCount"));
+            host.Wait(1f);
             Assert.True(finish.gameObject.activeInHierarchy);
             Assert.Equal(0.8f, finish.scrollbar.size, 2);
             host.Type("key Enter", "wait 0.5");
             Assert.False(finish.gameObject.activeSelf);
 
             host.Param().SetParameter("system_finish_count", false);
-            host.Type("call AdvEngine.JumpScenario SysFinishCount", "wait 1");
+            host.Do<AdvEngine>(x => x.JumpScenario("SysFinishCount"));
+            host.Wait(1f);
             Assert.False(finish.gameObject.activeSelf);
         }
 
@@ -280,7 +290,8 @@ namespace Tests
             var p = host.Param();
             host.Type("click buttonStart", "wait 0.5");
             Assert.False(host.IsOpen<CommonLib.View.Dialog>());
-            host.Type("call AdvEngine.JumpScenario M2", "wait 0.5");
+            host.Do<AdvEngine>(x => x.JumpScenario("M2"));
+            host.Wait(0.5f);
             Assert.True(p.GetParameterBoolean("ReadScenario[M2].SystemReadFlg"));
 
             host.Type("call UtageUguiTitleCustom.OnTapStart", "wait 0.5");
@@ -300,7 +311,8 @@ namespace Tests
             var p = host.Param();
             p.SetParameter("manage_weekend", true);
             p.SetParameter("manage_week_count", 20);
-            host.Type("call Slg.NextCheck", "wait 2");
+            host.Do<Slg>(x => x.NextCheck());
+            host.Wait(2f);
             Assert.True(host.Find<Adv>().trialWeek.gameObject.activeInHierarchy);
             host.Type("call Trial.OnTapNext", "wait 1");
             Assert.True(p.GetParameterBoolean("system_gameend"));

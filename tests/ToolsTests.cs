@@ -20,7 +20,8 @@ namespace Tests
         {
             var host = Game.Start();
             host.Find<AdvDebugJumpMenu>().enabled = true;
-            host.Type("call AdvDebugJumpMenu.JumpFromMenu ToolsJumpTarget", "wait 1");
+            Set(host.Find<AdvDebugJumpMenu>(), "pendingJumpLabel", "ToolsJumpTarget"); // the menu's row, as its OnGUI button sets it
+            host.Wait(1f);
             Assert.Equal(1259, host.Param().GetParameterInt("debug_step"));
         }
 
@@ -29,7 +30,8 @@ namespace Tests
         {
             var host = Game.Start();
             host.Find<AdvDebugJumpMenu>().enabled = true;
-            host.Type("call AdvDebugJumpMenu.JumpFromMenu N0A1-1", "wait 1");
+            Set(host.Find<AdvDebugJumpMenu>(), "pendingJumpLabel", "N0A1-1");
+            host.Wait(1f);
             var debug = host.Find<ClubTalkDebug>();
             Assert.Equal("A", host.Param().GetParameterString("club_select_heroine"));
             Assert.Equal(14, host.Param().GetParameterInt("debug_step"));
@@ -39,7 +41,8 @@ namespace Tests
 
             // An id that no TalkA row holds: a warning, and nothing plays.
             host.Param().SetParameterInt("debug_step", 0);
-            host.Type("call AdvDebugJumpMenu.JumpFromMenu N9A9-9", "wait 1");
+            Set(host.Find<AdvDebugJumpMenu>(), "pendingJumpLabel", "N9A9-9");
+            host.Wait(1f);
             Assert.Equal(0, host.Param().GetParameterInt("debug_step"));
             Assert.False(debug.talkPanel.activeSelf);
         }
@@ -49,13 +52,13 @@ namespace Tests
         {
             var host = Game.Start();
             var loader = host.Find<AdvDynamicScenarioLoader>();
-            host.Type("call AdvDynamicScenarioLoader.Reload");
+            host.Do<AdvDynamicScenarioLoader>(x => x.Reload());
             Assert.True(loader.Loaded);
             Assert.StartsWith("OK: ", loader.LastStatus);
             Assert.True(loader.LoadedSheetCount > 1);
 
             Set(loader, "directoryName", "NoSuchFolder");
-            host.Type("call AdvDynamicScenarioLoader.Reload");
+            host.Do<AdvDynamicScenarioLoader>(x => x.Reload());
             Assert.False(loader.Loaded);
             Assert.StartsWith("フォルダがありません", loader.LastStatus);
 
@@ -99,9 +102,12 @@ namespace Tests
         {
             var host = Game.Start();
             var selections = host.Find<AdvEngine>().SelectionManager;
-            host.Type("call AdvSelectionShuffleHook.RequestShuffleNextSeed 3", "call AdvEngine.JumpScenario ToolsShuffle", "wait 0.5");
+            host.Do<AdvSelectionShuffleHook>(x => x.RequestShuffleNextSeed(3));
+            host.Do<AdvEngine>(x => x.JumpScenario("ToolsShuffle"));
+            host.Wait(0.5f);
             string shuffled = string.Concat(selections.Selections.Select(s => s.Text));
-            host.Type("call AdvEngine.JumpScenario ToolsShuffle", "wait 0.5");
+            host.Do<AdvEngine>(x => x.JumpScenario("ToolsShuffle"));
+            host.Wait(0.5f);
             string plain = string.Concat(selections.Selections.Select(s => s.Text));
             Assert.Equal("一二三四", plain);
             Assert.NotEqual(plain, shuffled);

@@ -104,7 +104,8 @@ namespace Tests
             Assert.Equal(6000, p.GetParameterInt("shop_buy_total"));
 
             // 60,000 with 44,000 in hand: no dialog, nothing bought.
-            host.Type("click itemPrefub_Item3", "wait 0.5", "call DialogItem.OnTapYes", "wait 1");
+            host.Type("click itemPrefub_Item3", "wait 0.5");
+            Assert.False(host.IsOpen<DialogItem>());
             Assert.Equal(0, p.GetParameterInt("Item[Item3].Num"));
             Assert.Equal(44000, p.GetParameterInt("manage_money"));
 

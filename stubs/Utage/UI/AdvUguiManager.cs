@@ -9,7 +9,7 @@ using UnityEngine.UI;
 namespace Utage
 {
     // Children it builds (found by name if already there):
-    //   "MessageWindow" (click = advance) with TMP "Name" and "Text": the current page's speaker and text;
+    //   "MessageWindow" (click = advance) with TMP "Name" and "Text": the current page's speaker and text, while the scenario plays;
     //   "Backlog" (shown while Status == Backlog; click or back closes it) with one TMP "BacklogItem<n>" per entry,
     //   or one copy of the scene's row prefab (an inactive "Backlog/BacklogItem") with the entry in its TMP;
     //   "Selections" with one Button "Selection<n>" (TMP "Text" = choice) per choice while a choice is waited for.
@@ -191,7 +191,9 @@ namespace Utage
             AdvEngine advEngine = Engine;
             AdvPage page = advEngine != null ? advEngine.Page : null;
             string text = page != null ? page.Text : "";
-            bool showWindow = Status == UiStatus.Default && !string.IsNullOrEmpty(text);
+            // The window closes when the scenario ends or pauses (the game's screens take over, e.g. after ReturnScript).
+            bool playing = advEngine != null && !advEngine.ScenarioPlayer.IsEndScenario && !advEngine.ScenarioPlayer.IsPausing;
+            bool showWindow = Status == UiStatus.Default && playing && !string.IsNullOrEmpty(text);
             if (messageWindow.activeSelf != showWindow)
             {
                 messageWindow.SetActive(showWindow);

@@ -149,8 +149,8 @@ namespace UserScripts
 			if (schedule != null) schedule.Close();
 			if (z != null) z.Close();
 			if (link != null) link.Close();
-			if (linkList != null) linkList.Close();
 			if (linkListTalk != null) linkListTalk.Close();
+			if (linkList != null) linkList.Close();
 			if (linkTalk != null) linkTalk.Close();
 			if (love != null) love.Close();
 			if (next != null) next.Close();

@@ -72,15 +72,16 @@ namespace Tests
         public void PanelManagerKeepsTheFocusInItsPanelAndRaisesEdgeEvents()
         {
             var host = Game.Start();
-            var panel = host.Find<UserScripts.ClubTalkDebug>();
-            var manager = panel.inputActionManager;
-            Assert.True(manager.transform.IsChildOf(panel.transform));
+            var panel = host.Find<UserScripts.SlgShopBuySell>();
+            var manager = panel.GetComponent<InputActionManager>();
             var edges = new System.Collections.Generic.List<int>();
             ((UnityEngine.Events.UnityEvent<int>)typeof(InputActionManager).GetField("onNavigateHorizontalEdge", BindingFlags.Instance | BindingFlags.NonPublic)
                 .GetValue(manager)).AddListener(edges.Add);
 
-            host.Type("call ClubTalkDebug.Open", "wait 0.2");
+            host.Type("click buttonStart", "wait 1", "key Enter", "wait 1", "click buttonMap", "wait 1", "click buttonShop", "wait 2",
+                "key Enter", "wait 1", "click buttonBuy", "wait 1");
             var selected = UnityEngine.EventSystems.EventSystem.current.currentSelectedGameObject;
+            Assert.Equal("itemPrefub_Item2", selected.name);
             Assert.True(selected.transform.IsChildOf(manager.transform));
             UnityEngine.EventSystems.EventSystem.current.SetSelectedGameObject(host.Find<UtageCustom.UtageUguiTitleCustom>().buttonStart.gameObject);
             host.Type("wait 0.1");
@@ -98,8 +99,8 @@ namespace Tests
             host.Type("click buttonConfig");
             var selector = host.Find<UtageCustom.UtageUguiConfigCustom>().GetComponentInChildren<SelectorManager>();
             var changes = new System.Collections.Generic.List<int>();
+            selector.SetIndexWithoutNotify(0);
             selector.OnValueChanged.AddListener(changes.Add);
-            selector.AddOptions(new System.Collections.Generic.List<string> { "FullScreen", "1920x1080", "1280x720" });
             host.Type("click clickNext", "wait 0.5", "click clickNext", "wait 0.5", "click clickNext", "wait 0.5");
             Assert.Equal(2, selector.CurrentIndex);
             Assert.Equal(new[] { 1, 2 }, changes);

@@ -117,7 +117,8 @@ namespace Tests
 
             // Looks at 100: the lotion (ResultParam status_looks) is not sold; at NumMax it leaves the list.
             p.SetParameterInt("status_looks", 100);
-            host.Type("call SlgShopBuySell.OnTapChangeShopMode", "wait 0.5", "click itemPrefub_Item2", "wait 0.5", "call DialogItem.OnTapYes", "wait 1");
+            host.Type("call SlgShopBuySell.OnTapChangeShopMode", "wait 0.5", "click itemPrefub_Item2", "wait 0.5");
+            Assert.False(host.IsOpen<DialogItem>());
             Assert.Equal(1, p.GetParameterInt("Item[Item2].Num"));
             p.SetParameterInt("Item[Item2].Num", 3);
             host.Type("call SlgShopBuySell.OnTapChangeShopMode", "wait 0.5", "call SlgShopBuySell.OnTapChangeShopMode", "wait 0.5");

@@ -1,7 +1,6 @@
 using System.Linq;
 using Host;
 using UnityEngine;
-using UnityEngine.UI;
 using UserScripts;
 using Utage;
 using Xunit;
@@ -15,16 +14,14 @@ namespace Tests
         {
             var host = Game.Start();
             host.Param().SetParameterBoolean("ReadScenario[M2].SystemReadFlg", true);
-            host.Type("call UtageUguiTitleCustom.OnTapStart", "wait 0.5", "call Dialog.OnTapYes", "wait 0.5");
+            host.Type("click buttonStart", "wait 0.5", "click yes", "wait 0.5");
             return host;
         }
 
-        // A job row's button, as a click on it does.
+        // A click on a job row, found by the title its button shows.
         static void TapJob(GameHost host, string title)
         {
-            var item = host.Find<SlgJob>().GetComponentsInChildren<JobItem>().First(x => x.jobTitle.text == title);
-            item.GetComponent<Button>().onClick.Invoke();
-            host.Wait(1.5f);
+            host.Type("click " + title, "wait 1.5");
         }
 
         [Fact]
@@ -37,13 +34,13 @@ namespace Tests
             Assert.Contains("[SlgStatus] 3/3", host.Show());
             Assert.False(host.Param().GetParameterBoolean("system_tutorial"));
 
-            host.Type("call SlgMenu.OnTapMenu", "wait 0.5");
+            host.Type("click buttonMenu", "wait 0.5");
             Assert.True(host.IsOpen<MenuGroup>());
-            host.Type("call SlgMenu.OnTapBacklog", "wait 0.5");
+            host.Type("click buttonBackLog", "wait 0.5");
             Assert.Equal(AdvUiManager.UiStatus.Backlog, host.Find<AdvEngine>().UiManager.Status);
 
             host = ToSlgMain();
-            host.Type("call SlgMenu.OnTapItem", "wait 0.5");
+            host.Type("click buttonItem", "wait 0.5");
             Assert.True(host.IsOpen<SlgItem>());
             Assert.False(host.IsOpen<SlgMain>());
         }
@@ -53,13 +50,13 @@ namespace Tests
         {
             var host = ToSlgMain();
             var p = host.Param();
-            host.Type("call SlgMain.OnTapMap", "wait 0.5");
+            host.Type("click buttonMap", "wait 0.5");
             Assert.True(host.IsOpen<SlgMap>());
             Assert.Equal("e1", p.GetParameterString("map_spot1_id"));
             Assert.Equal("e2", p.GetParameterString("map_spot2_id"));
             Assert.Equal("e3", p.GetParameterString("map_shop_id"));
 
-            host.Type("call SlgMap.OnTapSpot1", "wait 0.5");
+            host.Type("click buttonSpot1", "wait 0.5");
             Assert.Contains("一緒に歩かない", host.Show());
             Assert.Equal(2, p.GetParameterInt("status_action"));
             Assert.Equal(1, p.GetParameterInt("map_spot1_count"));
@@ -70,13 +67,13 @@ namespace Tests
             host.Find<AdvEngine>().Page.InputSendMessage();
             host.Wait(0.5f);
             Assert.Contains("のの　好感度＋２", host.Show());
-            host.Type("call Dialog.OnTapOk", "wait 1.5");
+            host.Type("click ok", "wait 1.5");
             Assert.Equal(10, p.GetParameterInt("Heroine[A].LovePoint"));
             Assert.Equal(2, p.GetParameterInt("Heroine[A].Love"));
             Assert.True(host.IsOpen<SlgMap>());
             Assert.Equal("", p.GetParameterString("map_spot1_id"));
 
-            host.Type("call SlgMap.OnTapBack", "wait 0.5");
+            host.Type("key Escape", "wait 0.5");
             Assert.True(host.IsOpen<SlgMain>());
         }
 
@@ -85,20 +82,20 @@ namespace Tests
         {
             var host = ToSlgMain();
             var p = host.Param();
-            host.Type("call SlgMain.OnTapMap", "wait 0.5", "call SlgMap.OnTapShop", "wait 0.5");
+            host.Type("click buttonMap", "wait 0.5", "click buttonShop", "wait 0.5");
             Assert.Contains("お買い物", host.Show());
             host.Find<AdvEngine>().Page.InputSendMessage();
             host.Wait(0.5f);
             Assert.True(host.IsOpen<SlgShop>());
             Assert.Equal(5, p.GetParameterInt("Heroine[C].LovePoint"));
 
-            host.Type("call SlgShop.OnTapBuy", "wait 0.5");
+            host.Type("click buttonBuy", "wait 0.5");
             string list = host.Show();
             Assert.Contains("化粧水", list);
             Assert.Contains("高級腕時計", list);
             Assert.DoesNotContain("掛け軸", list);
 
-            host.Type("click itemPrefub_Item2", "wait 0.5", "call DialogItem.OnTapShiftRight", "call DialogItem.OnTapYes", "wait 1");
+            host.Type("click itemPrefub_Item2", "wait 0.5", "click ShiftRight", "click yes", "wait 1");
             Assert.Equal(2, p.GetParameterInt("Item[Item2].Num"));
             Assert.Equal(44000, p.GetParameterInt("manage_money"));
             Assert.Equal(2, p.GetParameterInt("shop_buy_count"));
@@ -110,7 +107,7 @@ namespace Tests
             Assert.Equal(0, p.GetParameterInt("Item[Item3].Num"));
             Assert.Equal(44000, p.GetParameterInt("manage_money"));
 
-            host.Type("call SlgShopBuySell.OnTapChangeShopMode", "wait 0.5", "click itemPrefub_Item2", "wait 0.5", "call DialogItem.OnTapYes", "wait 1");
+            host.Type("click SlgShopBuySell/buttonSell", "wait 0.5", "click itemPrefub_Item2", "wait 0.5", "click yes", "wait 1");
             Assert.Equal(1, p.GetParameterInt("Item[Item2].Num"));
             Assert.Equal(45000, p.GetParameterInt("manage_money"));
             Assert.Equal(1, p.GetParameterInt("shop_sell_count"));
@@ -118,14 +115,14 @@ namespace Tests
 
             // Looks at 100: the lotion (ResultParam status_looks) is not sold; at NumMax it leaves the list.
             p.SetParameterInt("status_looks", 100);
-            host.Type("call SlgShopBuySell.OnTapChangeShopMode", "wait 0.5", "click itemPrefub_Item2", "wait 0.5");
+            host.Type("click SlgShopBuySell/buttonBuy", "wait 0.5", "click itemPrefub_Item2", "wait 0.5");
             Assert.False(host.IsOpen<DialogItem>());
             Assert.Equal(1, p.GetParameterInt("Item[Item2].Num"));
             p.SetParameterInt("Item[Item2].Num", 3);
-            host.Type("call SlgShopBuySell.OnTapChangeShopMode", "wait 0.5", "call SlgShopBuySell.OnTapChangeShopMode", "wait 0.5");
+            host.Type("click SlgShopBuySell/buttonSell", "wait 0.5", "click SlgShopBuySell/buttonBuy", "wait 0.5");
             Assert.DoesNotContain("化粧水", host.Show());
 
-            host.Type("call SlgShopBuySell.OnTapBack", "wait 0.5");
+            host.Type("key Escape", "wait 0.5");
             Assert.True(host.IsOpen<SlgShop>());
         }
 
@@ -138,13 +135,13 @@ namespace Tests
             var host = ToSlgMain();
             var p = host.Param();
             p.SetParameterInt("manage_week", week);
-            host.Type("call SlgMain.OnTapMap", "wait 0.5", "call SlgMap.OnTapShop", "wait 0.5");
+            host.Type("click buttonMap", "wait 0.5", "click buttonShop", "wait 0.5");
             host.Find<AdvEngine>().Page.InputSendMessage();
             host.Wait(0.5f);
-            host.Type("call SlgShop.OnTapBuy", "wait 0.5");
+            host.Type("click buttonBuy", "wait 0.5");
             Assert.Equal(week == 3, p.GetParameterBoolean("shop_sale"));
             Assert.Equal(week == 3, host.Find<SlgShopBuySell>().IconSale.activeSelf);
-            host.Type("click itemPrefub_Item2", "wait 0.5", "call DialogItem.OnTapYes", "wait 1");
+            host.Type("click itemPrefub_Item2", "wait 0.5", "click yes", "wait 1");
             Assert.Equal(money, p.GetParameterInt("manage_money"));
         }
 
@@ -153,7 +150,7 @@ namespace Tests
         {
             var host = ToSlgMain();
             var p = host.Param();
-            host.Type("call SlgMain.OnTapMap", "wait 0.5", "call SlgMap.OnTapJob", "wait 0.5");
+            host.Type("click buttonMap", "wait 0.5", "click buttonJob", "wait 0.5");
             string list = host.Show();
             Assert.Contains("コンビニ", list);
             Assert.Contains("漁", list);
@@ -173,7 +170,7 @@ namespace Tests
             Assert.True(p.GetParameterBoolean("Job[w1].SameDayDone"));
             Assert.DoesNotContain(StubRuntime.Logs, l => l.Key == LogType.Error);
 
-            host.Type("call SlgJob.OnTapOk", "wait 1.5");
+            host.Type("click buttonOk", "wait 1.5");
             Assert.True(host.IsOpen<SlgMap>());
         }
 
@@ -186,7 +183,7 @@ namespace Tests
             var host = ToSlgMain();
             var p = host.Param();
             p.SetParameterInt("job_count", jobsDone);
-            host.Type("call SlgMain.OnTapMap", "wait 0.5", "call SlgMap.OnTapJob", "wait 0.5");
+            host.Type("click buttonMap", "wait 0.5", "click buttonJob", "wait 0.5");
             TapJob(host, "居酒屋");
             Assert.Contains(line, host.Show().Replace("居酒屋は大忙しだった", "ホールは大忙し"));
             host.Find<AdvEngine>().Page.InputSendMessage();
@@ -210,7 +207,7 @@ namespace Tests
             var host = ToSlgMain();
             var p = host.Param();
             p.SetParameterInt("job_count", 1);
-            host.Type("call SlgMain.OnTapMap", "wait 0.5", "call SlgMap.OnTapJob", "wait 0.5");
+            host.Type("click buttonMap", "wait 0.5", "click buttonJob", "wait 0.5");
             p.SetParameterInt("job_w21_result", outcome);
             TapJob(host, "漁");
             Assert.Equal(0, p.GetParameterInt("status_action"));
@@ -253,7 +250,7 @@ namespace Tests
             Assert.True(host.Find<SlgMain>().weekendDialog.activeSelf);
             Assert.False(host.Find<SlgMain>().buttonMap.interactable);
 
-            host.Type("call SlgMain.OnTapNextWeek", "wait 3");
+            host.Type("click buttonNextWeek", "wait 3");
             Assert.False(p.GetParameterBoolean("manage_weekend"));
             Assert.Equal(1, p.GetParameterInt("manage_week"));
             Assert.Equal(5, p.GetParameterInt("manage_month"));
@@ -311,14 +308,14 @@ namespace Tests
             var p = host.Param();
             p.SetParameterInt("Item[Item2].Num", 2);
             p.SetParameterInt("Item[Item4].Num", 1);
-            host.Type("call SlgMenu.OnTapItem", "wait 0.5");
+            host.Type("click buttonItem", "wait 0.5");
             // Rows with Num > 0 and SlgItem: Item2, Item4 and the system sheet's SYS1.
-            Assert.Equal(3, host.Show().Split("(itemPrefub(Clone))").Length - 1);
-            host.Type("call SlgItem.OnTapItem Item2", "wait 0.5", "call DialogItem.OnTapYes", "wait 1");
+            Assert.Equal(3, host.Find<SlgItem>().GetComponentsInChildren<Item>().Length);
+            host.Type("click 化粧水", "wait 0.5", "click yes", "wait 1");
             Assert.Equal(1, p.GetParameterInt("Item[Item2].Num"));
             Assert.Equal(20, p.GetParameterInt("status_looks"));
 
-            host.Type("call SlgItem.OnTapItem Item4", "wait 0.5", "call DialogItem.OnTapYes", "wait 1");
+            host.Type("click 町のガイドブック", "wait 0.5", "click yes", "wait 1");
             Assert.Equal(0, p.GetParameterInt("Item[Item4].Num"));
             Assert.Contains("ガイドブックで町に詳しくなった", host.Show());
         }
@@ -330,11 +327,11 @@ namespace Tests
             var p = host.Param();
             host.Find<SlgItemSelect>().Show();
             host.Find<SlgItemSelect>().gameObject.SetActive(true);
-            host.Type("call SlgItemSelect.OnTapButton P13", "wait 0.5");
+            host.Type("click P13", "wait 0.5");
             Assert.Equal(1, p.GetParameterInt("Item[P13].Num"));
             Assert.False(host.IsOpen<SlgItemSelect>());
             Assert.Contains("これにしよう", host.Show());
-            host.Type("call SlgItemSelect.OnTapButton Item8", "wait 0.5");
+            host.Type("click Item8", "wait 0.5");
             Assert.Equal(0, p.GetParameterInt("Item[Item8].Num"));
         }
 
@@ -347,7 +344,7 @@ namespace Tests
             slg.AddHeroineLovePoint("A", 23);
             Assert.Equal(23, p.GetParameterInt("Heroine[A].LovePoint"));
             Assert.Equal(4, p.GetParameterInt("Heroine[A].Love"));
-            host.Type("call SlgMain.OnTapLove", "wait 0.5");
+            host.Type("click buttonLove", "wait 0.5");
             Assert.Contains(" 4 (loveGauge)", host.Show().Split('\n').Single(l => l.StartsWith("[SlgLove]")));
             Assert.Equal(4f, host.Find<SlgLove>().loveGauge.value);
             slg.AddHeroineLovePoint("A", 1000);
@@ -365,26 +362,26 @@ namespace Tests
             var host = ToSlgMain();
             var p = host.Param();
             p.SetParameterInt("manage_money", 60000);
-            host.Type("call SlgMain.OnTapMap", "wait 0.5", "call SlgMap.OnTapBack", "wait 0.5");
+            host.Type("click buttonMap", "wait 0.5", "key Escape", "wait 0.5");
             var menu = host.Find<SlgMenu>();
             Assert.True(menu.IconMission.activeSelf);
             Assert.True(menu.IconSchedule.activeSelf);
 
-            host.Type("call SlgMenu.OnTapMission", "wait 0.5");
+            host.Type("click buttonMission", "wait 0.5");
             Assert.True(host.IsOpen<SlgMission>());
             Assert.Equal(0, p.GetParameterInt("Mission[SM1].Status"));
             Assert.Equal(1, p.GetParameterInt("Mission[SM2].Status"));
             // Tab 0 holds the one ready to claim; SM3 is not for the trial.
-            Assert.Equal(1, host.Show().Split("(itemPrefub(Clone))").Length - 1);
+            Assert.Single(host.Find<SlgMission>().GetComponentsInChildren<MissionItem>());
             host.Type("click SlgMission/itemPrefub(Clone)", "wait 0.5");
             Assert.Contains("報酬の5000円を受け取った", host.Show());
-            host.Type("call DialogMission.OnTapOk", "wait 1");
+            host.Type("click ok", "wait 1");
             Assert.Equal(2, p.GetParameterInt("Mission[SM1].Status"));
             Assert.Equal(65000, p.GetParameterInt("manage_money"));
 
             // A claimed mission takes no second claim.
-            host.Type("call UguiToggleGroupIndexedCustom.ShiftRight", "wait 0.5", "call UguiToggleGroupIndexedCustom.ShiftRight", "wait 0.5");
-            host.Type("click SlgMission/itemPrefub(Clone)", "wait 0.5", "call DialogMission.OnTapOk", "wait 1");
+            host.Type("click SlgMission/shiftRightButton", "wait 0.5", "click SlgMission/shiftRightButton", "wait 0.5");
+            host.Type("click SlgMission/itemPrefub(Clone)", "wait 0.5", "click ok", "wait 1");
             Assert.Equal(65000, p.GetParameterInt("manage_money"));
         }
 
@@ -394,7 +391,7 @@ namespace Tests
             var host = ToSlgMain();
             var p = host.Param();
             Assert.True(host.Find<SlgMain>().IconLink.activeSelf);
-            host.Type("call SlgMain.OnTapLink", "wait 1");
+            host.Type("click buttonLink", "wait 1");
             Assert.Contains("週末のお誘い", host.Show());
             Assert.DoesNotContain("カフェの話", host.Show());
 
@@ -407,14 +404,14 @@ namespace Tests
             Assert.Equal("S1", p.GetParameterString("Link[L1].ResSelect"));
             Assert.True(p.GetParameterBoolean("Link[L1].ResCompFlg"));
 
-            host.Type("call SlgLinkTalk.OnTapBack", "wait 1");
+            host.Type("click buttonBack", "wait 1");
             Assert.True(p.GetParameterBoolean("Link[L1].ReadFlg"));
             Assert.True(host.IsOpen<SlgLinkList>());
 
             host.Type("click itemPrefab_A", "wait 2");
             Assert.True(host.IsOpen<SlgLinkListTalk>());
             Assert.Contains(host.Find<SlgLinkListTalk>().GetComponentsInChildren<TMPro.TMP_Text>(), t => t.text == "やった！じゃあ遊ぼ");
-            host.Type("call SlgLinkListTalk.OnTapBack", "wait 1");
+            host.Type("click buttonBack", "wait 1");
             Assert.Equal(10, p.GetParameterInt("Heroine[A].LovePoint"));
         }
 
@@ -424,17 +421,17 @@ namespace Tests
             var host = ToSlgMain();
             var p = host.Param();
             Assert.Equal(2, host.Find<SlgZ>().GetNewCount());
-            host.Type("call SlgMain.OnTapZ", "wait 1");
+            host.Type("click buttonZ", "wait 1");
             string z = host.Show();
             Assert.Contains("今日はいい天気", z);
             Assert.Contains("新しいカフェ発見", z);
             Assert.DoesNotContain("テスト勉強中", z);
             Assert.True(p.GetParameterBoolean("Z[Z1].ShowFlg"));
-            host.Type("call SlgZ.OnClickClose", "wait 1");
+            host.Type("key Escape", "wait 1");
             Assert.Equal(0, host.Find<SlgZ>().GetNewCount());
             Assert.False(host.Find<SlgMain>().IconZ.activeSelf);
 
-            host.Type("call SlgMenu.OnTapSchedule", "wait 0.5");
+            host.Type("click buttonSchedule", "wait 0.5");
             string schedule = host.Show();
             Assert.Contains("お花見", schedule);
             Assert.DoesNotContain("ゴールデンウィーク", schedule);
@@ -443,7 +440,7 @@ namespace Tests
             host.Type("key Escape", "wait 0.5");
             Assert.False(host.IsOpen<SlgSchedule>());
             Assert.False(host.Find<SlgMenu>().IconSchedule.activeSelf);
-            host.Type("call SlgMenu.OnTapSchedule", "wait 0.5");
+            host.Type("click buttonSchedule", "wait 0.5");
             Assert.False(host.Find<SlgSchedule>().GetComponentInChildren<ScheduleItem>().iconNew.activeSelf);
         }
 
@@ -453,16 +450,16 @@ namespace Tests
             var host = ToSlgMain();
             var p = host.Param();
             p.SetParameterInt("Map[e2].Count", 1);
-            host.Type("call SlgMain.OnTapMap", "wait 0.5");
+            host.Type("click buttonMap", "wait 0.5");
             Assert.Equal("e4", p.GetParameterString("map_spot2_id"));
-            host.Type("call SlgMap.OnTapSpot2", "wait 0.5");
+            host.Type("click buttonSpot2", "wait 0.5");
             Assert.Contains("クラブに寄ってみよう", host.Show());
             host.Find<AdvEngine>().Page.InputSendMessage();
             host.Wait(2f);
             Assert.True(host.IsOpen<ClubEntry>());
             Assert.Equal(2, p.GetParameterInt("status_action"));
             Assert.Equal(p.GetParameterInt("CLUB_TIME_INIT"), p.GetParameterInt("club_time"));
-            host.Type("call ClubEntry.OnTapSelectHeroine B", "wait 2");
+            host.Type("click buttonB", "wait 2");
             Assert.True(p.GetParameterBoolean("club_in"));
             Assert.True(host.IsOpen<ClubDrink>());
         }
@@ -474,10 +471,10 @@ namespace Tests
             var date = (UnityEngine.RectTransform)host.Find<SlgDate>().transform;
             var status = (UnityEngine.RectTransform)host.Find<SlgStatus>().transform;
             var atMain = (date.anchoredPosition, status.anchoredPosition);
-            host.Type("call SlgMain.OnTapMap", "wait 0.5");
+            host.Type("click buttonMap", "wait 0.5");
             Assert.Equal(new UnityEngine.Vector2(-760, 420), date.anchoredPosition);
             Assert.Equal(new UnityEngine.Vector2(-760, 300), status.anchoredPosition);
-            host.Type("call SlgMap.OnTapBack", "wait 0.5");
+            host.Type("key Escape", "wait 0.5");
             Assert.Equal(atMain, (date.anchoredPosition, status.anchoredPosition));
         }
 
@@ -485,7 +482,10 @@ namespace Tests
         public void Item31PlaysItsVoiceInThePlayModeThenResumesTheWeekdayBgm()
         {
             var host = ToSlgMain();
-            host.Type("call SlgMenu.OnTapItem", "wait 0.5", "call SlgItem.OnTapItem Item31");
+            var p = host.Param();
+            // Its row in the bag, tapped as a player does.
+            p.SetParameterInt("Item[Item31].Num", 1);
+            host.Type("click buttonItem", "wait 0.5", "click " + p.GetParameterString("Item[Item31].ItemName"));
             var item = host.Find<SlgItem>();
             Assert.True(item.playMode.gameObject.activeInHierarchy);
             var voice = item.sound.voice.GetComponent<UnityEngine.AudioSource>();
@@ -504,14 +504,14 @@ namespace Tests
             var p = host.Param();
             p.SetParameterInt("Item[Item9-1].Num", 1);
             p.SetParameterInt("Item[P13].Num", 1);
-            host.Type("call SlgMain.OnTapMap", "wait 0.5", "call SlgMap.OnTapShop", "wait 0.5");
+            host.Type("click buttonMap", "wait 0.5", "click buttonShop", "wait 0.5");
             host.Find<AdvEngine>().Page.InputSendMessage();
-            host.Type("wait 0.5", "call SlgShop.OnTapBuy", "wait 0.5", "call SlgShopBuySell.OnTapChangeShopMode", "wait 0.5");
-            host.Type("click itemPrefub_Item9-1", "wait 0.5", "call DialogItem.OnTapYes", "wait 1");
+            host.Type("wait 0.5", "click buttonBuy", "wait 0.5", "click SlgShopBuySell/buttonSell", "wait 0.5");
+            host.Type("click itemPrefub_Item9-1", "wait 0.5", "click yes", "wait 1");
             Assert.Equal(0, p.GetParameterInt("Item[Item9-1].Num"));
             Assert.True(p.GetParameterBoolean("shop_kakejiku_ng"));
             Assert.False(p.GetParameterBoolean("shop_kakejiku_ok"));
-            host.Type("click itemPrefub_P13", "wait 0.5", "call DialogItem.OnTapYes", "wait 1");
+            host.Type("click itemPrefub_P13", "wait 0.5", "click yes", "wait 1");
             Assert.True(p.GetParameterBoolean("shop_kakejiku_ok"));
         }
     }

@@ -427,7 +427,7 @@ namespace Tests
             Assert.Contains("新しいカフェ発見", z);
             Assert.DoesNotContain("テスト勉強中", z);
             Assert.True(p.GetParameterBoolean("Z[Z1].ShowFlg"));
-            host.Type("key Escape", "wait 1");
+            host.Type("click SlgZ/buttonClose", "wait 1");
             Assert.Equal(0, host.Find<SlgZ>().GetNewCount());
             Assert.False(host.Find<SlgMain>().IconZ.activeSelf);
 

@@ -23,7 +23,7 @@ namespace Tests
             Assert.False(animator.IsPlaying);
             Assert.Equal(1f, animator.content.GetComponent<CanvasGroup>().alpha);
 
-            host.Type("call Dialog.OnTapOk");
+            host.Type("click ok");
             Assert.True(animator.IsPlaying || !dialog.gameObject.activeSelf);
             host.Type("wait 0.5");
             Assert.False(dialog.gameObject.activeSelf);

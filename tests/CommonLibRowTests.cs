@@ -17,7 +17,7 @@ namespace Tests
         {
             var host = Game.Start();
             host.Param().SetParameterBoolean("ReadScenario[M2].SystemReadFlg", true);
-            host.Type("call UtageUguiTitleCustom.OnTapStart", "wait 0.5", "call Dialog.OnTapYes", "wait 1");
+            host.Type("click buttonStart", "wait 0.5", "click yes", "wait 1");
             return host;
         }
 
@@ -42,7 +42,7 @@ namespace Tests
         public void TheScheduleListPagesWithTheArrowKeysAndFollowsAFarRow()
         {
             var host = ToSlgMain();
-            host.Type("call SlgMenu.OnTapSchedule", "wait 0.5");
+            host.Type("click buttonSchedule", "wait 0.5");
             var scroll = host.Find<SlgSchedule>().scrollRect;
             Assert.Equal(1f, scroll.verticalNormalizedPosition);
             host.Type("key downArrow", "wait 0.5");
@@ -66,7 +66,7 @@ namespace Tests
         public void BacklogRowsCarryTheirSkinColoursAndDimWhenDisabled()
         {
             var host = Game.Start();
-            host.Type("call UtageUguiTitleCustom.OnTapStart", "wait 0.5", "call Menu.OnTapBacklog", "wait 0.3");
+            host.Type("click buttonStart", "wait 1", "key Enter", "wait 1", "click buttonBackLog", "wait 0.3");
             var row = host.FindActive("BacklogItem1");
             Assert.NotNull(row.GetComponent<BackLogItemManager>());
             Assert.Contains("春。この町で", row.GetComponentInChildren<TMPro.TextMeshProUGUI>().text);

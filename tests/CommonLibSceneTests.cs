@@ -104,13 +104,13 @@ namespace Tests
             Assert.True(bar.enabled);
             Assert.Equal(1f, group.alpha);
 
-            host.Type("call UtageUguiConfigCustom.OnTapInitDefaultAll", "wait 0.5");
+            host.Type("click buttonInitDefaultAll", "wait 0.5");
             Assert.True(host.IsOpen<CommonLib.View.Dialog>());
             Assert.False(bar.enabled);
             Assert.Equal(0f, group.alpha);
             Assert.False(group.interactable);
 
-            host.Type("call Dialog.OnTapNo", "wait 0.5");
+            host.Type("click no", "wait 0.5");
             Assert.True(bar.enabled);
             Assert.Equal(1f, group.alpha);
         }

@@ -15,7 +15,7 @@ namespace Tests
         {
             var host = Game.Start();
             host.Param().SetParameter("ReadScenario[M2].SystemReadFlg", true);
-            host.Type("call UtageUguiTitleCustom.OnTapStart", "wait 0.5", "call Dialog.OnTapYes", "wait 1");
+            host.Type("click buttonStart", "wait 0.5", "click yes", "wait 1");
             return host;
         }
 
@@ -27,25 +27,25 @@ namespace Tests
             var host = StartAtSlgMain();
             var p = host.Param();
             p.SetParameter("manage_money", 111);
-            host.Type("call SlgMenu.OnTapMenu", "call MenuGroup.OnTapSave", "wait 0.3", "click Slot1/button");
+            host.Type("click buttonMenu", "click buttonSave", "wait 0.3", "click Slot1/button");
             string file = Path.Combine(host.Root, "SaveData", "save_01.json");
             Assert.True(File.Exists(file));
 
             p.SetParameter("manage_money", 222);
-            host.Type("click Slot1/button");
+            host.Type("click Slot1/button", "wait 0.5");
             Assert.Contains("上書きしますか？", host.Show());
-            host.Type("call Dialog.OnTapNo", "wait 0.5");
+            host.Type("click no", "wait 0.5");
             Assert.Contains("111", File.ReadAllText(file));
-            host.Type("click Slot1/button", "call Dialog.OnTapYes", "wait 0.5");
+            host.Type("click Slot1/button", "wait 0.5", "click yes", "wait 0.5");
             Assert.Contains("222", File.ReadAllText(file));
             host.Type("key Escape", "wait 0.5");
             Assert.False(host.IsOpen<UtageUguiSaveLoadCustom>());
             Assert.True(host.IsOpen<SlgMain>());
 
             p.SetParameter("manage_money", 999);
-            host.Type("call SlgMenu.OnTapMenu", "call MenuGroup.OnTapLoad", "wait 0.3", "click Slot1/button");
+            host.Type("click buttonMenu", "click buttonLoad", "wait 0.3", "click Slot1/button", "wait 0.5");
             Assert.Contains("ロードしますか？", host.Show());
-            host.Type("call Dialog.OnTapYes", "wait 2");
+            host.Type("click yes", "wait 2");
             Assert.Equal(222, p.GetParameterInt("manage_money"));
             Assert.False(host.IsOpen<UtageUguiSaveLoadCustom>());
             Assert.True(host.IsOpen<SlgMain>());
@@ -58,10 +58,10 @@ namespace Tests
             var host = StartAtSlgMain();
             host.Do<AdvEngine>(x => x.JumpScenario("SysDialogDone"));
             host.Wait(0.5f);
-            host.Type("click buttonMenu", "call MenuGroup.OnTapSave", "wait 0.3", "click Slot2/button", "call UtageUguiSaveLoadCustom.OnTapBack",
-                "key Enter", "wait 0.5");
+            host.Type("click buttonMenu", "click buttonSave", "wait 0.3", "click Slot2/button", "key Escape",
+                "wait 0.3", "key Enter", "wait 0.5");
             Assert.True(host.Find<AdvEngine>().IsEndScenario);
-            host.Type("click buttonMenu", "call MenuGroup.OnTapLoad", "wait 0.3", "click Slot2/button", "call Dialog.OnTapYes", "wait 2");
+            host.Type("click buttonMenu", "click buttonLoad", "wait 0.3", "click Slot2/button", "wait 0.5", "click yes", "wait 2");
             Assert.False(host.Find<AdvEngine>().IsEndScenario);
             Assert.Contains("お知らせを閉じた。", host.Show());
             Assert.True(host.IsOpen<SlgMain>());
@@ -71,10 +71,10 @@ namespace Tests
         public void LoadingAnEmptySlotDoesNothing()
         {
             var host = StartAtSlgMain();
-            host.Type("call SlgMenu.OnTapMenu", "call MenuGroup.OnTapLoad", "wait 0.3", "click Slot2/button", "wait 0.5");
+            host.Type("click buttonMenu", "click buttonLoad", "wait 0.3", "click Slot2/button", "wait 0.5");
             Assert.False(host.IsOpen<CommonLib.View.Dialog>());
             Assert.True(host.IsOpen<UtageUguiSaveLoadCustom>());
-            host.Type("call UtageUguiSaveLoadCustom.OnTapBack");
+            host.Type("key Escape");
             Assert.False(host.IsOpen<UtageUguiSaveLoadCustom>());
         }
 
@@ -84,18 +84,18 @@ namespace Tests
             var host = Game.Start();
             var engine = host.Find<AdvEngine>();
             var config = host.Find<UtageUguiConfigCustom>();
-            host.Type("call UtageUguiTitleCustom.OnTapConfig", "wait 0.3");
+            host.Type("click buttonConfig", "wait 0.3");
             Assert.True(host.IsOpen<UtageUguiConfigCustom>());
             Slider(config, "sliderBgmVolume").value = 0.25f;
             Slider(config, "sliderSeVolume").value = 0.5f;
-            host.Do<UtageUguiConfigCustom>(x => x.IsFinishCount = false);
+            host.Type("click checkFinishCount");
             Assert.Equal(0.25f, engine.Config.BgmVolume);
             Assert.Equal(0.5f, engine.Config.SeVolume);
             Assert.False(host.Param().GetParameterBoolean("system_finish_count"));
 
-            host.Type("call UtageUguiConfigCustom.OnTapInitDefaultAll");
+            host.Type("click buttonInitDefaultAll", "wait 0.5");
             Assert.Contains("設定を初期化しますか？", host.Show());
-            host.Type("call Dialog.OnTapYes", "wait 0.5");
+            host.Type("click yes", "wait 0.5");
             Assert.Equal(1f, engine.Config.BgmVolume);
             Assert.True(host.Param().GetParameterBoolean("system_finish_count"));
             Assert.Equal(1f, Slider(config, "sliderBgmVolume").value);
@@ -113,19 +113,19 @@ namespace Tests
             var host = Game.Start();
             host.Type("click buttonConfig", "wait 0.3");
             var tabs = host.Find<UtageUguiConfigTabPanelsCustom>();
-            host.Do<UtageUguiConfigTabPanelsCustom>(x => x.OnChangedTabIndex(1));
+            host.Type("click Tab1");
             Assert.False(tabs.transform.Find("tabPanels0").gameObject.activeSelf);
             Assert.True(tabs.transform.Find("tabPanels1").gameObject.activeSelf);
             host.Do<UtageUguiConfigTabPanelsCustom>(x => x.OnChangedTabIndex(5));
             Assert.True(tabs.transform.Find("tabPanels1").gameObject.activeSelf);
 
             var screen = host.Find<CommonLib.Manager.ScreenManager>();
-            host.Type("call ScreenManager.SetScreenSizeByIndex 1", "call ScreenManager.OnTapShiftRight");
+            host.Type("click clickNext", "wait 0.5", "key rightArrow", "wait 0.5");
             Assert.Equal(CommonLib.Manager.ScreenManager.ScreenSizeType.HD_1280x720, screen.CurrentScreenSize);
             Assert.Equal(1280, UnityEngine.Screen.width);
-            host.Type("call ScreenManager.OnTapShiftRight");
+            host.Type("key rightArrow", "wait 0.5");
             Assert.Equal(CommonLib.Manager.ScreenManager.ScreenSizeType.FullScreen, screen.CurrentScreenSize);
-            host.Type("call ScreenManager.OnTapShiftLeft");
+            host.Type("key leftArrow", "wait 0.5");
             Assert.Equal(CommonLib.Manager.ScreenManager.ScreenSizeType.HD_1280x720, screen.CurrentScreenSize);
         }
 
@@ -149,9 +149,9 @@ namespace Tests
             var host = Game.Start();
             var engine = host.Find<AdvEngine>();
             var buttons = host.Find<MenuButtons>();
-            host.Type("click buttonStart", "wait 0.5", "call Menu.OnTapSkip", "wait 0.1");
+            host.Type("click buttonStart", "wait 0.5", "click toggleSkip", "wait 0.1");
             Assert.False(engine.Config.IsSkip);
-            host.Type("call Menu.OnTapAuto", "wait 0.1");
+            host.Type("click toggleAuto", "wait 0.1");
             Assert.True(engine.Config.IsAutoBrPage);
             Assert.True(Toggle(buttons, "toggleAuto").isOn);
             host.Type("click toggleAuto", "wait 0.1");
@@ -173,10 +173,10 @@ namespace Tests
             var host = StartAtSlgMain();
             host.Type("click buttonMenu");
             Assert.True(host.IsOpen<MenuGroup>());
-            host.Type("call MenuGroup.OnTapConfig", "wait 0.3");
+            host.Type("click MenuGroup/buttonConfig", "wait 0.3");
             Assert.True(host.IsOpen<UtageUguiConfigCustom>());
             Assert.True(host.Find<MenuGroup>().IsSubViewOpen());
-            host.Type("call UtageUguiConfigCustom.OnTapBack", "call MenuGroup.OnTapClose", "call SlgMenu.OnTapBacklog");
+            host.Type("click buttonBack", "click buttonClose", "click buttonBackLog");
             Assert.False(host.IsOpen<MenuGroup>());
             Assert.Equal(AdvUiManager.UiStatus.Backlog, host.Find<AdvEngine>().UiManager.Status);
         }
@@ -193,9 +193,9 @@ namespace Tests
             Assert.False(InputUtil.EnableInput);
             Assert.True(p.GetParameterBoolean("Manual[SYS-M1].ReadFlg"));
             Assert.True(p.GetParameterBoolean("Manual[SYS-M3].ReadFlg"));
-            host.Type("call Manual.OnTapShiftRight", "call Manual.OnTapShiftRight", "call Manual.OnTapShiftRight");
+            host.Type("click shitRightButton", "click shitRightButton", "click shitRightButton");
             Assert.Contains("[Manual] 3 3", host.Show());
-            host.Type("call Manual.OnTapShiftLeft");
+            host.Type("click shitLeftButton");
             Assert.Contains("[Manual] 2 3", host.Show());
             host.Type("key rightButton", "wait 0.3");
             Assert.False(host.IsOpen<Manual>());
@@ -204,7 +204,7 @@ namespace Tests
             host.Do<SlgMain>(x => x.Open());
             host.Wait(0.5f);
             Assert.False(host.IsOpen<Manual>());
-            host.Type("click buttonMenu", "call MenuGroup.OnTapManual", "wait 0.3");
+            host.Type("click buttonMenu", "click buttonManual", "wait 0.3");
             Assert.Contains("[Manual] 1 3", host.Show());
         }
 
@@ -216,7 +216,7 @@ namespace Tests
             host.Wait(0.5f);
             Assert.Contains("お知らせです", host.Show());
             Assert.False(InputUtil.EnableInput);
-            host.Type("call Dialog.OnTapOk", "wait 0.5");
+            host.Type("click ok", "wait 0.5");
             Assert.True(InputUtil.EnableInput);
             Assert.Contains("お知らせを閉じた。", host.Show());
 
@@ -224,7 +224,7 @@ namespace Tests
             host.Wait(0.5f);
             Assert.True(host.IsOpen<DialogItemScenario>());
             Assert.Contains("『栄養ドリンク』を手に入れた！", host.Show());
-            host.Type("call DialogItemScenario.OnTapOk", "wait 0.5");
+            host.Type("click DialogItemScenario/ok", "wait 0.5");
             Assert.False(host.IsOpen<DialogItemScenario>());
             Assert.True(InputUtil.EnableInput);
             Assert.Contains("お知らせを閉じた。", host.Show());
@@ -237,19 +237,19 @@ namespace Tests
             var p = host.Param();
             int talk = p.GetParameterInt("status_talk");
             host.Type("click buttonItem", "wait 0.5", "call SlgItem.OnTapBuyItem SYS1", "wait 0.3",
-                "call DialogItem.OnTapShiftRight", "call DialogItem.OnTapYes", "wait 1");
+                "click ShiftRight", "click DialogItem/yes", "wait 1");
             Assert.Equal(5, p.GetParameterInt("Item[SYS1].Num"));
             Assert.Equal(50000 - 2000, p.GetParameterInt("manage_money"));
             Assert.True(InputUtil.EnableInput);
 
-            host.Type("call SlgItem.OnTapSellItem SYS1", "wait 0.3", "call DialogItem.OnTapYes", "wait 1");
+            host.Type("call SlgItem.OnTapSellItem SYS1", "wait 0.3", "click DialogItem/yes", "wait 1");
             Assert.Equal(4, p.GetParameterInt("Item[SYS1].Num"));
             Assert.Equal(48000 + 400, p.GetParameterInt("manage_money"));
 
-            host.Type("call SlgItem.OnTapItem SYS1", "wait 0.3");
+            host.Type("click 栄養ドリンク", "wait 0.3");
             Assert.Contains("使用しますか？", host.Show());
             Assert.DoesNotContain("{0}", host.Show());
-            host.Type("call DialogItem.OnTapYes", "wait 1");
+            host.Type("click DialogItem/yes", "wait 1");
             Assert.Equal(3, p.GetParameterInt("Item[SYS1].Num"));
             Assert.Equal(talk + 5, p.GetParameterInt("status_talk"));
         }
@@ -260,7 +260,7 @@ namespace Tests
             var host = StartAtSlgMain();
             var p = host.Param();
             p.SetParameter("manage_money", 500);
-            host.Type("click buttonItem", "wait 0.5", "call SlgItem.OnTapBuyItem SYS1", "wait 0.3", "call DialogItem.OnTapYes", "wait 1");
+            host.Type("click buttonItem", "wait 0.5", "call SlgItem.OnTapBuyItem SYS1", "wait 0.3", "click DialogItem/yes", "wait 1");
             Assert.Equal(3, p.GetParameterInt("Item[SYS1].Num"));
             Assert.Equal(500, p.GetParameterInt("manage_money"));
         }
@@ -294,10 +294,12 @@ namespace Tests
             host.Wait(0.5f);
             Assert.True(p.GetParameterBoolean("ReadScenario[M2].SystemReadFlg"));
 
-            host.Type("call UtageUguiTitleCustom.OnTapStart", "wait 0.5");
+            host.Do<UtageUguiTitleCustom>(x => x.Open());
+            host.Wait(0.5f);
+            host.Type("click buttonStart", "wait 0.5");
             Assert.False(p.GetParameterBoolean("ReadScenario[M2].ReadFlg"));
             Assert.Contains("プロローグをスキップしますか？", host.Show());
-            host.Type("call Dialog.OnTapNo", "wait 0.5");
+            host.Type("click no", "wait 0.5");
             Assert.True(p.GetParameterBoolean("system_tutorial"));
             Assert.Contains("春。この町で一人暮らしを始めることになった。", host.Show());
             host.Type("quit");
@@ -314,7 +316,7 @@ namespace Tests
             host.Do<Slg>(x => x.NextCheck());
             host.Wait(2f);
             Assert.True(host.Find<Adv>().trialWeek.gameObject.activeInHierarchy);
-            host.Type("call Trial.OnTapNext", "wait 1");
+            host.Type("click buttonNext", "wait 1");
             Assert.True(p.GetParameterBoolean("system_gameend"));
             Assert.True(host.IsOpen<UtageUguiTitleCustom>());
             Assert.False(host.IsOpen<SlgMain>());
@@ -329,7 +331,7 @@ namespace Tests
             host.Type("click buttonMission", "wait 0.5", "click itemPrefub(Clone)", "wait 0.3");
             Assert.Contains("報酬1000円を受け取った", host.Show());
             Assert.Equal(50000, p.GetParameterInt("manage_money"));
-            host.Type("call DialogMission.OnTapOk", "wait 1");
+            host.Type("click DialogMission/ok", "wait 1");
             Assert.Equal(51000, p.GetParameterInt("manage_money"));
             Assert.Equal(2, p.GetParameterInt("Mission[SYS-MS1].Status"));
             Assert.True(InputUtil.EnableInput);

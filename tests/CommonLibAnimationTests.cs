@@ -106,13 +106,13 @@ namespace Tests
             host.Type("wait 0.2");
             Assert.Equal(Vector2.zero, glyphRt.anchoredPosition);
 
-            // The title button pulses while it has the focus, and settles when it loses it.
+            // The title button pulses while it has the focus, and settles when the focus moves on.
             var start = host.Find<UtageCustom.UtageUguiTitleCustom>().buttonStart;
-            UnityEngine.EventSystems.EventSystem.current.SetSelectedGameObject(start.gameObject);
+            Assert.Equal(start.gameObject, UnityEngine.EventSystems.EventSystem.current.currentSelectedGameObject);
             host.Type("wait 0.5");
             Assert.True(start.transform.localScale.x > 1f);
-            UnityEngine.EventSystems.EventSystem.current.SetSelectedGameObject(null);
-            host.Type("wait 0.5");
+            host.Type("key downArrow", "wait 0.5");
+            Assert.NotEqual(start.gameObject, UnityEngine.EventSystems.EventSystem.current.currentSelectedGameObject);
             Assert.Equal(1f, start.transform.localScale.x, 3);
         }
 

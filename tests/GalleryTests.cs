@@ -16,11 +16,11 @@ namespace Tests
         static GameHost OpenGalleryAfterM2()
         {
             var host = Game.Start();
+            var title = host.Find<UtageUguiTitleCustom>();
+            title.Close();
             host.Find<AdvEngine>().JumpScenario("M2");
             host.Type("wait 0.3", "key Enter", "wait 0.3", "key Enter", "wait 0.3");
             Assert.True(host.Find<AdvEngine>().IsEndScenario);
-            var title = host.Find<UtageUguiTitleCustom>();
-            title.Close();
             host.Find<UtageUguiGalleryCustom>().Open(title);
             host.Type("wait 0.5");
             return host;

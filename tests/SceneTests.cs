@@ -89,7 +89,7 @@ namespace Tests
             var host = ToSlgMain();
             host.Type("click buttonMap", "wait 0.5", "click buttonSpot1", "wait 1", "key Enter", "wait 1");
             Assert.DoesNotContain("<MessageWindow>", host.Show());
-            Assert.Contains("[Dialog] のの　好感度＋２ (ok)\n", host.Show().Replace("\r", ""));
+            Assert.Contains("[Dialog] のの　好感度＋２ >(ok)\n", host.Show().Replace("\r", ""));
             host.Type("click ok", "wait 1.5");
             Assert.True(host.IsOpen<SlgMap>());
         }

@@ -50,8 +50,7 @@ namespace Tests
             // Two pages more: the second stops at the bottom.
             host.Type("key downArrow", "wait 0.5", "key downArrow", "wait 0.5");
             Assert.Equal(0f, scroll.verticalNormalizedPosition, 2);
-            host.Do<ScrollRectPageInput>(x => x.ScrollUpOnePage());
-            host.Wait(0.5f);
+            host.Type("key upArrow", "wait 0.5");
             Assert.Equal(0.4f, scroll.verticalNormalizedPosition, 2);
 
             // A row laid out near the content's bottom edge: scrolling to it brings it into the viewport.

@@ -161,7 +161,7 @@ namespace Tests
             Assert.True(host.IsOpen<UtageUguiSaveLoadCustom>());
             host.Type("call Menu.OnTapHideMessageWindow");
             Assert.Equal(AdvUiManager.UiStatus.Default, engine.UiManager.Status);
-            host.Type("call UtageUguiSaveLoadCustom.OnTapBack", "call Menu.OnTapHideMessageWindow");
+            host.Type("key Escape", "call Menu.OnTapHideMessageWindow");
             Assert.Equal(AdvUiManager.UiStatus.HideMessageWindow, engine.UiManager.Status);
             host.Type("call Menu.OnTapBacklog");
             Assert.Equal(AdvUiManager.UiStatus.Backlog, engine.UiManager.Status);

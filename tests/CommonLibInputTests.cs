@@ -30,10 +30,10 @@ namespace Tests
             Assert.True(host.FindActive("checkSkipUnread").GetComponent<SwitchManager>().IsOn);
             Assert.Contains("Click", se);
 
-            host.Type("call SwitchManager.Previous", "call SliderManager.Step -1");
+            host.Type("click sliderVoiceVolume/shiftLeft");
             Assert.Equal(0.95f, config.VoiceVolume, 3);
             // Already at the top: a step up stays there.
-            host.Type("call SliderManager.Step 1", "call SliderManager.Step 1");
+            host.Type("click sliderVoiceVolume/shiftRight", "click sliderVoiceVolume/shiftRight");
             Assert.Equal(1f, config.VoiceVolume, 3);
         }
 

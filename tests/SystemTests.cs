@@ -157,13 +157,14 @@ namespace Tests
             host.Type("click toggleAuto", "wait 0.1");
             Assert.False(engine.Config.IsAutoBrPage);
 
-            host.Type("call MenuGroup.OnTapLoad", "wait 0.3");
+            host.Find<MenuGroup>().Open(null); // as the menu bar's menu button (Menu.OnTapMenu) opens it
+            host.Type("wait 0.3", "click MenuGroup/buttonLoad", "wait 0.3");
             Assert.True(host.IsOpen<UtageUguiSaveLoadCustom>());
-            host.Type("call Menu.OnTapHideMessageWindow");
+            host.Type("click buttonHideMessageWindow");
             Assert.Equal(AdvUiManager.UiStatus.Default, engine.UiManager.Status);
-            host.Type("key Escape", "call Menu.OnTapHideMessageWindow");
+            host.Type("key Escape", "wait 0.5", "click buttonHideMessageWindow");
             Assert.Equal(AdvUiManager.UiStatus.HideMessageWindow, engine.UiManager.Status);
-            host.Type("call Menu.OnTapBacklog");
+            host.Type("click buttonBacklog");
             Assert.Equal(AdvUiManager.UiStatus.Backlog, engine.UiManager.Status);
         }
 
@@ -230,28 +231,37 @@ namespace Tests
             Assert.Contains("お知らせを閉じた。", host.Show());
         }
 
+        // The shop's buy list, as a player reaches it from the SLG main.
+        static void OpenShopBuyList(GameHost host)
+        {
+            host.Type("click buttonMap", "wait 0.5", "click buttonShop", "wait 0.5");
+            host.Find<AdvEngine>().Page.InputSendMessage();
+            host.Type("wait 0.5", "click buttonBuy", "wait 0.5");
+        }
+
         [Fact]
         public void ItemDialogUsesBuysAndSellsTheChosenQuantity()
         {
             var host = StartAtSlgMain();
             var p = host.Param();
             int talk = p.GetParameterInt("status_talk");
-            host.Type("click buttonItem", "wait 0.5", "call SlgItem.OnTapBuyItem SYS1", "wait 0.3",
-                "click ShiftRight", "click DialogItem/yes", "wait 1");
-            Assert.Equal(5, p.GetParameterInt("Item[SYS1].Num"));
-            Assert.Equal(50000 - 2000, p.GetParameterInt("manage_money"));
-            Assert.True(InputUtil.EnableInput);
-
-            host.Type("call SlgItem.OnTapSellItem SYS1", "wait 0.3", "click DialogItem/yes", "wait 1");
-            Assert.Equal(4, p.GetParameterInt("Item[SYS1].Num"));
-            Assert.Equal(48000 + 400, p.GetParameterInt("manage_money"));
-
-            host.Type("click 栄養ドリンク", "wait 0.3");
+            host.Type("click buttonItem", "wait 0.5", "click 栄養ドリンク", "wait 0.3");
             Assert.Contains("使用しますか？", host.Show());
             Assert.DoesNotContain("{0}", host.Show());
             host.Type("click DialogItem/yes", "wait 1");
-            Assert.Equal(3, p.GetParameterInt("Item[SYS1].Num"));
+            Assert.Equal(2, p.GetParameterInt("Item[SYS1].Num"));
             Assert.Equal(talk + 5, p.GetParameterInt("status_talk"));
+            host.Type("click ok", "wait 0.5", "key Escape", "wait 0.5");
+
+            OpenShopBuyList(host);
+            host.Type("click itemPrefub_Item2", "wait 0.5", "click ShiftRight", "click DialogItem/yes", "wait 1");
+            Assert.Equal(2, p.GetParameterInt("Item[Item2].Num"));
+            Assert.Equal(50000 - 6000, p.GetParameterInt("manage_money"));
+            Assert.True(InputUtil.EnableInput);
+
+            host.Type("click SlgShopBuySell/buttonSell", "wait 0.5", "click itemPrefub_Item2", "wait 0.5", "click DialogItem/yes", "wait 1");
+            Assert.Equal(1, p.GetParameterInt("Item[Item2].Num"));
+            Assert.Equal(44000 + 1000, p.GetParameterInt("manage_money"));
         }
 
         [Fact]
@@ -260,8 +270,9 @@ namespace Tests
             var host = StartAtSlgMain();
             var p = host.Param();
             p.SetParameter("manage_money", 500);
-            host.Type("click buttonItem", "wait 0.5", "call SlgItem.OnTapBuyItem SYS1", "wait 0.3", "click DialogItem/yes", "wait 1");
-            Assert.Equal(3, p.GetParameterInt("Item[SYS1].Num"));
+            OpenShopBuyList(host);
+            host.Type("click itemPrefub_Item2", "wait 0.5", "click DialogItem/yes", "wait 1");
+            Assert.Equal(0, p.GetParameterInt("Item[Item2].Num"));
             Assert.Equal(500, p.GetParameterInt("manage_money"));
         }
 

@@ -15,7 +15,7 @@ namespace Tests
         static GameHost StartTutorialClub()
         {
             var host = Game.Start();
-            host.Type("call UtageUguiTitleCustom.OnTapStart", "wait 1");
+            host.Type("click buttonStart", "wait 1");
             for (int i = 0; i < 6 && !host.IsOpen<ClubEntry>(); i++)
             {
                 host.Type("click MessageWindow", "wait 1");
@@ -32,7 +32,7 @@ namespace Tests
                 Set(host, setup);
             }
             host.Find<Slg>().JumpScenario("ClubVisit");
-            host.Type("wait 1", "call ClubEntry.OnTapSelectHeroine " + heroine, "wait 2");
+            host.Type("wait 1", "click ClubEntry/button" + heroine, "wait 2");
             if (drink != null)
             {
                 Tap(host, drink);
@@ -79,7 +79,7 @@ namespace Tests
             Assert.False(entry.buttonC.interactable);
             int money = Int(host, "manage_money");
 
-            host.Type("call ClubEntry.OnTapSelectHeroine A", "wait 2");
+            host.Type("click ClubEntry/buttonA", "wait 2");
             Assert.Equal("A", Str(host, "club_select_heroine"));
             Assert.Equal(1, Int(host, "Heroine[A].SelectCount"));
             Assert.False(Tap(host, "カクテル"));
@@ -113,13 +113,13 @@ namespace Tests
             // The sip after the skinship empties the glass: the reorder prompt, where only leaving is open, then the exit page.
             Assert.True(host.IsOpen<ClubExtendDrink>());
             Assert.False(host.Find<ClubExtendDrink>().buttonExtendDrink.interactable);
-            host.Type("call ClubExtendDrink.OnTapExit", "wait 3");
+            host.Type("click ClubExtendDrink/buttonExit", "wait 3");
             Assert.True(host.IsOpen<Manual>());
             host.Type("key rightButton", "wait 3");
             Assert.True(host.IsOpen<ClubResult>());
             Assert.Contains("白石のの 0円", Screen(host));
 
-            host.Type("call ClubResult.OnTapOk", "wait 1");
+            host.Type("click ClubResult/ok", "wait 1");
             Assert.Contains("クラブは思ったより楽しかった", Screen(host));
             Assert.Equal(money, Int(host, "manage_money"));
             Assert.Equal(0, Int(host, "club_drink_count"));
@@ -155,7 +155,7 @@ namespace Tests
         {
             var host = StartVisit("A");
             int money = Int(host, "manage_money");
-            host.Type("call ClubMain.OnTapFood", "wait 1");
+            host.Type("click commandFood", "wait 1");
             Tap(host, "ののの好物");
             host.Type("wait 2");
             Assert.True(Bool(host, "Heroine[A].FoodSp"));
@@ -171,7 +171,7 @@ namespace Tests
         public void PresentSpendsOneAndRunsItsResultOrItsScenario(string name, string id, int left, int tokimeki)
         {
             var host = StartVisit("A");
-            host.Type("call ClubMain.OnTapPresent", "wait 1");
+            host.Type("click commandPresent", "wait 1");
             Tap(host, name);
             host.Type("wait 2");
             Assert.Equal(left, Int(host, "Item[" + id + "].Num"));
@@ -186,7 +186,7 @@ namespace Tests
         {
             var host = StartVisit("A");
             Set(host, "TalkA[N0A3-5].ReadFlg=true");
-            host.Type("call ClubMain.OnTapTalk", "wait 2");
+            host.Type("click commandTalk", "wait 2");
             Assert.Contains("おいしいね", Screen(host));
             int tokimeki = Int(host, "club_tokimeki");
             Tap(host, "おいしいね");
@@ -204,7 +204,7 @@ namespace Tests
         public void SkinshipBelowItsBorderIsAPenalty()
         {
             var host = StartVisit("A");
-            host.Type("call ClubMain.OnTapSkinship", "wait 1");
+            host.Type("click commandSkinship", "wait 1");
             Assert.DoesNotContain("製品版のみ", Screen(host));
             Tap(host, "手をにぎる");
             host.Type("wait 2");
@@ -221,7 +221,7 @@ namespace Tests
         public void MiniGameSelectNeedsAfterCountOneForAAndThreeForB(int afterCount, bool a, bool b)
         {
             var host = StartVisit("A", setup: "Heroine[A].AfterCount=" + afterCount);
-            host.Type("call ClubMain.OnTapGame", "wait 2");
+            host.Type("click commandGame", "wait 2");
             var game = host.Find<ClubGame>();
             if (afterCount == 0)
             {
@@ -237,7 +237,7 @@ namespace Tests
         public void MiniGameAPlaysCardsUntilTheScenarioEndsItAndMiniGameBUntilAGaugeIsEmpty()
         {
             var host = StartVisit("A", setup: "Heroine[A].AfterCount=3");
-            host.Type("call ClubMain.OnTapGame", "wait 2", "call ClubGame.OnTapGameA", "wait 1");
+            host.Type("click commandGame", "wait 2", "click buttonGameA", "wait 1");
             Assert.True(host.IsOpen<ClubGameA>());
             Assert.Equal(4, Int(host, "club_time"));
             host.Type("call ClubGameA.OnTapCard 2", "wait 1");
@@ -249,7 +249,7 @@ namespace Tests
             Assert.True(host.IsOpen<ClubMain>());
             Assert.Equal(0, Int(host, "club_gameA_club_round"));
 
-            host.Type("call ClubMain.OnTapGame", "wait 2", "call ClubGame.OnTapGameB", "wait 1");
+            host.Type("click commandGame", "wait 2", "click buttonGameB", "wait 1");
             Assert.True(host.IsOpen<ClubGameB>());
             host.Type("call ClubGameB.OnTapSelect 0", "wait 1");
             Assert.Equal(40, Int(host, "club_gameB_heroine_gauge"));
@@ -268,7 +268,7 @@ namespace Tests
             var host = StartVisit("A");
             int money = Int(host, "manage_money");
             Set(host, "club_time=1");
-            host.Type("call ClubMain.OnTapTalk", "wait 2");
+            host.Type("click commandTalk", "wait 2");
             Assert.Equal(0, Int(host, "club_time"));
             for (int i = 0; i < 3 && host.IsOpen<ClubTalk>(); i++)
             {
@@ -276,18 +276,18 @@ namespace Tests
             }
             host.Type("wait 3");
             Assert.True(host.IsOpen<ClubExtend>());
-            host.Type("call ClubExtend.OnTapExtend", "wait 3");
+            host.Type("click buttonExtend", "wait 3");
             Assert.True(Bool(host, "club_extend"));
             Assert.Equal(2, Int(host, "club_time"));
             Assert.Equal(money - 5000, Int(host, "manage_money"));
 
             Set(host, "club_time=0");
-            host.Type("call ClubMain.OnTapSkinship", "wait 1");
+            host.Type("click commandSkinship", "wait 1");
             Tap(host, "なでる");
             host.Type("wait 4");
             Assert.True(host.IsOpen<ClubResult>());
             Assert.Contains("8,000円", Screen(host));
-            host.Type("call ClubResult.OnTapOk", "wait 3");
+            host.Type("click ClubResult/ok", "wait 3");
             Assert.False(Bool(host, "club_in"));
             Assert.False(host.IsOpen<ClubResult>());
         }
@@ -298,13 +298,13 @@ namespace Tests
             var host = StartVisit("A", "ビール");
             host.Type("click commandDrink", "wait 3", "click commandDrink", "wait 4");
             Assert.True(host.IsOpen<ClubExtendDrink>());
-            host.Type("call ClubExtendDrink.OnTapExtendDrink", "wait 2");
+            host.Type("click buttonExtendDrink", "wait 2");
             Assert.True(host.IsOpen<ClubDrink>());
             Tap(host, "ビール");
             host.Type("wait 2");
             Assert.Equal(2, Int(host, "club_drink_count"));
             host.Type("click commandDrink", "wait 3", "click commandDrink", "wait 4");
-            host.Type("call ClubExtendDrink.OnTapExit", "wait 4");
+            host.Type("click ClubExtendDrink/buttonExit", "wait 4");
             Assert.False(Bool(host, "club_extend_drink"));
             Assert.True(host.IsOpen<ClubResult>());
         }
@@ -317,7 +317,7 @@ namespace Tests
             var host = StartVisit("A");
             Set(host, "club_heroine_yoi=" + heroineYoi);
             Set(host, "club_yoi=" + yoi);
-            host.Type("call ClubMain.OnTapDrink", "wait 4");
+            host.Type("click commandDrink", "wait 4");
             if (label == "ClubHeroineYoi")
             {
                 Assert.True(Bool(host, "club_heroine_yoi_flg"));
@@ -343,12 +343,12 @@ namespace Tests
             Set(host, "club_heroine_yoi_flg=true");
             Set(host, "club_tokimeki_flg=true");
             Set(host, "club_time=0");
-            host.Type("call ClubMain.OnTapSkinship", "wait 1");
+            host.Type("click commandSkinship", "wait 1");
             Tap(host, "なでる");
-            host.Type("call ClubExtend.OnTapExtendCancel", "wait 4");
+            host.Type("wait 3", "click buttonExtendCancel", "wait 4");
             Assert.True(host.IsOpen<ClubResult>());
             Assert.Equal(after, Bool(host, "club_result_after"));
-            host.Type("wait 3", "call ClubResult.OnTapOk", "wait 4");
+            host.Type("wait 3", "click ClubResult/ok", "wait 4");
             Assert.Equal(afterCount + (after ? 1 : 0), Int(host, "Heroine[A].AfterCount"));
             Assert.False(Bool(host, "club_in"));
         }
@@ -357,10 +357,10 @@ namespace Tests
         public void AnItemUsedInTheTalkIsSpentRunsItsResultAndReturnsToTheTalk()
         {
             var host = StartVisit("A");
-            host.Type("call ClubMain.OnTapTalk", "wait 2");
+            host.Type("click commandTalk", "wait 2");
             var talk = host.Find<ClubTalk>();
             Assert.True(talk.buttonItem.interactable);
-            host.Type("call ClubTalk.OnTapItem", "wait 0.5");
+            host.Type("click ClubTalk/buttonItem", "wait 0.5");
             Assert.True(host.IsOpen<ClubTalkItemSelect>());
             Assert.False(talk.talkPanel.activeSelf);
             Tap(host, "読心メガネ");
@@ -378,7 +378,7 @@ namespace Tests
             static bool Help(Component view) => view.transform.Find("Help").gameObject.activeSelf;
             var host = StartTutorialClub();
             Assert.False(Help(host.Find<ClubEntry>()));
-            host.Type("call ClubEntry.OnTapSelectHeroine A", "wait 2");
+            host.Type("click ClubEntry/buttonA", "wait 2");
             Assert.False(Help(host.Find<ClubDrink>()));
             Tap(host, "ビール");
             host.Type("wait 2");

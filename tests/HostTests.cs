@@ -35,7 +35,7 @@ namespace Tests
             Assert.True(host.IsOpen<UtageUguiConfigCustom>());
             var selector = host.Find<UtageUguiConfigCustom>().GetComponentInChildren<SelectorManager>();
             selector.AddOptions(new List<string> { "FullScreen", "1920x1080" });
-            Assert.Contains(">(focusTarget)", host.Show());
+            Assert.Contains(">(フルスクリーン)", host.Show());
             host.Type("key rightArrow", "wait 0.5");
             Assert.Equal(1, selector.CurrentIndex);
 

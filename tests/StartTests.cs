@@ -27,7 +27,7 @@ namespace Tests
         {
             var host = Game.Start();
             host.Param().SetParameterInt("manage_money", 1);
-            host.Type("call UtageUguiTitleCustom.OnTapStart", "wait 0.5");
+            host.Type("click buttonStart", "wait 0.5");
             Assert.Equal(50000, host.Param().GetParameterInt("manage_money"));
             Assert.Contains("一人暮らし", host.Show());
 
@@ -43,19 +43,19 @@ namespace Tests
         public void ExitAsksToConfirmAndQuitsOnYes()
         {
             var host = Game.Start();
-            host.Type("call UtageUguiTitleCustom.OnTapExit", "wait 0.5");
+            host.Type("click buttonExit", "wait 0.5");
             Assert.False(host.Quit);
             Assert.Contains("ゲームを終了しますか？", host.Show());
-            host.Type("call Dialog.OnTapNo", "wait 0.5");
+            host.Type("click confirm/no", "wait 0.5");
             Assert.False(host.Quit);
-            host.Type("call UtageUguiTitleCustom.OnTapExit", "wait 0.5", "call Dialog.OnTapYes", "wait 0.5");
+            host.Type("click buttonExit", "wait 0.5", "click confirm/yes", "wait 0.5");
             Assert.True(host.Quit);
         }
 
         static GameHost Play(string label)
         {
             var host = Game.Start("SendMessageTest");
-            host.Type("call UtageUguiTitleCustom.OnTapStart", "wait 0.5");
+            host.Type("click buttonStart", "wait 0.5");
             host.Find<AdvEngine>().JumpScenario(label);
             host.Wait(0.5f);
             return host;
@@ -110,7 +110,7 @@ namespace Tests
                 case "TestDialogLovePoint":
                     Assert.NotEqual(12345, p.GetParameterInt("manage_money"));
                     string shown = host.Show();
-                    host.Type(label == "TestDialogShow" ? "call Dialog.OnTapOk" : label == "TestDialogItemShow" ? "call DialogItemScenario.OnTapOk" : "call Dialog.OnTapOk", "wait 1");
+                    host.Type("click alert/ok", "wait 1");
                     Assert.Equal(12345, p.GetParameterInt("manage_money"));
                     if (label == "TestDialogShow") Assert.Contains("テストのお知らせ", shown);
                     if (label == "TestDialogLovePoint") Assert.Equal(10, p.GetParameterInt("Heroine[B].LovePoint"));

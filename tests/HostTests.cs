@@ -41,9 +41,10 @@ namespace Tests
 
             var config = host.Find<AdvEngine>().Config;
             var slider = host.FindActive("sliderMessageSpeed");
+            // The screen row sits last in the scene's config, below buttonBack: up steps to the sliders.
             for (int i = 0; i < 30 && EventSystem.current.currentSelectedGameObject != slider; i++)
             {
-                host.Type("key downArrow");
+                host.Type("key upArrow");
             }
             float speed = config.MessageSpeed;
             host.Type("key leftArrow");

@@ -35,15 +35,16 @@ namespace Tests
             Assert.True(host.IsOpen<UtageUguiConfigCustom>());
             var selector = host.Find<UtageUguiConfigCustom>().GetComponentInChildren<SelectorManager>();
             selector.AddOptions(new List<string> { "FullScreen", "1920x1080" });
-            Assert.Contains(">(focusTarget)", host.Show());
+            Assert.Contains(">(フルスクリーン)", host.Show());
             host.Type("key rightArrow", "wait 0.5");
             Assert.Equal(1, selector.CurrentIndex);
 
             var config = host.Find<AdvEngine>().Config;
             var slider = host.FindActive("sliderMessageSpeed");
+            // The screen row sits last in the scene's config, below buttonBack: up steps to the sliders.
             for (int i = 0; i < 30 && EventSystem.current.currentSelectedGameObject != slider; i++)
             {
-                host.Type("key downArrow");
+                host.Type("key upArrow");
             }
             float speed = config.MessageSpeed;
             host.Type("key leftArrow");

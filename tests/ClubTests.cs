@@ -240,24 +240,24 @@ namespace Tests
             host.Type("click commandGame", "wait 2", "click buttonGameA", "wait 1");
             Assert.True(host.IsOpen<ClubGameA>());
             Assert.Equal(4, Int(host, "club_time"));
-            host.Type("call ClubGameA.OnTapCard 2", "wait 1");
+            host.Type("click Card2", "wait 1");
             Assert.True(host.IsOpen<ClubGameA>());
             Assert.Equal(2, Int(host, "club_gameA_club_round"));
             Assert.Equal(2, Int(host, "club_gameA_club_player_card"));
-            host.Type("call ClubGameA.OnTapCard 1", "wait 1", "call ClubGameA.OnTapCard 3", "wait 2");
+            host.Type("click Card1", "wait 1", "click Card3", "wait 2");
             Assert.False(host.IsOpen<ClubGameA>());
             Assert.True(host.IsOpen<ClubMain>());
             Assert.Equal(0, Int(host, "club_gameA_club_round"));
 
             host.Type("click commandGame", "wait 2", "click buttonGameB", "wait 1");
             Assert.True(host.IsOpen<ClubGameB>());
-            host.Type("call ClubGameB.OnTapSelect 0", "wait 1");
+            host.Type("click Select0", "wait 1");
             Assert.Equal(40, Int(host, "club_gameB_heroine_gauge"));
             Assert.Equal(90, Int(host, "club_gameB_player_gauge"));
-            host.Type("call ClubGameB.OnTapSelect 1", "wait 1");
+            host.Type("click Select1", "wait 1");
             Assert.Equal(20, Int(host, "club_gameB_heroine_gauge"));
             Assert.True(host.IsOpen<ClubGameB>());
-            host.Type("call ClubGameB.OnTapSelect 0", "wait 2");
+            host.Type("click Select0", "wait 2");
             Assert.Equal("End", Str(host, "club_gameB_phase"));
             Assert.True(host.IsOpen<ClubMain>());
         }

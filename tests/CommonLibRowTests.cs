@@ -26,16 +26,15 @@ namespace Tests
         {
             var host = Game.Start();
             host.Type("click buttonConfig");
-            var selector = host.Find<UtageCustom.UtageUguiConfigCustom>().GetComponentInChildren<SelectorManager>();
-            selector.AddOptions(new System.Collections.Generic.List<string> { "FullScreen", "1920x1080", "1280x720" });
+            var screen = host.Find<ScreenManager>();
             var row = host.FindActive("focusTarget");
             Assert.NotNull(row.GetComponent<SelectableManager>());
             host.Type("click focusTarget");
             Assert.Equal(row, EventSystem.current.currentSelectedGameObject);
             Assert.True(row.GetComponent<SelectableManager>().IsSelected);
-            int before = selector.CurrentIndex;
+            int before = screen.CurrentScreenSizeIndex;
             host.Type("key rightArrow", "wait 0.3");
-            Assert.Equal(before + 1, selector.CurrentIndex);
+            Assert.Equal(before + 1, screen.CurrentScreenSizeIndex);
         }
 
         [Fact]

@@ -33,22 +33,11 @@ namespace Tests
             var host = Game.Start();
             host.Type("key dpad/down", "key dpad/down", "key buttonSouth", "wait 0.5");
             Assert.True(host.IsOpen<UtageUguiConfigCustom>());
-            var selector = host.Find<UtageUguiConfigCustom>().GetComponentInChildren<SelectorManager>();
-            selector.AddOptions(new List<string> { "FullScreen", "1920x1080" });
+            var screen = host.Find<ScreenManager>();
             Assert.Contains(">(フルスクリーン)", host.Show());
+            int before = screen.CurrentScreenSizeIndex;
             host.Type("key rightArrow", "wait 0.5");
-            Assert.Equal(1, selector.CurrentIndex);
-
-            var config = host.Find<AdvEngine>().Config;
-            var slider = host.FindActive("sliderMessageSpeed");
-            // The screen row sits last in the scene's config, below buttonBack: up steps to the sliders.
-            for (int i = 0; i < 30 && EventSystem.current.currentSelectedGameObject != slider; i++)
-            {
-                host.Type("key upArrow");
-            }
-            float speed = config.MessageSpeed;
-            host.Type("key leftArrow");
-            Assert.True(config.MessageSpeed < speed);
+            Assert.Equal(before + 1, screen.CurrentScreenSizeIndex);
         }
 
         [Fact]

@@ -10,16 +10,11 @@ namespace UtageCustom
     /// 選んだCGは全画面で表示し、タップか閉じるキーで一覧へ戻る。
     /// </summary>
     [AddComponentMenu("UtageCustom/TemplateUI/UtageUguiCgGalleryCustom")]
-    public class UtageUguiCgGalleryCustom : UtageUguiCategoryGalleryBase
+    public class UtageUguiCgGalleryCustom : UtageUguiRowGalleryCustom<AdvCgGallerySettingData>
     {
         [Header("Viewer")]
         [SerializeField, Tooltip("全画面表示用 RawImage（タップで閉じる Button を同じオブジェクトに置く）")]
         protected RawImage viewer;
-
-        /// <summary>
-        /// 現在カテゴリのCG
-        /// </summary>
-        protected readonly List<AdvCgGallerySettingData> items = new List<AdvCgGallerySettingData>();
 
         /// <summary>
         /// 全画面表示中か
@@ -35,45 +30,9 @@ namespace UtageCustom
             }
         }
 
-        protected override string[] CreateCategoryList()
-        {
-            var list = new List<string>();
-            foreach (var data in Engine.DataManager.SettingDataManager.CgGallerySetting)
-            {
-                if (!list.Contains(data.Category))
-                {
-                    list.Add(data.Category);
-                }
-            }
-            return list.ToArray();
-        }
+        protected override IEnumerable<AdvCgGallerySettingData> Rows => Engine.DataManager.SettingDataManager.CgGallerySetting;
 
-        protected override void RefreshItemData(string category)
-        {
-            items.Clear();
-            foreach (var data in Engine.DataManager.SettingDataManager.CgGallerySetting)
-            {
-                if (data.Category == category)
-                {
-                    items.Add(data);
-                }
-            }
-        }
-
-        protected override void ClearItemData()
-        {
-            items.Clear();
-        }
-
-        protected override int GetItemCount()
-        {
-            return items.Count;
-        }
-
-        protected override void CreateItemForGridPage(GameObject go, int index)
-        {
-            CreateItemForPanel(go, index);
-        }
+        protected override string CategoryOf(AdvCgGallerySettingData row) => row.Category;
 
         /// <summary>
         /// 未表示のCGはサムネイルを隠してボタンを無効に（GalleryManager が DISABLE 表示にする）

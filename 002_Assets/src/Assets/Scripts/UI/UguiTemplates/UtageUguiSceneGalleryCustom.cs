@@ -10,55 +10,14 @@ namespace UtageCustom
     /// 選んだシーンはメインゲームのシーン回想で再生し、終わるとギャラリーへ戻る（UtageUguiMainGameCustom.Update）。
     /// </summary>
     [AddComponentMenu("UtageCustom/TemplateUI/UtageUguiSceneGalleryCustom")]
-    public class UtageUguiSceneGalleryCustom : UtageUguiCategoryGalleryBase
+    public class UtageUguiSceneGalleryCustom : UtageUguiRowGalleryCustom<AdvSceneGallerySettingData>
     {
         [SerializeField]
         protected UtageUguiMainGame mainGame;
 
-        /// <summary>
-        /// 現在カテゴリのシーン
-        /// </summary>
-        protected readonly List<AdvSceneGallerySettingData> items = new List<AdvSceneGallerySettingData>();
+        protected override IEnumerable<AdvSceneGallerySettingData> Rows => Engine.DataManager.SettingDataManager.SceneGallerySetting;
 
-        protected override string[] CreateCategoryList()
-        {
-            var list = new List<string>();
-            foreach (var data in Engine.DataManager.SettingDataManager.SceneGallerySetting)
-            {
-                if (!list.Contains(data.Category))
-                {
-                    list.Add(data.Category);
-                }
-            }
-            return list.ToArray();
-        }
-
-        protected override void RefreshItemData(string category)
-        {
-            items.Clear();
-            foreach (var data in Engine.DataManager.SettingDataManager.SceneGallerySetting)
-            {
-                if (data.Category == category)
-                {
-                    items.Add(data);
-                }
-            }
-        }
-
-        protected override void ClearItemData()
-        {
-            items.Clear();
-        }
-
-        protected override int GetItemCount()
-        {
-            return items.Count;
-        }
-
-        protected override void CreateItemForGridPage(GameObject go, int index)
-        {
-            CreateItemForPanel(go, index);
-        }
+        protected override string CategoryOf(AdvSceneGallerySettingData row) => row.Category;
 
         /// <summary>
         /// 未再生のシーンはサムネイルを隠してボタンを無効に（GalleryManager が DISABLE 表示にする）

@@ -13,14 +13,6 @@ namespace Tests
     // BackLogItemManager, the schedule's scroll paging and focus follow, and the manual's page buttons.
     public class CommonLibRowTests
     {
-        static GameHost ToSlgMain()
-        {
-            var host = Game.Start();
-            host.Param().SetParameterBoolean("ReadScenario[M2].SystemReadFlg", true);
-            host.Type("click buttonStart", "wait 0.5", "click yes", "wait 1");
-            return host;
-        }
-
         [Fact]
         public void AClickOnTheOptionRowFocusesItAndItsArrowKeysStepTheOption()
         {
@@ -40,7 +32,7 @@ namespace Tests
         [Fact]
         public void TheScheduleListPagesWithTheArrowKeysAndFollowsAFarRow()
         {
-            var host = ToSlgMain();
+            var host = Game.StartAtSlgMain();
             host.Type("click buttonSchedule", "wait 0.5");
             var scroll = host.Find<SlgSchedule>().scrollRect;
             Assert.Equal(1f, scroll.verticalNormalizedPosition);
@@ -79,7 +71,7 @@ namespace Tests
         [Fact]
         public void TheManualPageButtonsTurnThePages()
         {
-            var host = ToSlgMain();
+            var host = Game.StartAtSlgMain();
             host.Param().SetParameter("Item[SYS1].Num", 9);
             host.Do<SlgMain>(x => x.Open());
             host.Wait(0.5f);

@@ -30,6 +30,15 @@ namespace Tests
             return GameHost.Start(root);
         }
 
+        // A new game after the prologue was read: the skip question, Yes -> SLG main.
+        public static GameHost StartAtSlgMain()
+        {
+            var host = Start();
+            host.Param().SetParameterBoolean("ReadScenario[M2].SystemReadFlg", true);
+            host.Type("click buttonStart", "wait 0.5", "click yes", "wait 1");
+            return host;
+        }
+
         public static string RepoRoot([CallerFilePath] string file = "")
         {
             return Path.GetDirectoryName(Path.GetDirectoryName(file));

@@ -10,15 +10,6 @@ namespace Tests
     // The scene as the inspector wires it: each job reached by `click` on the buttons the host builds.
     public class SceneTests
     {
-        // New game after the prologue was read: the skip question, Yes -> SLG main.
-        static GameHost ToSlgMain()
-        {
-            var host = Game.Start();
-            host.Param().SetParameter("ReadScenario[M2].SystemReadFlg", true);
-            host.Type("click buttonStart", "wait 0.5", "click yes", "wait 1");
-            return host;
-        }
-
         // The week's last action on the map's first spot: its event, its alert, then the weekend on SLG main.
         static void SpendTheLastAction(GameHost host)
         {
@@ -29,7 +20,7 @@ namespace Tests
         [Fact]
         public void SlgMainsButtonsOpenTheMenuLoveZLinkAndTheBacklog()
         {
-            var host = ToSlgMain();
+            var host = Game.StartAtSlgMain();
             Assert.False(host.IsOpen<SlgLinkListTalk>());
             host.Type("key Escape", "wait 0.5");
             Assert.False(host.IsOpen<SlgLinkList>());
@@ -48,7 +39,7 @@ namespace Tests
         [Fact]
         public void SystemMenuButtonsOpenSaveWithItsSlotTemplateAndConfigAndClose()
         {
-            var host = ToSlgMain();
+            var host = Game.StartAtSlgMain();
             host.Type("click buttonMenu", "wait 0.5", "click buttonSave", "wait 0.5");
             var save = host.Find<UtageUguiSaveLoadCustom>();
             Assert.True(save.gameObject.activeInHierarchy);
@@ -86,7 +77,7 @@ namespace Tests
         [Fact]
         public void ASpotEventClosesTheMessageWindowAndItsAlertShowsOnlyOk()
         {
-            var host = ToSlgMain();
+            var host = Game.StartAtSlgMain();
             host.Type("click buttonMap", "wait 0.5", "click buttonSpot1", "wait 1", "key Enter", "wait 1");
             Assert.DoesNotContain("<MessageWindow>", host.Show());
             Assert.Contains("[Dialog] のの　好感度＋２ >(ok)\n", host.Show().Replace("\r", ""));
@@ -97,7 +88,7 @@ namespace Tests
         [Fact]
         public void TheShopsSecondTabSellsTheGuidebookForItsPriceOnce()
         {
-            var host = ToSlgMain();
+            var host = Game.StartAtSlgMain();
             var p = host.Param();
             host.Type("click buttonMap", "wait 0.5", "click buttonShop", "wait 1", "key Enter", "wait 1");
             Assert.Contains("[SlgMoney] 50,000", host.Show());
@@ -115,7 +106,7 @@ namespace Tests
         [Fact]
         public void TheWeekendsNextWeekShowsTheCardAndAdvancesTheWeek()
         {
-            var host = ToSlgMain();
+            var host = Game.StartAtSlgMain();
             var p = host.Param();
             SpendTheLastAction(host);
             Assert.True(host.IsOpen<SlgMain>());
@@ -130,7 +121,7 @@ namespace Tests
         [Fact]
         public void TheTrialsLastWeekEndsOnTheTrialScreenWhoseOkReturnsToTheTitle()
         {
-            var host = ToSlgMain();
+            var host = Game.StartAtSlgMain();
             var p = host.Param();
             p.SetParameter("manage_week_count", 20);
             SpendTheLastAction(host);

@@ -10,14 +10,6 @@ namespace Tests
     // SLG jobs from the host's start: a new game through the prologue-skip path opens the SLG main.
     public class SlgTests
     {
-        static GameHost ToSlgMain()
-        {
-            var host = Game.Start();
-            host.Param().SetParameterBoolean("ReadScenario[M2].SystemReadFlg", true);
-            host.Type("click buttonStart", "wait 0.5", "click yes", "wait 0.5");
-            return host;
-        }
-
         // A click on a job row, found by the title its button shows.
         static void TapJob(GameHost host, string title)
         {
@@ -27,7 +19,7 @@ namespace Tests
         [Fact]
         public void SlgMainOpensWithItsHudAndMenuAndTheMenuOpensTheItemBag()
         {
-            var host = ToSlgMain();
+            var host = Game.StartAtSlgMain();
             Assert.True(host.IsOpen<SlgMain>());
             Assert.True(host.IsOpen<SlgMenu>());
             Assert.Contains("[SlgDate] 4 1", host.Show());
@@ -39,7 +31,7 @@ namespace Tests
             host.Type("click buttonBackLog", "wait 0.5");
             Assert.Equal(AdvUiManager.UiStatus.Backlog, host.Find<AdvEngine>().UiManager.Status);
 
-            host = ToSlgMain();
+            host = Game.StartAtSlgMain();
             host.Type("click buttonItem", "wait 0.5");
             Assert.True(host.IsOpen<SlgItem>());
             Assert.False(host.IsOpen<SlgMain>());
@@ -48,7 +40,7 @@ namespace Tests
         [Fact]
         public void VisitingASpotCostsAnActionRunsItsResultsPlaysTheEventAndComesBackWithTheLovePointDialog()
         {
-            var host = ToSlgMain();
+            var host = Game.StartAtSlgMain();
             var p = host.Param();
             host.Type("click buttonMap", "wait 0.5");
             Assert.True(host.IsOpen<SlgMap>());
@@ -80,7 +72,7 @@ namespace Tests
         [Fact]
         public void TheShopPlaysItsEventThenBuysAndSellsThroughTheItemDialogAndRefusesWhatMoneyCannotPay()
         {
-            var host = ToSlgMain();
+            var host = Game.StartAtSlgMain();
             var p = host.Param();
             host.Type("click buttonMap", "wait 0.5", "click buttonShop", "wait 0.5");
             Assert.Contains("お買い物", host.Show());
@@ -132,7 +124,7 @@ namespace Tests
         [InlineData(3, 47900)]
         public void TheShopSellsAtItsSalePriceInTheThirdWeek(int week, int money)
         {
-            var host = ToSlgMain();
+            var host = Game.StartAtSlgMain();
             var p = host.Param();
             p.SetParameterInt("manage_week", week);
             host.Type("click buttonMap", "wait 0.5", "click buttonShop", "wait 0.5");
@@ -148,7 +140,7 @@ namespace Tests
         [Fact]
         public void WorkingAJobPaysBaseAndBonusCostsItsActionsGivesItsStatusAndItemAndOkGoesBackToTheMap()
         {
-            var host = ToSlgMain();
+            var host = Game.StartAtSlgMain();
             var p = host.Param();
             host.Type("click buttonMap", "wait 0.5", "click buttonJob", "wait 0.5");
             string list = host.Show();
@@ -180,7 +172,7 @@ namespace Tests
         [InlineData(1, "今日もよろしく頼むよ")]
         public void AJobPlaysItsScenarioOrTheJobSubEventThenShowsThePay(int jobsDone, string line)
         {
-            var host = ToSlgMain();
+            var host = Game.StartAtSlgMain();
             var p = host.Param();
             p.SetParameterInt("job_count", jobsDone);
             host.Type("click buttonMap", "wait 0.5", "click buttonJob", "wait 0.5");
@@ -204,7 +196,7 @@ namespace Tests
         [InlineData(3)]
         public void FishingEndsInOneOfItsFourOutcomes(int outcome)
         {
-            var host = ToSlgMain();
+            var host = Game.StartAtSlgMain();
             var p = host.Param();
             p.SetParameterInt("job_count", 1);
             host.Type("click buttonMap", "wait 0.5", "click buttonJob", "wait 0.5");
@@ -237,7 +229,7 @@ namespace Tests
         [Fact]
         public void AtZeroActionsTheWeekendComesAndNextWeekRollsTheDateRefillsActionsAndResetsJobs()
         {
-            var host = ToSlgMain();
+            var host = Game.StartAtSlgMain();
             var p = host.Param();
             p.SetParameterInt("status_action", 0);
             p.SetParameterBoolean("Job[w1].SameDayDone", true);
@@ -266,7 +258,7 @@ namespace Tests
         [InlineData(false, false)]
         public void PastTheLastWeekTheTrialEndsOrTheGameEnds(bool trial, bool afterSeen)
         {
-            var host = ToSlgMain();
+            var host = Game.StartAtSlgMain();
             var p = host.Param();
             p.SetParameterBoolean("system_trial", trial);
             p.SetParameterInt("manage_week_count", trial ? (afterSeen ? 5 : 20) : 48);
@@ -289,7 +281,7 @@ namespace Tests
         [Fact]
         public void AfterHeavyDrinkingTheNextWeekPlaysF27ThenTheMain()
         {
-            var host = ToSlgMain();
+            var host = Game.StartAtSlgMain();
             var p = host.Param();
             p.SetParameterBoolean("club_deisui_flg", true);
             p.SetParameterBoolean("manage_weekend", true);
@@ -304,7 +296,7 @@ namespace Tests
         [Fact]
         public void TheBagUsesAnItemThroughTheItemDialog()
         {
-            var host = ToSlgMain();
+            var host = Game.StartAtSlgMain();
             var p = host.Param();
             p.SetParameterInt("Item[Item2].Num", 2);
             p.SetParameterInt("Item[Item4].Num", 1);
@@ -323,7 +315,7 @@ namespace Tests
         [Fact]
         public void TheScenarioItemPickAddsTheChosenItemAndPlaysItsOkResult()
         {
-            var host = ToSlgMain();
+            var host = Game.StartAtSlgMain();
             var p = host.Param();
             host.Find<SlgItemSelect>().Show();
             host.Find<SlgItemSelect>().gameObject.SetActive(true);
@@ -338,7 +330,7 @@ namespace Tests
         [Fact]
         public void LovePointsAreClampedAndGiveTheLoveLevel()
         {
-            var host = ToSlgMain();
+            var host = Game.StartAtSlgMain();
             var p = host.Param();
             var slg = host.Find<Slg>();
             slg.AddHeroineLovePoint("A", 23);
@@ -359,7 +351,7 @@ namespace Tests
         [Fact]
         public void TheMenuBadgesShowAReadyMissionAndTheMissionsClaimItsReward()
         {
-            var host = ToSlgMain();
+            var host = Game.StartAtSlgMain();
             var p = host.Param();
             p.SetParameterInt("manage_money", 60000);
             host.Type("click buttonMap", "wait 0.5", "key Escape", "wait 0.5");
@@ -388,7 +380,7 @@ namespace Tests
         [Fact]
         public void ALinkChatChoiceAddsLovePointsSetsTheReadFlagsAndTheHistoryShowsTheThread()
         {
-            var host = ToSlgMain();
+            var host = Game.StartAtSlgMain();
             var p = host.Param();
             Assert.True(host.Find<SlgMain>().IconLink.activeSelf);
             host.Type("click buttonLink", "wait 1");
@@ -418,7 +410,7 @@ namespace Tests
         [Fact]
         public void TheZTimelineShowsTheArrivedPostsAndMarksThemShownAndTheScheduleListsTheMonth()
         {
-            var host = ToSlgMain();
+            var host = Game.StartAtSlgMain();
             var p = host.Param();
             Assert.Equal(2, host.Find<SlgZ>().GetNewCount());
             host.Type("click buttonZ", "wait 1");
@@ -447,7 +439,7 @@ namespace Tests
         [Fact]
         public void AClubSpotOnTheMapCostsAnActionAndEntersTheClub()
         {
-            var host = ToSlgMain();
+            var host = Game.StartAtSlgMain();
             var p = host.Param();
             p.SetParameterInt("Map[e2].Count", 1);
             host.Type("click buttonMap", "wait 0.5");
@@ -467,7 +459,7 @@ namespace Tests
         [Fact]
         public void TheDateAndStatusHudMoveForTheMapAndBackForTheMain()
         {
-            var host = ToSlgMain();
+            var host = Game.StartAtSlgMain();
             var date = (UnityEngine.RectTransform)host.Find<SlgDate>().transform;
             var status = (UnityEngine.RectTransform)host.Find<SlgStatus>().transform;
             var atMain = (date.anchoredPosition, status.anchoredPosition);
@@ -481,7 +473,7 @@ namespace Tests
         [Fact]
         public void Item31PlaysItsVoiceInThePlayModeThenResumesTheWeekdayBgm()
         {
-            var host = ToSlgMain();
+            var host = Game.StartAtSlgMain();
             var p = host.Param();
             // Its row in the bag, tapped as a player does.
             p.SetParameterInt("Item[Item31].Num", 1);
@@ -500,7 +492,7 @@ namespace Tests
         [Fact]
         public void SellingAKakejikuSetsTheNgFlagAndSellingTheLuckyCatTheOkFlag()
         {
-            var host = ToSlgMain();
+            var host = Game.StartAtSlgMain();
             var p = host.Param();
             p.SetParameterInt("Item[Item9-1].Num", 1);
             p.SetParameterInt("Item[P13].Num", 1);

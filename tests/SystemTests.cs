@@ -10,21 +10,12 @@ namespace Tests
     // System screens from the host's start: save/load, config, gallery, backlog, menu, manual, dialogs, game end.
     public class SystemTests
     {
-        // New game after the prologue was read: the skip question, Yes → SLG main.
-        static GameHost StartAtSlgMain()
-        {
-            var host = Game.Start();
-            host.Param().SetParameter("ReadScenario[M2].SystemReadFlg", true);
-            host.Type("click buttonStart", "wait 0.5", "click yes", "wait 1");
-            return host;
-        }
-
         static CommonLib.View.Dialog Dialog(GameHost host) => host.Find<UtageUguiMainGameCustom>().dialog;
 
         [Fact]
         public void SaveAsksBeforeOverwritingAndLoadRestoresTheParamsAndReopensSlgMain()
         {
-            var host = StartAtSlgMain();
+            var host = Game.StartAtSlgMain();
             var p = host.Param();
             p.SetParameter("manage_money", 111);
             host.Type("click buttonMenu", "click buttonSave", "wait 0.3", "click Slot1/button");
@@ -55,7 +46,7 @@ namespace Tests
         [Fact]
         public void LoadPlaysTheSavedScenarioLabelAgain()
         {
-            var host = StartAtSlgMain();
+            var host = Game.StartAtSlgMain();
             host.Do<AdvEngine>(x => x.JumpScenario("SysDialogDone"));
             host.Wait(0.5f);
             host.Type("click buttonMenu", "click buttonSave", "wait 0.3", "click Slot2/button", "key Escape",
@@ -70,7 +61,7 @@ namespace Tests
         [Fact]
         public void LoadingAnEmptySlotDoesNothing()
         {
-            var host = StartAtSlgMain();
+            var host = Game.StartAtSlgMain();
             host.Type("click buttonMenu", "click buttonLoad", "wait 0.3", "click Slot2/button", "wait 0.5");
             Assert.False(host.IsOpen<CommonLib.View.Dialog>());
             Assert.True(host.IsOpen<UtageUguiSaveLoadCustom>());
@@ -171,7 +162,7 @@ namespace Tests
         [Fact]
         public void SlgMenuOpensTheSystemMenuAndTheBacklog()
         {
-            var host = StartAtSlgMain();
+            var host = Game.StartAtSlgMain();
             host.Type("click buttonMenu");
             Assert.True(host.IsOpen<MenuGroup>());
             host.Type("click MenuGroup/buttonConfig", "wait 0.3");
@@ -185,7 +176,7 @@ namespace Tests
         [Fact]
         public void ManualShowsUnreadPagesOnItsOwnOnceAndAlwaysFromTheMenu()
         {
-            var host = StartAtSlgMain();
+            var host = Game.StartAtSlgMain();
             var p = host.Param();
             p.SetParameter("Item[SYS1].Num", 9);
             host.Do<SlgMain>(x => x.Open());
@@ -212,7 +203,7 @@ namespace Tests
         [Fact]
         public void AlertsBlockInputUntilClosedThenRunTheirCallback()
         {
-            var host = StartAtSlgMain();
+            var host = Game.StartAtSlgMain();
             host.Do<AdvEngine>(x => x.JumpScenario("SysDialog"));
             host.Wait(0.5f);
             Assert.Contains("お知らせです", host.Show());
@@ -242,7 +233,7 @@ namespace Tests
         [Fact]
         public void ItemDialogUsesBuysAndSellsTheChosenQuantity()
         {
-            var host = StartAtSlgMain();
+            var host = Game.StartAtSlgMain();
             var p = host.Param();
             int talk = p.GetParameterInt("status_talk");
             host.Type("click buttonItem", "wait 0.5", "click 栄養ドリンク", "wait 0.3");
@@ -267,7 +258,7 @@ namespace Tests
         [Fact]
         public void BuyingWithTooLittleMoneyChangesNothing()
         {
-            var host = StartAtSlgMain();
+            var host = Game.StartAtSlgMain();
             var p = host.Param();
             p.SetParameter("manage_money", 500);
             OpenShopBuyList(host);
@@ -279,7 +270,7 @@ namespace Tests
         [Fact]
         public void FinishCountShowsItsGaugeOnlyWhenTheOptionIsOn()
         {
-            var host = StartAtSlgMain();
+            var host = Game.StartAtSlgMain();
             var finish = host.Find<Adv>().finishCount;
             host.Do<AdvEngine>(x => x.JumpScenario("SysFinishCount"));
             host.Wait(1f);
@@ -320,7 +311,7 @@ namespace Tests
         [Fact]
         public void TrialEndScreenOkEndsTheGameAndReturnsToTheTitle()
         {
-            var host = StartAtSlgMain();
+            var host = Game.StartAtSlgMain();
             var p = host.Param();
             p.SetParameter("manage_weekend", true);
             p.SetParameter("manage_week_count", 20);
@@ -336,7 +327,7 @@ namespace Tests
         [Fact]
         public void MissionRewardDialogRunsTheRewardAfterOk()
         {
-            var host = StartAtSlgMain();
+            var host = Game.StartAtSlgMain();
             var p = host.Param();
             p.SetParameter("Item[SYS1].Num", 9);
             host.Type("click buttonMission", "wait 0.5", "click itemPrefub(Clone)", "wait 0.3");

@@ -1,6 +1,7 @@
 // Stand-in for Utage's AdvEngine: boots from the scenario book, owns params, config, scenario player, page, selections, backlog, sound and saves, and drives them each frame.
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using UnityEngine;
 
 namespace Utage
@@ -587,72 +588,55 @@ namespace Utage
 
         public static void ReadCgGallerySheet(StringGrid grid, List<AdvCgGallerySettingData> list)
         {
-            if (grid.Rows.Count == 0)
+            foreach (string[] c in LabelRows(grid, "Label", "FileName", "Category"))
             {
-                return;
-            }
-            Dictionary<string, int> cols = HeaderColumns(grid.Rows[0]);
-            int cLabel = Col(cols, "Label", 0);
-            int cFile = Col(cols, "FileName", 1);
-            int cCategory = Col(cols, "Category", 2);
-            for (int r = 1; r < grid.Rows.Count; r++)
-            {
-                StringGridRow row = grid.Rows[r];
-                string label = row.GetCell(cLabel).Trim();
-                if (label.Length == 0 || row.IsCommentOut)
-                {
-                    continue;
-                }
-                list.Add(new AdvCgGallerySettingData { Key = label, FileName = row.GetCell(cFile).Trim(), Category = row.GetCell(cCategory).Trim() });
+                list.Add(new AdvCgGallerySettingData { Key = c[0], FileName = c[1], Category = c[2] });
             }
         }
 
         public static void ReadSceneGallerySheet(StringGrid grid, List<AdvSceneGallerySettingData> list)
         {
-            if (grid.Rows.Count == 0)
+            foreach (string[] c in LabelRows(grid, "Label", "Title", "Category"))
             {
-                return;
-            }
-            Dictionary<string, int> cols = HeaderColumns(grid.Rows[0]);
-            int cLabel = Col(cols, "Label", 0);
-            int cTitle = Col(cols, "Title", 1);
-            int cCategory = Col(cols, "Category", 2);
-            for (int r = 1; r < grid.Rows.Count; r++)
-            {
-                StringGridRow row = grid.Rows[r];
-                string label = AdvScenarioPlayer.NormalizeLabel(row.GetCell(cLabel));
-                if (label.Length == 0 || row.IsCommentOut)
+                string label = AdvScenarioPlayer.NormalizeLabel(c[0]);
+                if (label.Length > 0)
                 {
-                    continue;
+                    list.Add(new AdvSceneGallerySettingData { ScenarioLabel = label, Title = c[1], Category = c[2] });
                 }
-                list.Add(new AdvSceneGallerySettingData { ScenarioLabel = label, Title = row.GetCell(cTitle).Trim(), Category = row.GetCell(cCategory).Trim() });
             }
         }
 
         public static void ReadSoundSheet(StringGrid grid, AdvSoundSetting setting)
         {
-            if (grid.Rows.Count == 0)
+            foreach (string[] c in LabelRows(grid, "Label", "Type", "FileName"))
             {
-                return;
-            }
-            Dictionary<string, int> cols = HeaderColumns(grid.Rows[0]);
-            int cLabel = Col(cols, "Label", 0);
-            int cType = Col(cols, "Type", 1);
-            int cFile = Col(cols, "FileName", 2);
-            for (int r = 1; r < grid.Rows.Count; r++)
-            {
-                StringGridRow row = grid.Rows[r];
-                string label = row.GetCell(cLabel).Trim();
-                if (label.Length == 0 || row.IsCommentOut)
-                {
-                    continue;
-                }
                 SoundType type;
-                if (!Enum.TryParse(row.GetCell(cType).Trim(), true, out type))
+                if (!Enum.TryParse(c[1], true, out type))
                 {
                     type = SoundType.Bgm;
                 }
-                setting.Add(new AdvSoundSettingData { Key = label, Type = type, FileName = row.GetCell(cFile).Trim() });
+                setting.Add(new AdvSoundSettingData { Key = c[0], Type = type, FileName = c[2] });
+            }
+        }
+
+        // The rows of a label sheet (header row, then one row a label; comment rows and rows without a label skipped):
+        // the trimmed cells of the named columns, each found by its header or else by its place in the list.
+        static IEnumerable<string[]> LabelRows(StringGrid grid, params string[] columns)
+        {
+            if (grid.Rows.Count == 0)
+            {
+                yield break;
+            }
+            Dictionary<string, int> cols = HeaderColumns(grid.Rows[0]);
+            int[] index = columns.Select((name, i) => Col(cols, name, i)).ToArray();
+            for (int r = 1; r < grid.Rows.Count; r++)
+            {
+                StringGridRow row = grid.Rows[r];
+                string[] cells = index.Select(i => row.GetCell(i).Trim()).ToArray();
+                if (cells[0].Length > 0 && !row.IsCommentOut)
+                {
+                    yield return cells;
+                }
             }
         }
 

@@ -256,7 +256,7 @@ namespace Host
                 return held.OfType<Delegate>().Any(x => x != d && Calls(x, typeName, methodName, arg, labels));
             }
             bool calls = d.Method.Name == methodName
-                || (d.Method.Name.StartsWith("<") && CalledMethods(d.Method).Any(m => m.Name == methodName))
+                || (d.Method.Name.StartsWith("<") && SceneBuilder.CalledMethods(d.Method).Any(m => m.Name == methodName))
                 || held.OfType<MethodInfo>().Any(m => m.Name == methodName);
             if (!calls)
             {
@@ -314,31 +314,6 @@ namespace Host
             return o.GetType().GetFields(BindingFlags.Instance | BindingFlags.Public).Select(f => f.GetValue(o))
                 .Concat(o.GetType().GetProperties(BindingFlags.Instance | BindingFlags.Public).Where(p => p.GetIndexParameters().Length == 0).Select(p => p.GetValue(o)))
                 .Any(v => (v is string || (v != null && v.GetType().IsPrimitive)) && System.Convert.ToString(v, CultureInfo.InvariantCulture) == arg);
-        }
-
-        // The methods a lambda's body calls (its call and callvirt instructions).
-        static IEnumerable<MethodBase> CalledMethods(MethodInfo m)
-        {
-            byte[] il = m.GetMethodBody()?.GetILAsByteArray() ?? new byte[0];
-            for (int i = 0; i + 4 < il.Length; i++)
-            {
-                if (il[i] != 0x28 && il[i] != 0x6F)
-                {
-                    continue;
-                }
-                MethodBase called = null;
-                try
-                {
-                    called = m.Module.ResolveMethod(BitConverter.ToInt32(il, i + 1));
-                }
-                catch (Exception)
-                {
-                }
-                if (called != null)
-                {
-                    yield return called;
-                }
-            }
         }
 
         // The screen: each open screen and HUD with its texts and enabled buttons (by label; ">" marks the key focus).

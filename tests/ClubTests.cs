@@ -265,7 +265,8 @@ namespace Tests
         [Fact]
         public void WhenTimeRunsOutTheExtendPromptPaysForTwoMoreAndTheSecondEndGoesToResultAndNextCheck()
         {
-            var host = StartVisit("A");
+            // An earlier visit's spend does not count in this visit's result.
+            var host = StartVisit("A", setup: "club_result_money=2000");
             int money = Int(host, "manage_money");
             Set(host, "club_time=1");
             host.Type("click commandTalk", "wait 2");

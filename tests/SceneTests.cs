@@ -36,6 +36,17 @@ namespace Tests
             Assert.Equal(AdvUiManager.UiStatus.Backlog, host.Find<AdvEngine>().UiManager.Status);
         }
 
+        // A view enabled in the frame of the Escape that reopened it reads that Escape only from the next frame.
+        [Fact]
+        public void OneEscapeClosesOnlyTheViewOpenedOverTheMap()
+        {
+            var host = Game.StartAtSlgMain();
+            host.Type("click buttonMap", "wait 0.5", "click buttonItem", "wait 0.5", "key Escape", "wait 0.5");
+            Assert.True(host.IsOpen<SlgMap>());
+            host.Type("click buttonMission", "wait 0.5", "key Escape", "wait 0.5");
+            Assert.True(host.IsOpen<SlgMap>());
+        }
+
         [Fact]
         public void SystemMenuButtonsOpenSaveWithItsSlotTemplateAndConfigAndClose()
         {

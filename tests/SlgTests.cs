@@ -164,6 +164,9 @@ namespace Tests
 
             host.Type("click buttonOk", "wait 1.5");
             Assert.True(host.IsOpen<SlgMap>());
+            // Opened again, the list shows no old result.
+            host.Type("click buttonJob", "wait 0.5");
+            Assert.DoesNotContain("(buttonOk)", host.Show());
         }
 
         // The first job of a week plays the job's ResultScenario; from the second on, the SlgJob sub-event e20 plays once.
@@ -306,10 +309,16 @@ namespace Tests
             host.Type("click 化粧水", "wait 0.5", "click yes", "wait 1");
             Assert.Equal(1, p.GetParameterInt("Item[Item2].Num"));
             Assert.Equal(20, p.GetParameterInt("status_looks"));
+            host.Type("click ok", "wait 0.5");
 
             host.Type("click 町のガイドブック", "wait 0.5", "click yes", "wait 1");
             Assert.Equal(0, p.GetParameterInt("Item[Item4].Num"));
             Assert.Contains("ガイドブックで町に詳しくなった", host.Show());
+            // After the item's scenario the player is back on the SLG main with its effect.
+            host.Type("key Enter", "wait 1");
+            Assert.True(host.IsOpen<SlgMain>());
+            Assert.Equal(13, p.GetParameterInt("status_talk"));
+            Assert.DoesNotContain(StubRuntime.Logs, l => l.Key == LogType.Error);
         }
 
         [Fact]
@@ -338,6 +347,13 @@ namespace Tests
             Assert.Equal(4, p.GetParameterInt("Heroine[A].Love"));
             host.Type("click buttonLove", "wait 0.5");
             Assert.Contains(" 4 (loveGauge)", host.Show().Split('\n').Single(l => l.StartsWith("[SlgLove]")));
+            Assert.Equal(4f, host.Find<SlgLove>().loveGauge.value);
+            // The shift buttons page to the next heroine and back.
+            slg.AddHeroineLovePoint("B", 10);
+            host.Type("click buttonShiftRight", "wait 0.5");
+            Assert.Contains("みく", host.Show().Split('\n').Single(l => l.StartsWith("[SlgLove]")));
+            Assert.Equal(2f, host.Find<SlgLove>().loveGauge.value);
+            host.Type("click buttonShiftLeft", "wait 0.5");
             Assert.Equal(4f, host.Find<SlgLove>().loveGauge.value);
             slg.AddHeroineLovePoint("A", 1000);
             Assert.Equal(500, p.GetParameterInt("Heroine[A].LovePoint"));

@@ -374,11 +374,12 @@ namespace UnityEngine
             }
         }
 
+        // As Unity does, a behaviour enabled during the pass gets its first call in the next frame.
         private static void CallOnRunning(string message)
         {
-            foreach (Behaviour b in s_Behaviours.ToArray())
+            foreach (Behaviour b in s_Behaviours.Where(x => x.m_EnabledState && x.m_Started).ToArray())
             {
-                if (b.m_EnabledState && b.m_Started && !b.m_Destroyed)
+                if (b.m_EnabledState && !b.m_Destroyed)
                 {
                     MethodInfo m = FindLifecycleMethod(b.GetType(), message);
                     if (m != null)

@@ -182,7 +182,7 @@ namespace UserScripts
 
         private void RequestReselectAfterBuild()
         {
-            if ((inputActionManager == null) == true)
+            if ((inputActionManager == null) == true || (isActiveAndEnabled) == false)
             {
                 return;
             }

@@ -46,6 +46,7 @@ namespace UserScripts
             club.entry.gameObject.SetActive(false);
 
             param.club.Init = false;
+            param.club.ResultMoney = 0;
             param.club.TIME_MAX = param.club.TIME_INIT;
             param.club.Time = param.club.TIME_INIT;
 

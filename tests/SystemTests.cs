@@ -18,23 +18,23 @@ namespace Tests
             var host = Game.StartAtSlgMain();
             var p = host.Param();
             p.SetParameter("manage_money", 111);
-            host.Type("click buttonMenu", "click buttonSave", "wait 0.3", "click Slot1/button");
+            host.Type("click buttonMenu", "click buttonSave", "wait 0.3", "click Slot1");
             string file = Path.Combine(host.Root, "SaveData", "save_01.json");
             Assert.True(File.Exists(file));
 
             p.SetParameter("manage_money", 222);
-            host.Type("click Slot1/button", "wait 0.5");
+            host.Type("click Slot1", "wait 0.5");
             Assert.Contains("上書きしますか？", host.Show());
             host.Type("click no", "wait 0.5");
             Assert.Contains("111", File.ReadAllText(file));
-            host.Type("click Slot1/button", "wait 0.5", "click yes", "wait 0.5");
+            host.Type("click Slot1", "wait 0.5", "click yes", "wait 0.5");
             Assert.Contains("222", File.ReadAllText(file));
             host.Type("key Escape", "wait 0.5");
             Assert.False(host.IsOpen<UtageUguiSaveLoadCustom>());
             Assert.True(host.IsOpen<SlgMain>());
 
             p.SetParameter("manage_money", 999);
-            host.Type("click buttonMenu", "click buttonLoad", "wait 0.3", "click Slot1/button", "wait 0.5");
+            host.Type("click buttonMenu", "click buttonLoad", "wait 0.3", "click Slot1", "wait 0.5");
             Assert.Contains("ロードしますか？", host.Show());
             host.Type("click yes", "wait 2");
             Assert.Equal(222, p.GetParameterInt("manage_money"));
@@ -43,16 +43,28 @@ namespace Tests
             Assert.True(host.Find<Slg>().bg.gameObject.activeInHierarchy);
         }
 
+        // Keys on the save screen opened over the prologue's text: the focused slot saves, and the text behind stays.
+        [Fact]
+        public void EnterOnTheFocusedSaveSlotSavesItAndTheTextBehindTheMenuStays()
+        {
+            var host = Game.Start();
+            host.Type("key Enter", "wait 1", "click MessageWindow", "wait 1");
+            Assert.Contains("まずは町の様子を見てみよう。", host.Show());
+            host.Type("click buttonMenu", "click buttonSave", "wait 0.5", "key Enter", "wait 0.5");
+            Assert.True(File.Exists(Path.Combine(host.Root, "SaveData", "save_01.json")));
+            Assert.Contains("[MessageWindow] 主人公 まずは町の様子を見てみよう。", host.Show());
+        }
+
         [Fact]
         public void LoadPlaysTheSavedScenarioLabelAgain()
         {
             var host = Game.StartAtSlgMain();
             host.Do<AdvEngine>(x => x.JumpScenario("SysDialogDone"));
             host.Wait(0.5f);
-            host.Type("click buttonMenu", "click buttonSave", "wait 0.3", "click Slot2/button", "key Escape",
+            host.Type("click buttonMenu", "click buttonSave", "wait 0.3", "click Slot2", "key Escape",
                 "wait 0.3", "key Enter", "wait 0.5");
             Assert.True(host.Find<AdvEngine>().IsEndScenario);
-            host.Type("click buttonMenu", "click buttonLoad", "wait 0.3", "click Slot2/button", "wait 0.5", "click yes", "wait 2");
+            host.Type("click buttonMenu", "click buttonLoad", "wait 0.3", "click Slot2", "wait 0.5", "click yes", "wait 2");
             Assert.False(host.Find<AdvEngine>().IsEndScenario);
             Assert.Contains("お知らせを閉じた。", host.Show());
             Assert.True(host.IsOpen<SlgMain>());
@@ -62,7 +74,7 @@ namespace Tests
         public void LoadingAnEmptySlotDoesNothing()
         {
             var host = Game.StartAtSlgMain();
-            host.Type("click buttonMenu", "click buttonLoad", "wait 0.3", "click Slot2/button", "wait 0.5");
+            host.Type("click buttonMenu", "click buttonLoad", "wait 0.3", "click Slot2", "wait 0.5");
             Assert.False(host.IsOpen<CommonLib.View.Dialog>());
             Assert.True(host.IsOpen<UtageUguiSaveLoadCustom>());
             host.Type("key Escape");
@@ -116,8 +128,11 @@ namespace Tests
             Assert.Equal(1280, UnityEngine.Screen.width);
             host.Type("key rightArrow", "wait 0.5");
             Assert.Equal(CommonLib.Manager.ScreenManager.ScreenSizeType.FullScreen, screen.CurrentScreenSize);
+            // The selector's arrows step from the value the keys left.
+            host.Type("click clickNext", "wait 0.5");
+            Assert.Equal(CommonLib.Manager.ScreenManager.ScreenSizeType.HD_1920x1080, screen.CurrentScreenSize);
             host.Type("key leftArrow", "wait 0.5");
-            Assert.Equal(CommonLib.Manager.ScreenManager.ScreenSizeType.HD_1280x720, screen.CurrentScreenSize);
+            Assert.Equal(CommonLib.Manager.ScreenManager.ScreenSizeType.FullScreen, screen.CurrentScreenSize);
         }
 
         [Fact]

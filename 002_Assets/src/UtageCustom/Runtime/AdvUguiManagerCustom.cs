@@ -15,6 +15,9 @@ namespace UtageCustom
         [SerializeField] private int suppressFrames = 2;
         [SerializeField] private float suppressSeconds = 0.15f;
 
+        //サブ画面（セーブ・ロード・コンフィグ・マニュアル）表示中は本文送りしない（Menu.IsMenuBlockingInput と同じ）
+        [SerializeField] private UserScripts.MenuGroup menuGroup;
+
         //本文送りを抑止する最終フレーム
         private int suppressInputUntilFrame = -1;
         //本文送りを抑止する時刻（実時間）
@@ -44,11 +47,11 @@ namespace UtageCustom
         }
 
         /// <summary>
-        /// 本文送り入力（クリック・Enter・Space）。画面を閉じた直後は無視する。
+        /// 本文送り入力（クリック・Enter・Space）。画面を閉じた直後とサブ画面表示中は無視する。
         /// </summary>
         public override void OnInputSendMessage()
         {
-            if (IsSuppressingMessageInput)
+            if (IsSuppressingMessageInput || (menuGroup != null && menuGroup.IsSubViewOpen()))
             {
                 return;
             }

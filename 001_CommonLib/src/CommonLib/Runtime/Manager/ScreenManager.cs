@@ -85,6 +85,7 @@ namespace CommonLib.Manager
 
             ApplyCurrentScreenSize();
             RefreshLabel();
+            SyncSelector();
         }
 
         public void SetScreenSize(ScreenSizeType type)

@@ -59,6 +59,19 @@ namespace Tests
         }
 
         [Fact]
+        public void LoadFromTheSystemMenuClosesTheMenuAndLeavesNoAdvScreenOverTheSlg()
+        {
+            var host = Game.StartAtSlgMain();
+            host.Type("click buttonMenu", "click buttonSave", "wait 0.3", "click Slot1/button", "key Escape", "wait 0.3",
+                "click buttonLoad", "wait 0.3", "click Slot1/button", "wait 0.5", "click yes", "wait 2");
+            string screens = host.Show();
+            Assert.DoesNotContain("[Menu]", screens);
+            Assert.DoesNotContain("[UtageUguiMainGameCustom]", screens);
+            Assert.DoesNotContain("[MenuGroup]", screens);
+            Assert.Contains("[SlgMain]", screens);
+        }
+
+        [Fact]
         public void LoadingAnEmptySlotDoesNothing()
         {
             var host = Game.StartAtSlgMain();

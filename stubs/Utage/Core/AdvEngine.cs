@@ -34,6 +34,7 @@ namespace Utage
         AdvUiManager uiManager;
 
         bool isBooted;
+        bool isLoadingSave;
         AdvParamManager savePointParam;
         string savePointLabel = "";
 
@@ -110,13 +111,13 @@ namespace Utage
         // True until the book is booted (BootFromStringGridDictionary).
         public bool IsWaitBootLoading { get { return !isBooted; } }
 
-        // True while the engine itself loads something. The stand-in has no built-in project and loads
-        // nothing asynchronously, so this is false: AdvDynamicScenarioLoader.Start waits on it (up to 30 s)
-        // before it imports the book, as it waits for Utage's own boot. Wait on IsWaitBootLoading for the book.
-        public bool IsLoading { get { return false; } }
+        // True while the engine itself loads something: only a save being loaded (OpenLoadGame, one frame).
+        // The stand-in has no built-in project, so this is false at boot: AdvDynamicScenarioLoader.Start waits on it
+        // (up to 30 s) before it imports the book, as it waits for Utage's own boot. Wait on IsWaitBootLoading for the book.
+        public bool IsLoading { get { return isLoadingSave; } }
 
-        // True while no scenario plays (also before boot).
-        public bool IsEndScenario { get { return ScenarioPlayer.IsEndScenario; } }
+        // True while no scenario plays (also before boot); false while a save loads, as Utage clears the end when a load starts.
+        public bool IsEndScenario { get { return ScenarioPlayer.IsEndScenario && !isLoadingSave; } }
 
         // The scenario was started by StartSceneGallery (stays true after its end until another start).
         public bool IsSceneGallery { get; private set; }
@@ -343,8 +344,9 @@ namespace Utage
             WriteSystemData();
         }
 
-        // Loads the slot: normal params and struct tables from the slot (system params stay), backlog cleared;
-        // plays the saved label from its start, or stays without a scenario when the save had none.
+        // Loads the slot over a frame, as Utage loads it in a coroutine (IsLoading meanwhile): normal params and struct
+        // tables from the slot (system params stay), backlog cleared; plays the saved label from its start, or stays
+        // without a scenario when the save had none.
         public void OpenLoadGame(AdvSaveData data)
         {
             if (data == null || !data.IsSaved)
@@ -352,6 +354,14 @@ namespace Utage
                 Debug.LogError("[Utage] OpenLoadGame: empty save data");
                 return;
             }
+            isLoadingSave = true;
+            StartCoroutine(CoLoadGame(data));
+        }
+
+        System.Collections.IEnumerator CoLoadGame(AdvSaveData data)
+        {
+            yield return null;
+            isLoadingSave = false;
             IsSceneGallery = false;
             param.InitDefaultNormal(dataManager.SettingDataManager.DefaultParam);
             param.ReadValuesFrom(data.SavedParams, AdvParamData.FileType.Default);

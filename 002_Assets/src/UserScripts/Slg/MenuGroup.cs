@@ -87,6 +87,13 @@ namespace UserScripts
 
         protected virtual void Update()
         {
+            // ロードが始まったら閉じる（ロード後はタイトルからのロードと同じ画面）
+            if (saveLoad != null && saveLoad.Engine.IsLoading)
+            {
+                Close();
+                return;
+            }
+
             // サブ画面の戻る入力はサブ画面側で処理する
             if (IsSubViewOpen())
             {

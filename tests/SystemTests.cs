@@ -74,8 +74,8 @@ namespace Tests
         public void LoadFromTheSystemMenuClosesTheMenuAndLeavesNoAdvScreenOverTheSlg()
         {
             var host = Game.StartAtSlgMain();
-            host.Type("click buttonMenu", "click buttonSave", "wait 0.3", "click Slot1/button", "key Escape", "wait 0.3",
-                "click buttonLoad", "wait 0.3", "click Slot1/button", "wait 0.5", "click yes", "wait 2");
+            host.Type("click buttonMenu", "click buttonSave", "wait 0.3", "click Slot1", "key Escape", "wait 0.3",
+                "click buttonLoad", "wait 0.3", "click Slot1", "wait 0.5", "click yes", "wait 2");
             string screens = host.Show();
             Assert.DoesNotContain("[Menu]", screens);
             Assert.DoesNotContain("[UtageUguiMainGameCustom]", screens);

@@ -129,6 +129,16 @@ namespace Tests
         }
 
         [Fact]
+        public void TheEntrysHeroinesArePickedWithTheKeys()
+        {
+            var host = Game.StartAtSlgMain();
+            host.Find<Slg>().JumpScenario("ClubVisit");
+            host.Type("wait 1", "key downArrow", "key Enter", "wait 2");
+            Assert.Equal("B", Str(host, "club_select_heroine"));
+            Assert.True(host.IsOpen<ClubDrink>());
+        }
+
+        [Fact]
         public void VisitEntersFromAScenarioPaysForADrinkItCanAffordAndShowsTheStatusBar()
         {
             var host = StartVisit("B", null);

@@ -28,6 +28,22 @@ namespace Tests
         }
 
         [Fact]
+        public void AnOpenDialogKeepsTheKeysAmongItsButtons()
+        {
+            var host = Game.Start();
+            host.Type("key downArrow", "key downArrow", "key downArrow", "key buttonSouth", "wait 0.5", "key upArrow", "key upArrow", "key upArrow");
+            Assert.Contains("[Dialog] ゲームを終了しますか？ >(yes) (no)", host.Show());
+            host.Type("key downArrow", "key Enter", "wait 0.5");
+            Assert.False(host.IsOpen<UtageUguiConfigCustom>());
+            Assert.Contains("[UtageUguiTitleCustom] >(buttonStart)", host.Show());
+
+            // The item dialog over the item list.
+            host = Game.StartAtSlgMain();
+            host.Type("click buttonItem", "wait 0.5", "click 栄養ドリンク", "wait 0.5", "key downArrow");
+            Assert.Contains("(yes) >(no)", host.Show());
+        }
+
+        [Fact]
         public void ConfigRowsStepWithLeftAndRightReachedByThePad()
         {
             var host = Game.Start();

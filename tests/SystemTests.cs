@@ -222,6 +222,16 @@ namespace Tests
             Assert.Contains("お知らせを閉じた。", host.Show());
         }
 
+        [Fact]
+        public void TheItemAlertClosesByEnter()
+        {
+            var host = Game.StartAtSlgMain();
+            host.Do<AdvEngine>(x => x.JumpScenario("SysItemGet"));
+            host.Type("wait 0.5", "key Enter", "wait 0.5");
+            Assert.False(host.IsOpen<DialogItemScenario>());
+            Assert.Contains("お知らせを閉じた。", host.Show());
+        }
+
         // The shop's buy list, as a player reaches it from the SLG main.
         static void OpenShopBuyList(GameHost host)
         {

@@ -89,6 +89,9 @@ namespace CommonLib.Manager
 
         private Vector2 lastPointerScreenPosition;
 
+        private bool stickLeftHeld;
+        private bool stickRightHeld;
+
         private bool suppressPointerHighlightUntilMouseMove;
 
         private Coroutine blinkCoroutine;
@@ -658,7 +661,10 @@ namespace CommonLib.Manager
 
             if (button != null)
             {
-                button.onClick.Invoke();
+                if (button.gameObject != gameObject)
+                {
+                    button.onClick.Invoke();
+                }
                 ReselectSelf();
             }
         }
@@ -1363,8 +1369,12 @@ namespace CommonLib.Manager
             {
                 var axis = Gamepad.current.leftStick.ReadValue();
 
+                bool stickLeft = axis.x <= -0.5f && Mathf.Abs(axis.y) < 0.75f;
+                bool stickLeftPressed = stickLeft && !stickLeftHeld;
+                stickLeftHeld = stickLeft;
+
                 if (Gamepad.current.dpad.left.wasPressedThisFrame ||
-                    (axis.x <= -0.5f && Mathf.Abs(axis.y) < 0.75f))
+                    stickLeftPressed)
                 {
                     return true;
                 }
@@ -1388,8 +1398,12 @@ namespace CommonLib.Manager
             {
                 var axis = Gamepad.current.leftStick.ReadValue();
 
+                bool stickRight = axis.x >= 0.5f && Mathf.Abs(axis.y) < 0.75f;
+                bool stickRightPressed = stickRight && !stickRightHeld;
+                stickRightHeld = stickRight;
+
                 if (Gamepad.current.dpad.right.wasPressedThisFrame ||
-                    (axis.x >= 0.5f && Mathf.Abs(axis.y) < 0.75f))
+                    stickRightPressed)
                 {
                     return true;
                 }

@@ -183,6 +183,8 @@ namespace CommonLib.Manager
             }
 
             KillAllTweens();
+            if (isAnimating)
+                ResetVisualPositions();
             isAnimating = false;
         }
 

@@ -595,6 +595,9 @@ namespace CommonLib.Manager
                 // 音量を最新に（Config追従）
                 ApplyVolume(src);
 
+                if (!src.loop)
+                    yield return CoWaitForNaturalEnd(voice, src);
+
                 voice.fadeCoroutine = null;
                 yield break;
             }
@@ -656,6 +659,9 @@ namespace CommonLib.Manager
             if (src != null)
                 src.volume = targetVolume;
 
+            if (src != null && !src.loop)
+                yield return CoWaitForNaturalEnd(voice, src);
+
             voice.fadeCoroutine = null;
         }
 
@@ -703,6 +709,19 @@ namespace CommonLib.Manager
             voice.isPlaying = false;
             voice.fadeCoroutine = null;
 
+            voice.lastUsedAtUnscaledTime = Time.unscaledTime;
+        }
+
+        /// <summary>
+        /// 非ループ再生の自然終了を待ち、Voiceを空きに戻す
+        /// </summary>
+        private IEnumerator CoWaitForNaturalEnd(Voice voice, AudioSource src)
+        {
+            while (src != null && src.isPlaying) yield return null;
+
+            voice.clip = null;
+            voice.key = null;
+            voice.isPlaying = false;
             voice.lastUsedAtUnscaledTime = Time.unscaledTime;
         }
 

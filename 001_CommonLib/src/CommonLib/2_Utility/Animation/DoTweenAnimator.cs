@@ -596,6 +596,7 @@ namespace CommonLib.Animator
         private static int s_inputBlockCount = 0;
         private static EventSystem s_cachedEventSystem = null;
         private static bool s_prevSendNavEvents = true;
+        private static bool s_navBlocked = false;
         private static BaseInputModule[] s_cachedModules = null;
         private static bool[] s_prevModuleEnabled = null;
 
@@ -627,6 +628,7 @@ namespace CommonLib.Animator
             {
                 s_prevSendNavEvents = s_cachedEventSystem.sendNavigationEvents;
                 s_cachedEventSystem.sendNavigationEvents = false;
+                s_navBlocked = true;
             }
 
             if (blockUiInputDuringAnimation)
@@ -664,12 +666,12 @@ namespace CommonLib.Animator
 
             if (s_cachedEventSystem != null)
             {
-                if (disableSendNavigationEvents)
+                if (s_navBlocked)
                 {
                     s_cachedEventSystem.sendNavigationEvents = s_prevSendNavEvents;
                 }
 
-                if (blockUiInputDuringAnimation && s_cachedModules != null && s_prevModuleEnabled != null)
+                if (s_cachedModules != null && s_prevModuleEnabled != null)
                 {
                     for (int i = 0; i < s_cachedModules.Length; i++)
                     {
@@ -684,6 +686,7 @@ namespace CommonLib.Animator
             s_cachedModules = null;
             s_prevModuleEnabled = null;
             s_cachedEventSystem = null;
+            s_navBlocked = false;
         }
 
         // =========================
@@ -979,15 +982,19 @@ namespace CommonLib.Animator
             System.Action onComplete)
         {
             float totalDelay = baseDelay + (intervalBetweenEach * index);
+            int version = _playVersion;
             if (totalDelay > 0f)
             {
                 float t = 0f;
                 while (t < totalDelay)
                 {
+                    if (version != _playVersion) yield break;
                     t += Time.unscaledDeltaTime;
                     yield return null;
                 }
             }
+
+            if (version != _playVersion) yield break;
 
             bool motionDone = false;
             bool fadeDone = !playFadeOnClose;
@@ -1029,6 +1036,7 @@ namespace CommonLib.Animator
                 float t = Mathf.Max(0f, closeDuration);
                 while (t > 0f)
                 {
+                    if (version != _playVersion) yield break;
                     t -= Time.unscaledDeltaTime;
                     yield return null;
                 }
@@ -1052,7 +1060,8 @@ namespace CommonLib.Animator
                 RegisterTween(fadeHandle);
             }
 
-            yield return new WaitUntil(() => motionDone && fadeDone);
+            yield return new WaitUntil(() => (version != _playVersion) || (motionDone && fadeDone));
+            if (version != _playVersion) yield break;
 
             rect.anchoredPosition = startPos;
             rect.localScale = startScale;

@@ -85,12 +85,14 @@ namespace CommonLib.Manager
 
         void LateUpdate()
         {
-            if (!followOnUpdate)
+            if (!IsReady())
             {
                 return;
             }
 
-            if (!IsReady())
+            UpdateSmoothScroll();
+
+            if (!followOnUpdate)
             {
                 return;
             }
@@ -120,8 +122,6 @@ namespace CommonLib.Manager
                     ScrollToFocusedObject(focused);
                 }
             }
-
-            UpdateSmoothScroll();
         }
 
         private bool CanAutoScrollByCurrentInput()
@@ -152,22 +152,22 @@ namespace CommonLib.Manager
                 return false;
             }
 
-            if (gamepad.dpad.up.wasPressedThisFrame)
+            if (gamepad.dpad.up.isPressed)
             {
                 return true;
             }
 
-            if (gamepad.dpad.down.wasPressedThisFrame)
+            if (gamepad.dpad.down.isPressed)
             {
                 return true;
             }
 
-            if (gamepad.dpad.left.wasPressedThisFrame)
+            if (gamepad.dpad.left.isPressed)
             {
                 return true;
             }
 
-            if (gamepad.dpad.right.wasPressedThisFrame)
+            if (gamepad.dpad.right.isPressed)
             {
                 return true;
             }
@@ -184,14 +184,14 @@ namespace CommonLib.Manager
                 return false;
             }
 
-            return keyboard.upArrowKey.wasPressedThisFrame
-                || keyboard.downArrowKey.wasPressedThisFrame
-                || keyboard.leftArrowKey.wasPressedThisFrame
-                || keyboard.rightArrowKey.wasPressedThisFrame
-                || keyboard.wKey.wasPressedThisFrame
-                || keyboard.aKey.wasPressedThisFrame
-                || keyboard.sKey.wasPressedThisFrame
-                || keyboard.dKey.wasPressedThisFrame;
+            return keyboard.upArrowKey.isPressed
+                || keyboard.downArrowKey.isPressed
+                || keyboard.leftArrowKey.isPressed
+                || keyboard.rightArrowKey.isPressed
+                || keyboard.wKey.isPressed
+                || keyboard.aKey.isPressed
+                || keyboard.sKey.isPressed
+                || keyboard.dKey.isPressed;
         }
 
         private bool IsMouseInput()

@@ -162,7 +162,7 @@ namespace CommonLib.View
 
             // 2. ドラッグ中は ScrollRectPageInput 側は何もせず OS/Unity のスクロールに任せる。
             //    ただし target を毎フレーム同期して離した瞬間にカクつかないようにする
-            if (isDragging)
+            if (isDragging || scrollRect.velocity.y != 0f)
             {
                 SyncTargetToCurrent();
                 return;
@@ -194,6 +194,9 @@ namespace CommonLib.View
             float viewportHeight = viewport.rect.height;
 
             if (contentHeight <= viewportHeight) return;
+
+            // 慣性を止めてページ送りを優先する
+            scrollRect.StopMovement();
 
             float normalizedStep = (viewportHeight / contentHeight) * pageMultiplier;
 

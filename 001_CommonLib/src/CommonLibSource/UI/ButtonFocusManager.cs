@@ -46,7 +46,10 @@ namespace CommonLib.Manager
             if (targetImage == null) return;
 
             bool active = invert ? !isFocused : isFocused;
-            targetImage.gameObject.SetActive(active);
+            if (targetImage.gameObject == gameObject)
+                targetImage.enabled = active;
+            else
+                targetImage.gameObject.SetActive(active);
         }
     }
 }

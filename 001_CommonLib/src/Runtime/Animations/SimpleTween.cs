@@ -43,6 +43,7 @@ namespace CommonLib.Animator
 
             internal bool IsKilled;
             internal bool IsCompleted;
+            internal Action CompleteNow;
 
             public bool IsPlaying => !IsKilled && !IsCompleted && Coroutine != null;
 
@@ -60,6 +61,8 @@ namespace CommonLib.Animator
                 Unregister(this);
                 Coroutine = null;
                 Owner = null;
+                if (complete && !IsCompleted) CompleteNow?.Invoke();
+                CompleteNow = null;
             }
         }
 
@@ -159,6 +162,8 @@ namespace CommonLib.Animator
             }
 
             var handle = Register(owner, target, "CanvasGroup.alpha");
+            float finalAlpha = loopType == SimpleTweenLoopType.Yoyo ? target.alpha : endValue;
+            handle.CompleteNow = () => { if (target != null) target.alpha = finalAlpha; onComplete?.Invoke(); };
             handle.Coroutine = owner.StartCoroutine(CoFadeCanvasGroup(handle, target, target.alpha, endValue, duration, ease, useUnscaledTime, delay, loopType, loops, onComplete));
             return handle;
         }
@@ -181,6 +186,8 @@ namespace CommonLib.Animator
             }
 
             var handle = Register(owner, target, "Graphic.alpha");
+            float finalAlpha = loopType == SimpleTweenLoopType.Yoyo ? target.color.a : endAlpha;
+            handle.CompleteNow = () => { if (target != null) { Color c = target.color; c.a = finalAlpha; target.color = c; } onComplete?.Invoke(); };
             handle.Coroutine = owner.StartCoroutine(CoFadeGraphic(handle, target, target.color.a, endAlpha, duration, ease, useUnscaledTime, delay, loopType, loops, onComplete));
             return handle;
         }
@@ -202,7 +209,10 @@ namespace CommonLib.Animator
                 return null;
             }
 
+            Kill(target, "RectTransform.anchoredPositionY");
             var handle = Register(owner, target, "RectTransform.anchoredPosition");
+            Vector2 finalPos = loopType == SimpleTweenLoopType.Yoyo ? target.anchoredPosition : endValue;
+            handle.CompleteNow = () => { if (target != null) target.anchoredPosition = finalPos; onComplete?.Invoke(); };
             handle.Coroutine = owner.StartCoroutine(CoMoveAnchor(handle, target, target.anchoredPosition, endValue, duration, ease, useUnscaledTime, delay, loopType, loops, onComplete));
             return handle;
         }
@@ -227,7 +237,10 @@ namespace CommonLib.Animator
             Vector2 endValue = target.anchoredPosition;
             endValue.y = endValueY;
 
+            Kill(target, "RectTransform.anchoredPosition");
             var handle = Register(owner, target, "RectTransform.anchoredPositionY");
+            Vector2 finalPos = loopType == SimpleTweenLoopType.Yoyo ? target.anchoredPosition : endValue;
+            handle.CompleteNow = () => { if (target != null) target.anchoredPosition = finalPos; onComplete?.Invoke(); };
             handle.Coroutine = owner.StartCoroutine(CoMoveAnchor(handle, target, target.anchoredPosition, endValue, duration, ease, useUnscaledTime, delay, loopType, loops, onComplete));
             return handle;
         }
@@ -250,6 +263,8 @@ namespace CommonLib.Animator
             }
 
             var handle = Register(owner, target, "Transform.localScale");
+            Vector3 finalScale = loopType == SimpleTweenLoopType.Yoyo ? target.localScale : endValue;
+            handle.CompleteNow = () => { if (target != null) target.localScale = finalScale; onComplete?.Invoke(); };
             handle.Coroutine = owner.StartCoroutine(CoScale(handle, target, target.localScale, endValue, duration, ease, useUnscaledTime, delay, loopType, loops, onComplete));
             return handle;
         }

@@ -62,6 +62,11 @@ namespace CommonLib.Animator
 				rectTransform = GetComponent<RectTransform>();
 			}
 
+			if (tween != null && tween.IsActive())
+			{
+				rectTransform.localPosition = baseLocalPosition;
+			}
+
 			StopTweenOnly();
 
 			baseLocalPosition = rectTransform.localPosition;

@@ -178,6 +178,7 @@ namespace UserScripts
                 if (data.Status == (int)MissionStatus.Achieved && IsMissionCompleted(data))
                 {
                     int nextStatus = string.Equals(data.ResultExe, "Map", StringComparison.OrdinalIgnoreCase)
+                        || string.Equals(data.ResultExe, "Scenario", StringComparison.OrdinalIgnoreCase)
                         ? (int)MissionStatus.Completed
                         : (int)MissionStatus.Unachieved;
 
@@ -1291,6 +1292,7 @@ namespace UserScripts
                     Count = GetInt (row, Cols.Count, 0),
                     CountMax = GetInt (row, Cols.CountMax, 0),
                     CountMaxDetail = GetStr (row, Cols.CountMaxDetail, ""),
+                    SameDayDone = GetBool (row, Cols.SameDayDone, false),
                     Random = GetBool (row, Cols.Random, false),
                     Cond = GetStr (row, Cols.Cond, ""),
                     CondDetail = GetStr (row, Cols.CondDetail, ""),
@@ -1838,6 +1840,8 @@ namespace UserScripts
                 {
                     Name = GetStr(row, Cols.Name, ""),
                     Id = rid,
+                    ReadFlg = GetBool (row, Cols.ReadFlg, false),
+                    ShowFlg = GetBool (row, Cols.ShowFlg, false),
                     Cond = GetStr (row, Cols.Cond, ""),
                     Month     = GetInt(row, Cols.Month, 0),
                     Week      = GetInt(row, Cols.Week, 0),

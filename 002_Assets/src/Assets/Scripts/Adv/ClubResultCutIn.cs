@@ -129,11 +129,16 @@ namespace UserScripts
                 effectAnimator.Stop(playCompleteHold: false);
             }
 
-            playCoroutine = null;
+            var current = playCoroutine;
             onComplete?.Invoke();
+            if (playCoroutine != current)
+            {
+                yield break;
+            }
 
             // 9. 黒を消し終えたら本体非表示
             yield return FadeGroup(dimGroup, 1f, 0f, dimFadeSeconds);
+            playCoroutine = null;
             gameObject.SetActive(false);
         }
 

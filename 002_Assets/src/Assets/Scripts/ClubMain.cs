@@ -883,11 +883,6 @@ namespace UserScripts
                 param.club.YOI_LINE += 40;
                 param.club.DEISUI_LINE += 40;
             }
-            if (param.club.ItemUkon)
-            {
-                param.club.YOI_LINE += 40;
-                param.club.DEISUI_LINE += 40;
-            }
             param.club.ResultLovePoint = 0;
 
             if (yoiFrame != null && yoiSprite.Count > 0)

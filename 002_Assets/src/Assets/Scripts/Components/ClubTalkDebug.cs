@@ -60,6 +60,9 @@ namespace UserScripts
             // 実機テストのため ADV 側の戻り履歴遮断はしない
             if (advUguiManager != null)
                 advUguiManager.DisableMouseWheelBackLog = false;
+
+            if (IsReady())
+                ShowTalkIdSelection();
         }
 
         private void Update()

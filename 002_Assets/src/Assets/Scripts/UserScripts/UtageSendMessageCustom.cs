@@ -481,7 +481,7 @@ namespace UserScripts
             var sb = new System.Text.StringBuilder();
             foreach (var p in parts)
             {
-                var name = p.Trim();
+                var name = p.Trim().TrimEnd('%').Trim();
                 if (string.IsNullOrEmpty(name)) continue;
 
                 if (TryGetEngineParam(name, out var v))

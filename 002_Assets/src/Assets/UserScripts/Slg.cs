@@ -701,7 +701,14 @@ namespace UserScripts
 				return;
 			}
 
-			string[] lines = raw.Split(new char[] { '\n', '\r', ';' }, System.StringSplitOptions.RemoveEmptyEntries);
+			List<string> lineList = new List<string>();
+			foreach (string rawLine in raw.Split(new char[] { '\n', '\r' }, System.StringSplitOptions.RemoveEmptyEntries))
+			{
+				string trimmedLine = rawLine.Trim();
+				if (trimmedLine.StartsWith("if ", System.StringComparison.OrdinalIgnoreCase)) lineList.Add(trimmedLine);
+				else lineList.AddRange(trimmedLine.Split(new char[] { ';' }, System.StringSplitOptions.RemoveEmptyEntries));
+			}
+			string[] lines = lineList.ToArray();
 
 			for (int i = 0; i < lines.Length; i++)
 			{
@@ -753,13 +760,22 @@ namespace UserScripts
 							continue;
 						}
 
-						ExpressionParser thenExp = Engine.Param.CreateExpression(thenText);
-						if (!string.IsNullOrEmpty(thenExp.ErrorMsg))
+						foreach (string thenPart in thenText.Split(new char[] { ';' }, System.StringSplitOptions.RemoveEmptyEntries))
 						{
-							throw new System.Exception(thenExp.ErrorMsg);
-						}
+							string thenLine = thenPart.Trim();
+							if (string.IsNullOrEmpty(thenLine) || TryExecItemStringAssignment(thenLine))
+							{
+								continue;
+							}
 
-						Engine.Param.CalcExpression(thenExp);
+							ExpressionParser thenExp = Engine.Param.CreateExpression(thenLine);
+							if (!string.IsNullOrEmpty(thenExp.ErrorMsg))
+							{
+								throw new System.Exception(thenExp.ErrorMsg);
+							}
+
+							Engine.Param.CalcExpression(thenExp);
+						}
 						continue;
 					}
 

@@ -233,7 +233,10 @@ namespace UtageCustom
         public override void ShiftLeft()
         {
             int before = CurrentIndex;
+            bool wasSuppressing = isSuppressingSe;
+            isSuppressingSe = true;
             base.ShiftLeft();
+            isSuppressingSe = wasSuppressing;
 
             if (CurrentIndex != before)
             {
@@ -245,7 +248,10 @@ namespace UtageCustom
         {
             Debug.Log("ShiftRight called");
             int before = CurrentIndex;
+            bool wasSuppressing = isSuppressingSe;
+            isSuppressingSe = true;
             base.ShiftRight();
+            isSuppressingSe = wasSuppressing;
 
             if (CurrentIndex != before)
             {

@@ -303,7 +303,7 @@ namespace UserScripts
                 go.transform.localScale = Vector3.one;
 
                 Item view = go.GetComponent<Item>();
-                Button button = go.GetComponent<Button>() ?? go.GetComponentInChildren<Button>(true);
+                Button button = go.TryGetComponent(out Button ownButton) ? ownButton : go.GetComponentInChildren<Button>(true);
 
                 if (view != null)
                 {

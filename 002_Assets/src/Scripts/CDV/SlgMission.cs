@@ -439,7 +439,7 @@ namespace UserScripts
                     continue;
                 }
 
-                Selectable s = go.GetComponent<Selectable>() ?? go.GetComponentInChildren<Selectable>(true);
+                Selectable s = go.TryGetComponent(out Selectable ownSelectable) ? ownSelectable : go.GetComponentInChildren<Selectable>(true);
 
                 if(s == null)
                 {
@@ -505,7 +505,7 @@ namespace UserScripts
                 GameObject obj = Instantiate(itemPrefub, content.transform);
                 obj.transform.localScale = Vector3.one;
                 MissionItem missionItem = obj.GetComponent<MissionItem>();
-                Button button = obj.GetComponent<Button>() ?? obj.GetComponentInChildren<Button>(true);
+                Button button = obj.TryGetComponent(out Button ownButton) ? ownButton : obj.GetComponentInChildren<Button>(true);
 
                 if(missionItem != null)
                 {

@@ -141,7 +141,7 @@ namespace Tests
         [Fact]
         public void VisitEntersFromAScenarioPaysForADrinkItCanAffordAndShowsTheStatusBar()
         {
-            var host = StartVisit("B", null);
+            var host = StartVisit("B", null, "club_item_ukon=true");
             Assert.True(Bool(host, "club_in"));
             Assert.True(host.IsOpen<ClubDrink>());
             int money = Int(host, "manage_money");
@@ -156,6 +156,9 @@ namespace Tests
             Assert.Equal(5, Int(host, "Heroine[B].LovePoint"));
             Assert.True(host.IsOpen<ClubTalk>());
             Assert.Contains("素敵だね", Screen(host));
+            // The turmeric raises both lines once.
+            Assert.Equal(Int(host, "status_sake") + 140, Int(host, "CLUB_YOI_LINE"));
+            Assert.Equal(Int(host, "status_sake") + 170, Int(host, "CLUB_DEISUI_LINE"));
             Assert.True(host.IsOpen<ClubStatus>());
             Assert.Equal((money - 3000).ToString("N0"), host.Find<ClubStatus>().money.money.text);
         }

@@ -362,6 +362,11 @@ namespace Tests
             slg.ExecResult("Item[Item3].ItemName='銀の腕時計'\nstatus_sake=status_sake+5", "Item3", "");
             Assert.Equal("銀の腕時計", p.GetParameterString("Item[Item3].ItemName"));
             Assert.Equal(15, p.GetParameterInt("status_sake"));
+            // A false condition skips every assignment of its then-part.
+            int money = p.GetParameterInt("manage_money");
+            slg.ExecResult("if status_sake>99 then status_sake=0; manage_money=0", "Item3", "");
+            Assert.Equal(15, p.GetParameterInt("status_sake"));
+            Assert.Equal(money, p.GetParameterInt("manage_money"));
         }
 
         [Fact]

@@ -76,14 +76,14 @@ namespace CommonLib.Live2D
         {
             if (store.Count == 0) return;
 
-            bool appliedAny = false;
+            bool foundNewModel = false;
             foreach (var m in FindModels())
             {
                 if (m == null || knownModels.Contains(m)) continue;
                 knownModels.Add(m);
-                appliedAny = true;
+                foundNewModel = true;
             }
-            if (appliedAny)
+            if (foundNewModel)
             {
                 var sender = UnityEngine.Object.FindFirstObjectByType<UserScripts.UtageSendMessageCustom>();
                 foreach (var map in store.Values)

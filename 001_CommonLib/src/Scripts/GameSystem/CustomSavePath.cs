@@ -31,8 +31,8 @@ namespace CommonLib.GameSystem
         private string BuildSavePath()
         {
             // dataPath の一つ上 = プロジェクトルートまたはゲーム実行ファイルと同階層
-            string streamingParent = Path.GetDirectoryName(Application.dataPath);
-            return Path.Combine(streamingParent, saveFolderName);
+            string dataPathParent = Path.GetDirectoryName(Application.dataPath);
+            return Path.Combine(dataPathParent, saveFolderName);
         }
 
         private void ApplyToAdvEngine(string savePath)

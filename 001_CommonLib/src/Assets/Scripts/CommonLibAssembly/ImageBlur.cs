@@ -481,10 +481,10 @@ namespace CommonLib.Manager {
 
             float u0 = (Screen.width > 0) ? (minX / Screen.width) : 0f;
             float v0 = (Screen.height > 0) ? (minY / Screen.height) : 0f;
-            float wA = (Screen.width > 0) ? ((maxX - minX) / Screen.width) : 1f;
-            float hA = (Screen.height > 0) ? ((maxY - minY) / Screen.height) : 1f;
+            float w01 = (Screen.width > 0) ? ((maxX - minX) / Screen.width) : 1f;
+            float h01 = (Screen.height > 0) ? ((maxY - minY) / Screen.height) : 1f;
 
-            return new Rect(u0, v0, wA, hA);
+            return new Rect(u0, v0, w01, h01);
         }
 
         // -------------------- Fade --------------------

@@ -645,13 +645,13 @@ namespace CommonLib.Manager
             // フェードイン
             if (fadeInTime > 0.0f)
             {
-                startVol = 0f;
-                while (startVol < fadeInTime)
+                float elapsed = 0f;
+                while (elapsed < fadeInTime)
                 {
                     if (src == null) yield break;
 
-                    startVol += Time.unscaledDeltaTime;
-                    src.volume = Mathf.Lerp(0.0f, targetVolume, startVol / fadeInTime);
+                    elapsed += Time.unscaledDeltaTime;
+                    src.volume = Mathf.Lerp(0.0f, targetVolume, elapsed / fadeInTime);
                     yield return null;
                 }
             }

@@ -228,12 +228,11 @@ namespace CommonLib.View
         private void RunCloseAndInvoke(UnityAction cb)
         {
             var host = EnsureHost();
-            var capturedCb = cb;
             bool invokeBefore = invokeBeforeClose;
 
             ResetActions();
 
-            host.StartCoroutine(CoCloseAndInvokeWhenTransitionEnds(this, capturedCb, invokeBefore));
+            host.StartCoroutine(CoCloseAndInvokeWhenTransitionEnds(this, cb, invokeBefore));
         }
 
         private static IEnumerator CoCloseAndInvokeWhenTransitionEnds(Dialog dlg, UnityAction cbLocal, bool invokeBeforeClose)

@@ -1079,10 +1079,9 @@ namespace CommonLib.Manager
 
             if (state == VisualState.Disable)
             {
-                Sprite disableSprite = disabledSprite;
-                if (disableSprite != null)
+                if (disabledSprite != null)
                 {
-                    bgImage.sprite = disableSprite;
+                    bgImage.sprite = disabledSprite;
                 }
                 return;
             }

@@ -15,7 +15,7 @@ namespace CommonLib.Manager
     /// <summary>
     /// ギャラリーUGUIボタン用のビジュアル管理（NORMAL / HIGHLIGHT / DISABLE）
     /// + ハイライト中の点滅
-    /// + Unsceneled Timeベースのスケール拡縮
+    /// + Unscaled Timeベースのスケール拡縮
     /// + 決定音 / 選択音への対応
     /// + マウスホバー時の重複点滅 / 重複サウンド抑止
     /// -----------------------

@@ -10,11 +10,10 @@ using Utage;
 namespace CommonLib.View
 {
     // チャット（メッセージ欄）を表示するView（※監獄：レターボックス置き場はもう絶対踏まない）
-    // ★修正点：
     // ① Scroll 指定の「ContentはPrefab」を廃止して、上から詰める Content（VerticalLayoutGroup）を使う。
     // ② 各ルートの ContentSizeFitter / LayoutElement が潰れて重なる問題を抑える（必要なら）。
     // ③ 自動送り：次の吹き出しの文字数・改行数から待ち時間を決め、「次へ」入力で待ちをスキップできる。
-    // ④ ★追加：InputSystem の complete（Esc / A / Jump 等）でも「次へ＝早送り」扱いにする
+    // ④ InputSystem の complete（Esc / A / Jump 等）でも「次へ＝早送り」扱いにする
     //   └ ただし view が開いた直後に read が拾ってしまうケースがあるので、
     //     OnEnable 後の最初の performed は “次へ扱い無効化” する。
     public class ChatMessageView : UguiView
@@ -102,7 +101,7 @@ namespace CommonLib.View
 
         protected bool advanceRequested;
 
-        // ★追加：OnEnable 後の最初の performed は「次へ扱い無効化」する
+        // OnEnable 後の最初の performed は「次へ扱い無効化」する
         // 理由：ビューが開いた瞬間に Hotkey(Return) や UI Submit が入ってきて早送り誤爆するのを防ぐ
         protected bool ignoreNextHotkeyPerformed = false;
 

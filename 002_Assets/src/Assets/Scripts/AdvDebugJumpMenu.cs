@@ -222,13 +222,13 @@ public class AdvDebugJumpMenu : MonoBehaviour, IScenarioReturnReceiver
 			return;
 		}
 
-		AdvDataManager data = engine.DataManager;
-		if (data == null)
+		AdvDataManager dataManager = engine.DataManager;
+		if (dataManager == null)
 		{
 			return;
 		}
 
-		Dictionary<string, AdvScenarioData> tbl = data.ScenarioDataTbl;
+		Dictionary<string, AdvScenarioData> tbl = dataManager.ScenarioDataTbl;
 		if (tbl == null || tbl.Count == 0)
 		{
 			return;
@@ -239,8 +239,8 @@ public class AdvDebugJumpMenu : MonoBehaviour, IScenarioReturnReceiver
 
 		foreach (KeyValuePair<string, AdvScenarioData> kvp in tbl)
 		{
-			AdvScenarioData data2 = kvp.Value;
-			if (data2 == null)
+			AdvScenarioData scenarioData = kvp.Value;
+			if (scenarioData == null)
 			{
 				continue;
 			}
@@ -256,10 +256,10 @@ public class AdvDebugJumpMenu : MonoBehaviour, IScenarioReturnReceiver
 			}
 
 			// (b) ファイル内の ScenarioLabels
-			Dictionary<string, AdvScenarioLabelData> sl = data2.ScenarioLabels;
-			if (sl != null)
+			Dictionary<string, AdvScenarioLabelData> scenarioLabels = scenarioData.ScenarioLabels;
+			if (scenarioLabels != null)
 			{
-				foreach (string lbl in sl.Keys)
+				foreach (string lbl in scenarioLabels.Keys)
 				{
 					if (string.IsNullOrEmpty(lbl))
 					{

@@ -841,8 +841,8 @@ namespace UserScripts
 
 						if (Engine.Param.CalcExpressionBoolean(condPart))
 						{
-							ExpressionParser exp2 = Engine.Param.CreateExpression(thenPart);
-							Engine.Param.CalcExpression(exp2);
+							ExpressionParser thenExp = Engine.Param.CreateExpression(thenPart);
+							Engine.Param.CalcExpression(thenExp);
 						}
 					}
 				}
@@ -858,8 +858,8 @@ namespace UserScripts
 							continue;
 						}
 
-						ExpressionParser exp3 = Engine.Param.CreateExpression(trimmed);
-						Engine.Param.CalcExpression(exp3);
+						ExpressionParser partExp = Engine.Param.CreateExpression(trimmed);
+						Engine.Param.CalcExpression(partExp);
 					}
 				}
 			}

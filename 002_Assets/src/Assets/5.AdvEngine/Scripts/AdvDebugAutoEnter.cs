@@ -37,14 +37,14 @@ public class AdvDebugAutoEnter : MonoBehaviour
 	IEnumerator Start()
 	{
 		if( !autoStartGame ) {
-			float g = 0f;
+			float guardElapsed = 0f;
 			bool bgmStopped = false;
-			while( g < titleHideGuardSeconds ) {
+			while( guardElapsed < titleHideGuardSeconds ) {
 				HideTitle();
 				if( !bgmStopped ) {
 					bgmStopped = TryStopBootBgm();
 				}
-				g += Time.unscaledDeltaTime;
+				guardElapsed += Time.unscaledDeltaTime;
 				yield return null;
 			}
 			HideTitle();

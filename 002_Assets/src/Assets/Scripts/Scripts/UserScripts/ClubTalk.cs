@@ -93,7 +93,7 @@ public class ClubTalk : Utage.UguiView, IScenarioReturnReceiver
 
     private static readonly HashSet<string> TutorialOnlyTalkIds = new HashSet<string>(StringComparer.OrdinalIgnoreCase) { "N0A1-1" };
 
-	private bool itemUsed;
+	private bool hasUsableItem;
 
     private bool itemUsedThisTurn;
 
@@ -141,7 +141,7 @@ public class ClubTalk : Utage.UguiView, IScenarioReturnReceiver
         if (backLogTf != null)
             backLogTf.gameObject.SetActive(!ClubHelpButton.IsTutorial(param, slg));
 
-        itemUsed = false;
+        hasUsableItem = false;
         itemUsedThisTurn = false;
 
         if (advUguiManager != null)
@@ -244,7 +244,7 @@ public class ClubTalk : Utage.UguiView, IScenarioReturnReceiver
         if (itemUsedThisTurn)
             return;
 
-        if (!itemUsed)
+        if (!hasUsableItem)
             return;
 
         SetTalkVisible(false);
@@ -339,7 +339,7 @@ public class ClubTalk : Utage.UguiView, IScenarioReturnReceiver
 			}
 		}
 
-		itemUsed = hasItem;
+		hasUsableItem = hasItem;
 
 		if (buttonItem != null)
             buttonItem.interactable = hasItem && !itemUsedThisTurn;

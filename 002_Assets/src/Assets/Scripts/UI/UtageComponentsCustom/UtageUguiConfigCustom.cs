@@ -142,7 +142,7 @@ namespace UtageCustom
 			{
 				dialogCustom.Confirm(
 					LanguageManagerBase.Instance.LocalizeText("UtageDialogMessageResetConfigConfirm"),
-					doit, 
+					ResetConfigToDefault, 
 					()=> {
 					});
 
@@ -150,11 +150,11 @@ namespace UtageCustom
 			}
 			else
 			{
-				doit();
+				ResetConfigToDefault();
 			}
 		}
 
-		private void doit()
+		private void ResetConfigToDefault()
 		{
 			Config.InitDefaultAll();
 			this.Engine.Param.SetParameterBoolean("system_finish_count", true);
@@ -178,8 +178,8 @@ namespace UtageCustom
 				//コンフィグを閉じたら、直後の戻るキー入力だけ抑止しておく
 				if (this.Engine != null)
 				{
-					var uiManagerCustomCustom = this.Engine.UiManager as AdvUguiManagerCustom;
-					uiManagerCustomCustom?.SuppressMessageInputAfterUiClose();
+					var uiManagerCustom = this.Engine.UiManager as AdvUguiManagerCustom;
+					uiManagerCustom?.SuppressMessageInputAfterUiClose();
 				}
 
 				

@@ -589,9 +589,9 @@ namespace UserScripts
 
             if (jobEventList.Count > 0)
             {
-                foreach (var getData in jobEventList)
+                foreach (var subEvent in jobEventList)
                 {
-                    jobEvent = getData;
+                    jobEvent = subEvent;
                     break;
                 }
 
@@ -1072,9 +1072,9 @@ namespace UserScripts
 
             if (jobEventList.Count > 0)
             {
-                foreach (var getData in jobEventList)
+                foreach (var subEvent in jobEventList)
                 {
-                    jobEvent = getData;
+                    jobEvent = subEvent;
                     break;
                 }
 

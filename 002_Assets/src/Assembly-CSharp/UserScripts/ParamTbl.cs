@@ -2069,7 +2069,6 @@ namespace UserScripts
         // ===== テーブルデータセットメソッド =====
         public bool SetHeroineData(HeroineData data)
         {
-            bool isChanged = true;
             if (string.IsNullOrEmpty(data.Id)) return false;
             if (Engine == null || Engine.Param == null) return false;
 
@@ -2077,8 +2076,7 @@ namespace UserScripts
                 return false;
 
             string tableKey = Table.Heroine.Replace("{}", "");
-            return isChanged
-                & TrySetHeroineField(tableKey, indexKey, row, Cols.Name,       data.Name)
+            return TrySetHeroineField(tableKey, indexKey, row, Cols.Name,       data.Name)
                 & TrySetHeroineField(tableKey, indexKey, row, Cols.DisplayName,     data.DisplayName)
                 & TrySetHeroineField(tableKey, indexKey, row, Cols.DisplayFullName, data.DisplayFullName)
                 & TrySetHeroineField(tableKey, indexKey, row, Cols.AfterCount,      data.AfterCount)
@@ -2324,8 +2322,6 @@ namespace UserScripts
         }
         private ItemData CreateItemData(AdvParamStruct row)
         {
-            string clubPresent = GetStr(row, Cols.ClubPresent, "");
-
             return new ItemData
             {
                 Name                = GetStr (row, Cols.Name,                ""),
@@ -2343,7 +2339,7 @@ namespace UserScripts
                 SlgShop            = GetStr (row, Cols.SlgShop,             ""),
                 SlgShopTab         = GetInt(row, Cols.SlgShopTab,          0),
                 SlgShopUse         = GetBool(row, Cols.SlgShopUse,          false),
-                ClubPresent = clubPresent,
+                ClubPresent = GetStr(row, Cols.ClubPresent, ""),
                 ClubPresentDetail  = GetStr (row, Cols.ClubPresentDetail,   ""),
                 ClubTalk           = GetStr (row, Cols.ClubTalk,            ""),
                 ClubTalkDetail     = GetStr (row, Cols.ClubTalkDetail,      ""),
@@ -2728,12 +2724,12 @@ namespace UserScripts
         {
             if (sb == null) return;
 
-            foreach (var tbl in PrewarmTableNames)
+            foreach (var tableName in PrewarmTableNames)
             {
-                if (!TryGetTbl(tbl, out var adv) || adv == null || adv.Tbl == null)
+                if (!TryGetTbl(tableName, out var tbl) || tbl == null || tbl.Tbl == null)
                     continue;
 
-                foreach (var rowKv in adv.Tbl) // key= "0","1","KEY_xxx" など
+                foreach (var rowKv in tbl.Tbl) // key= "0","1","KEY_xxx" など
                 {
                     var row = rowKv.Value;
                     if (row == null || row.Tbl == null) continue;

@@ -145,9 +145,8 @@ namespace UserScripts
                     if (string.IsNullOrEmpty(t.Id))
                         continue;
 
-                    string heroineCode = heroine;
                     string caption = $"{heroine} : {t.Id}";
-                    string capturedHeroine = heroineCode;
+                    string capturedHeroine = heroine;
                     string capturedId = t.Id;
 
                     CreateChoiceButton(caption, () => OnSelectTalk(capturedHeroine, capturedId));

@@ -495,9 +495,7 @@ namespace UserScripts
                 }
             }
 
-            var result = sb.ToString();
-
-            return result;
+            return sb.ToString();
         }
 
         /// <summary>

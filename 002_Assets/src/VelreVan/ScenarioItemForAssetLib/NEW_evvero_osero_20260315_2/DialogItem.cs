@@ -734,8 +734,7 @@ namespace UserScripts
         void RunCloseAndInvokeNextFrame(UnityAction? cb)
         {
             var host = EnsureHost();
-            var cbLocal = cb;
-            host.StartCoroutine(CoCloseAndInvokeWhenTransitionEnds(this, cbLocal));
+            host.StartCoroutine(CoCloseAndInvokeWhenTransitionEnds(this, cb));
         }
 
         static IEnumerator CoCloseAndInvokeWhenTransitionEnds(DialogItem dlg, UnityAction? cbLocal)

@@ -167,9 +167,7 @@ namespace UserScripts
             ClearContent();
             currentLinkList.Clear();
             currentLinkList.AddRange(linkData);
-            string heroine = (linkData[0].Heroine ?? "").Trim();
-
-            currentHeroine = heroine;
+            currentHeroine = (linkData[0].Heroine ?? "").Trim();
             
 
             if (screenName != null) screenName.text = linkData[0].ScreenName ?? "";

@@ -173,12 +173,11 @@ namespace UserScripts
         private void RunCloseAndInvokeNextFrame(UnityAction cb)
         {
             var host = EnsureHost();
-            var cbLocal = cb;
 
             // ダブルタップ防止＆参照クリア（渡された cb は保持しない）
             ResetActions();
 
-            host.StartCoroutine(CoCloseAndInvokeWhenTransitionEnds(this, cbLocal));
+            host.StartCoroutine(CoCloseAndInvokeWhenTransitionEnds(this, cb));
         }
 
         private static System.Collections.IEnumerator CoCloseAndInvokeWhenTransitionEnds(DialogMission dlg, UnityEngine.Events.UnityAction cbLocal)

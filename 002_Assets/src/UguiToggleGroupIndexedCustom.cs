@@ -280,12 +280,12 @@ namespace UtageCustom
 
         public void SetCurrentIndexWithoutSe(int index)
         {
-            bool before = isSuppressingSe;
+            bool wasSuppressing = isSuppressingSe;
             isSuppressingSe = true;
 
             CurrentIndex = index;
 
-            isSuppressingSe = before;
+            isSuppressingSe = wasSuppressing;
         }
 
         public override int CurrentIndex

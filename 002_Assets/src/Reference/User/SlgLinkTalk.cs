@@ -759,11 +759,11 @@ namespace UserScripts
 					bool isRight = NormalizeCommandForCompare(answerRows[i].Command).EndsWith("R", StringComparison.OrdinalIgnoreCase);
 					string side = isRight ? "R" : "L";
 
-					LinkCommandData rightRow = CloneWithCommand(answerRows[i], side);
+					LinkCommandData answerRow = CloneWithCommand(answerRows[i], side);
 
-					yield return WaitByCommand(rightRow);
+					yield return WaitByCommand(answerRow);
 
-					GameObject a = CreateTalkItemByForceSide(rightRow, side);
+					GameObject a = CreateTalkItemByForceSide(answerRow, side);
 					if (a != null)
 					{
 						yield return RevealAfterLayout(a);

@@ -67,7 +67,7 @@ namespace UserScripts
                 return;
             }
 
-            bool isHotKeyOpen = Engine.UiManager.Status == AdvUiManager.UiStatus.Backlog;
+            bool isBacklogOpen = Engine.UiManager.Status == AdvUiManager.UiStatus.Backlog;
 
 
 
@@ -75,20 +75,20 @@ namespace UserScripts
             // メインカウンドの時だけ
             if(currentView.name == "SlgMain" && slg.main != null && slg.main.inputDeviceHotkey != null)
             {
-                slg.main.inputDeviceHotkey.enabled = !isHotKeyOpen;
+                slg.main.inputDeviceHotkey.enabled = !isBacklogOpen;
                 CanvasGroup canvasGroup = slg.main.inputDeviceHotkey.GetComponent<CanvasGroup>();
                 if(canvasGroup != null)
                 {
-                    canvasGroup.alpha = isHotKeyOpen ? 0f : 1f;
+                    canvasGroup.alpha = isBacklogOpen ? 0f : 1f;
                 }
             }
             if(currentView.name == "SlgMap" && slg.map != null && slg.map.inputDeviceHotkey != null)
             {
-                slg.map.inputDeviceHotkey.enabled = !isHotKeyOpen;
+                slg.map.inputDeviceHotkey.enabled = !isBacklogOpen;
                 CanvasGroup canvasGroup = slg.map.inputDeviceHotkey.GetComponent<CanvasGroup>();
                 if(canvasGroup != null)
                 {
-                    canvasGroup.alpha = isHotKeyOpen ? 0f : 1f;
+                    canvasGroup.alpha = isBacklogOpen ? 0f : 1f;
                 }
             }
         }

@@ -72,7 +72,7 @@ namespace UserScripts
         private int currentStatus;
         
         // クローズ時に「見たタブ」の MissionShowFlg 保存に使用
-        private bool[] showIndex;
+        private bool[] viewedTabs;
 
         // 初期タブ自動選択（Status==0優先）中フラグ
         private bool isSelectingInitialTab = false;
@@ -101,7 +101,7 @@ namespace UserScripts
 
             // タブ切替はボタンのOnClickで行わず、ToggleGroup（UGUI-Custom）のイベントで処理する
             HookupToggleGroupEvent();
-            InitShowIndex();
+            InitViewedTabs();
             currentStatus = GetCurrentStatusFilter();
             OnTabChange();
 
@@ -121,14 +121,14 @@ namespace UserScripts
         /// <summary>
         /// 表示状態格納　初期化
         /// </summary>
-        private void InitShowIndex()
+        private void InitViewedTabs()
         {
             int tabCount = 0;
             if(toggleGroupIndexed != null && toggleGroupIndexed.Toggles != null)
             {
                 tabCount = toggleGroupIndexed.Toggles.Count;
             }
-            showIndex = new bool[tabCount];
+            viewedTabs = new bool[tabCount];
         }
 
         // ToggleGroupの値変更（CurrentIndex変更）
@@ -149,9 +149,9 @@ namespace UserScripts
                 ApplyMissionShowFlg(oldStatus);
 
                 // フラグを初期化
-                if(showIndex != null && oldStatus >= 0 && oldStatus < showIndex.Length)
+                if(viewedTabs != null && oldStatus >= 0 && oldStatus < viewedTabs.Length)
                 {
-                    showIndex[oldStatus] = false;
+                    viewedTabs[oldStatus] = false;
                 }
             }
 
@@ -228,11 +228,11 @@ namespace UserScripts
         /// </summary>
         public void OnTabChange()
         {
-            if(showIndex == null)
+            if(viewedTabs == null)
             {
-                InitShowIndex();
+                InitViewedTabs();
             }
-            if(showIndex == null || showIndex.Length <= 0)
+            if(viewedTabs == null || viewedTabs.Length <= 0)
             {
                 return;
             }
@@ -243,12 +243,12 @@ namespace UserScripts
             }
 
             int index = toggleGroupIndexed.CurrentIndex;
-            if(index < 0 || index >= showIndex.Length)
+            if(index < 0 || index >= viewedTabs.Length)
             {
                 return;
             }
 
-            showIndex[index] = true;
+            viewedTabs[index] = true;
         }
 
         /// <summary>
@@ -275,14 +275,14 @@ namespace UserScripts
             {
                 return;
             }
-            if(showIndex == null)
+            if(viewedTabs == null)
             {
                 return;
             }
 
-            for(int i = 0; i < showIndex.Length; i++)
+            for(int i = 0; i < viewedTabs.Length; i++)
             {
-                if(showIndex[i])
+                if(viewedTabs[i])
                 {
                     param.tbl.SetMissionShowFlg(i);
                 }

@@ -388,14 +388,14 @@ namespace UserScripts
                 Keyboard.current != null &&
                 Keyboard.current.downArrowKey.wasPressedThisFrame;
 
-            bool movedByUp =
+            bool selectionUnchanged =
                 cur == lastSelectedObject &&
                 visibleIndex == lastSelectedVisibleIndex;
 
             // Up:
             // 最上段で選択が動かず、Upキーが押された場合だけ前ページへ
             if (upPressed &&
-                movedByUp &&
+                selectionUnchanged &&
                 visibleIndex == 0 &&
                 CanShiftPrev())
             {
@@ -409,7 +409,7 @@ namespace UserScripts
             // Down:
             // 最下段で選択が動かず、Downキーが押された場合だけ次ページへ
             if (downPressed &&
-                movedByUp &&
+                selectionUnchanged &&
                 visibleIndex == GetLastVisibleIndex() &&
                 CanShiftNext())
             {

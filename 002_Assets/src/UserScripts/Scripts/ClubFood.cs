@@ -497,16 +497,16 @@ namespace UserScripts
 
         private void UpdateShiftButtonState()
         {
-            bool multiPage = totalPages > 0;
+            bool hasPages = totalPages > 0;
 
             if (shiftLeft != null)
             {
-                shiftLeft.interactable = multiPage && currentPage > 0;
+                shiftLeft.interactable = hasPages && currentPage > 0;
             }
 
             if (shiftRight != null)
             {
-                shiftRight.interactable = multiPage && currentPage < totalPages - 1;
+                shiftRight.interactable = hasPages && currentPage < totalPages - 1;
             }
 
             if (param.system.Tutorial)

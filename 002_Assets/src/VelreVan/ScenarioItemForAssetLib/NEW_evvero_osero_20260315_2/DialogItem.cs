@@ -286,7 +286,7 @@ namespace UserScripts
                 }
                 else
                 {
-                    TryComputeMaxQuantityFromExe(itemData, ref newMax);
+                    LimitMaxQuantityByResultParamMax(itemData, ref newMax);
                 }
             }
 
@@ -1112,7 +1112,7 @@ namespace UserScripts
             }
         }
 
-        private void TryComputeMaxQuantityFromExe(ItemData itemData, ref int newMax)
+        private void LimitMaxQuantityByResultParamMax(ItemData itemData, ref int newMax)
         {
             if (string.IsNullOrEmpty(itemData.ResultParam) ||
                 string.Equals(itemData.ResultParam, "None", StringComparison.OrdinalIgnoreCase))

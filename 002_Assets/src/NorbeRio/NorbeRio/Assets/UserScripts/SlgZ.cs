@@ -186,20 +186,20 @@ namespace UserScripts
             }
 
             // 表示対象だけ抽出（ShowOrder > 0）
-            List<ZData> list2 = new List<ZData>();
+            List<ZData> shownList = new List<ZData>();
 
             foreach (ZData data in list)
             {
                 if (data.ShowOrder > 0)
                 {
-                    list2.Add(data);
+                    shownList.Add(data);
                 }
             }
 
             // 表示：取得順（ShowOrder 降順＝新規が上）
-            list2.Sort((a, b) => b.ShowOrder.CompareTo(a.ShowOrder));
+            shownList.Sort((a, b) => b.ShowOrder.CompareTo(a.ShowOrder));
 
-            foreach (ZData data in list2)
+            foreach (ZData data in shownList)
             {
                 ZItem item = Instantiate(itemPrefub, content.transform).
                 GetComponent<ZItem>();

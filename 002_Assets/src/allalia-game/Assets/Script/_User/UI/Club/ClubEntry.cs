@@ -52,12 +52,12 @@ namespace UserScripts
 
             if (slg != null && slg.adv != null && slg.adv.mainGame != null && slg.adv.mainGame.IsTutorialFlowActive)
             {
-                string ClubEntryPrologue = "ClubEntryPrologue";
-                if (Engine == null || Engine.DataManager == null || Engine.DataManager.FindScenarioData(ClubEntryPrologue) == null)
+                string entryLabel = "ClubEntryPrologue";
+                if (Engine == null || Engine.DataManager == null || Engine.DataManager.FindScenarioData(entryLabel) == null)
                 {
-                    ClubEntryPrologue = "ClubEntry";
+                    entryLabel = "ClubEntry";
                 }
-                slg.JumpScenario(ClubEntryPrologue, this, "Select");
+                slg.JumpScenario(entryLabel, this, "Select");
                 return;
             }
 

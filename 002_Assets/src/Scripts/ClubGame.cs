@@ -28,7 +28,7 @@ namespace UserScripts
 		{
             ClubHelpButton.Apply(this, param, slg);
             // y座標調整
-            if (club != null && (UnityEngine.Object)club.status != null)
+            if (club != null && club.status != null)
             {
                 club.status.SetTop(120f);
                 club.status.Show();
@@ -97,13 +97,13 @@ namespace UserScripts
             if (buttonGameB != null) buttonGameB.interactable = false;
             
             // 回数アップ
-            if (club != null && (UnityEngine.Object)club.status != null && (UnityEngine.Object)club.status.tokimeki != null)
+            if (club != null && club.status != null && club.status.tokimeki != null)
             {
                 club.status.tokimeki.UpdateTime(1);
             }
             Close();
             
-			if ((UnityEngine.Object)ScenarioReturnRouter.Instance != null)
+			if (ScenarioReturnRouter.Instance != null)
 			{
 				ScenarioReturnRouter.Instance.ClearPending();
 			}
@@ -120,13 +120,13 @@ namespace UserScripts
             if (buttonGameB != null) buttonGameB.interactable = false;
             
             // 回数アップ
-            if (club != null && (UnityEngine.Object)club.status != null && (UnityEngine.Object)club.status.tokimeki != null)
+            if (club != null && club.status != null && club.status.tokimeki != null)
             {
                 club.status.tokimeki.UpdateTime(1);
             }
             Close();
             
-            if ((UnityEngine.Object)ScenarioReturnRouter.Instance != null)
+            if (ScenarioReturnRouter.Instance != null)
             {
                 ScenarioReturnRouter.Instance.ClearPending();
             }
@@ -138,12 +138,12 @@ namespace UserScripts
 		// メイン画面へ戻る
 		public void BackToMain()
 		{
-            if ((UnityEngine.Object)ScenarioReturnRouter.Instance != null)
+            if (ScenarioReturnRouter.Instance != null)
             {
                 ScenarioReturnRouter.Instance.ClearPending();
             }
 			Close();
-			if (club != null && (UnityEngine.Object)club.main != null)
+			if (club != null && club.main != null)
 			{
 				// メインへ戻す
 				club.main.Open();
@@ -160,7 +160,7 @@ namespace UserScripts
 		
 		bool IsTutorial()
         {
-			return param != null && (UnityEngine.Object)param.system != null && param.system.Tutorial;
+			return param != null && param.system != null && param.system.Tutorial;
         }
 		
 		// ====== IScenarioReturnReceiver ======

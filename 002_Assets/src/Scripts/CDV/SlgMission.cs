@@ -710,7 +710,7 @@ namespace UserScripts
                 bool ok = false;
                 try
                 {
-                    ok = Engine.Param.TrySetParameter(key, 2); // 2 = 報告完了
+                    ok = Engine.Param.TrySetParameter(key, (int)MissionStatus.Completed); // 報告完了
                 }
                 catch(Exception e)
                 {

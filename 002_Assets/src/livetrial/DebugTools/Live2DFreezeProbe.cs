@@ -152,8 +152,8 @@ namespace GirlsClub.DebugTools
         {
             try
             {
-                var pArr = ((object)m).GetType().GetProperty("Parameters");
-                var arr = pArr != null ? pArr.GetValue(m) as System.Array : null;
+                var parametersProp = m.GetType().GetProperty("Parameters");
+                var arr = parametersProp != null ? parametersProp.GetValue(m) as System.Array : null;
                 if (arr == null) return float.NaN;
                 for (int i = 0; i < arr.Length; i++)
                 {
@@ -195,10 +195,10 @@ namespace GirlsClub.DebugTools
             {
                 if (fade == null) return "fade=null";
                 var t = fade.GetType();
-                var fsArr = t.GetField("_fadeStates", BindingFlags.NonPublic|BindingFlags.Instance);
-                var fadingArr = t.GetField("_isFading", BindingFlags.NonPublic|BindingFlags.Instance);
-                var states = fsArr != null ? fsArr.GetValue(fade) as System.Array : null;
-                var fading = fadingArr != null ? fadingArr.GetValue(fade) as System.Array : null;
+                var fadeStatesField = t.GetField("_fadeStates", BindingFlags.NonPublic|BindingFlags.Instance);
+                var isFadingField = t.GetField("_isFading", BindingFlags.NonPublic|BindingFlags.Instance);
+                var states = fadeStatesField != null ? fadeStatesField.GetValue(fade) as System.Array : null;
+                var fading = isFadingField != null ? isFadingField.GetValue(fade) as System.Array : null;
                 if (states == null) return "fade(no _fadeStates)";
                 var sb = new StringBuilder("fade[");
                 for (int i = 0; i < states.Length; i++)
@@ -206,11 +206,11 @@ namespace GirlsClub.DebugTools
                     var st = states.GetValue(i);
                     // GetPlayingMotions の件数を数える
                     int cnt = -1;
-                    float st0 = float.NaN, et = float.NaN;
+                    float fadeInStartTime = float.NaN, et = float.NaN;
                     try
                     {
                         var m = st.GetType().GetMethod("GetPlayingMotions");
-                        var list = m != null ? ((MethodBase)m).Invoke(st, null) as System.Collections.IList : null;
+                        var list = m != null ? m.Invoke(st, null) as System.Collections.IList : null;
                         if (list != null)
                         {
                             cnt = list.Count;
@@ -218,14 +218,14 @@ namespace GirlsClub.DebugTools
                             {
                                 var last = list[cnt-1];
                                 var tm = last.GetType();
-                                var fis = tm.GetField("FadeInStartTime"); if (fis != null) st0 = Convert.ToSingle(fis.GetValue(last));
+                                var fis = tm.GetField("FadeInStartTime"); if (fis != null) fadeInStartTime = Convert.ToSingle(fis.GetValue(last));
                                 var efs = tm.GetField("EndTime"); if (efs != null) et = Convert.ToSingle(efs.GetValue(last));
                             }
                         }
                     } catch { }
                     bool f = false;
                     if (fading != null && i < fading.Length) f = (bool)fading.GetValue(i);
-                    float elapsed = float.IsNaN(st0) ? float.NaN : Time.time - st0;
+                    float elapsed = float.IsNaN(fadeInStartTime) ? float.NaN : Time.time - fadeInStartTime;
                     sb.Append("L" + i + ":cnt=" + cnt + ",fading=" + f + ",elapsed=" + (float.IsNaN(elapsed)?"?":elapsed.ToString("F2")) + ",end=" + (float.IsNaN(et)?"?":et.ToString("F2")) + "; ");
                 }
                 sb.Append("]");

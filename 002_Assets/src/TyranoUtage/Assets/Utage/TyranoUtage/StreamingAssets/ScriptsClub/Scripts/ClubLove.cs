@@ -170,7 +170,7 @@ namespace UserScripts
                 }
                 else
                 {
-                    pointSliderValue = (float)pointMod / 100f;
+                    pointSliderValue = (float)pointMod / PointStep;
                 }
             }
 

@@ -64,6 +64,30 @@ namespace Tests
         }
 
         [Fact]
+        public void AnItemBlinkingOnItsBackgroundTakesTheDisabledSpriteAndColourWhenDisabled()
+        {
+            var host = OpenGalleryAfterM2();
+            var item = host.FindActive("cgM2");
+            var manager = item.GetComponent<CommonLib.Manager.GalleryManager>();
+            var flags = System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic;
+            var profile = (GalleryProfile)typeof(CommonLib.Manager.GalleryManager).GetField("profile", flags).GetValue(manager);
+            profile.HighlightBgSprite = new Sprite();
+            profile.DisableBgSprite = new Sprite();
+            profile.BlinkSprite = new Sprite();
+            // No blink image of its own: the background blinks.
+            typeof(CommonLib.Manager.GalleryManager).GetField("blinkImage", flags).SetValue(manager, item.GetComponent<Image>());
+            var button = item.GetComponent<Button>();
+            button.interactable = false;
+            host.Type("wait 0.2");
+            button.interactable = true;
+            host.Type("wait 0.2");
+            button.interactable = false;
+            host.Type("wait 0.2");
+            Assert.Same(profile.DisableBgSprite, item.GetComponent<Image>().sprite);
+            Assert.Equal(profile.DisableBg, item.GetComponent<Image>().color);
+        }
+
+        [Fact]
         public void LockedItemsShowDisabledAndDoNothingAndTheCloseKeyLeavesTheViewerBeforeTheGallery()
         {
             var host = OpenGalleryAfterM2();

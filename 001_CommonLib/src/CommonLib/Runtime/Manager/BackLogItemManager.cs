@@ -1306,7 +1306,7 @@ namespace CommonLib.Manager
                 blinkTween = null;
             }
 
-            if (blinkImage != null)
+            if (blinkImage != null && (blinkImage != bgImage || !SpriteColorRreflect))
             {
                 Color c = blinkImage.color;
                 c.a = 1f;
@@ -1315,7 +1315,11 @@ namespace CommonLib.Manager
 
             if (blinkSpriteApplied && blinkImage != null)
             {
-                blinkImage.sprite = blinkRestoreSprite;
+                // 状態切替で別のスプライトが入っていれば、それを残す
+                if (blinkImage.sprite == GetBlinkSprite())
+                {
+                    blinkImage.sprite = blinkRestoreSprite;
+                }
                 blinkRestoreSprite = null;
                 blinkSpriteApplied = false;
             }

@@ -1142,7 +1142,7 @@ namespace CommonLib.Manager
                 blinkTween = null;
             }
 
-            if (blinkImage != null)
+            if (blinkImage != null && (blinkImage != bgImage || !SpriteColorRreflect))
             {
                 Color c = blinkImage.color;
                 c.a = 1f;
@@ -1151,7 +1151,10 @@ namespace CommonLib.Manager
 
             if (blinkSpriteApplied && blinkImage != null)
             {
-                blinkImage.sprite = blinkRestoreSprite;
+                if (blinkImage.sprite == GetBlinkSprite())
+                {
+                    blinkImage.sprite = blinkRestoreSprite;
+                }
                 blinkRestoreSprite = null;
                 blinkSpriteApplied = false;
             }

@@ -1004,7 +1004,7 @@ namespace CommonLib.Manager
                 blinkTween = null;
             }
 
-            if (blinkImage != null)
+            if (blinkImage != null && blinkImage != bgImage)
             {
                 Color c = blinkImage.color;
                 c.a = 1.0f;
@@ -1013,7 +1013,11 @@ namespace CommonLib.Manager
 
             if (blinkSpriteApplied && blinkImage != null)
             {
-                blinkImage.sprite = blinkRestoreSprite;
+                // 状態切替で別のスプライトが入っていれば、それを残す
+                if (blinkImage.sprite == GetBlinkSprite())
+                {
+                    blinkImage.sprite = blinkRestoreSprite;
+                }
                 blinkRestoreSprite = null;
                 blinkSpriteApplied = false;
             }

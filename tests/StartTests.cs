@@ -129,6 +129,8 @@ namespace Tests
                 case "TestLive2D":
                     var model = host.Find<Live2D.Cubism.Core.CubismModel>();
                     Assert.Equal(10f, model.transform.Find("ParamAngleX").GetComponent<Live2D.Cubism.Core.CubismParameter>().Value);
+                    // Pairs that the row spreads over Arg3 and Arg4 all apply.
+                    Assert.Equal(0.5f, model.transform.Find("ParamEyeLOpen").GetComponent<Live2D.Cubism.Core.CubismParameter>().Value);
                     break;
                 case "TestClubGameStart":
                     Assert.True(host.IsOpen<ClubGameA>());

@@ -309,7 +309,7 @@ namespace UserScripts
             }
 
             // parameter text can be split into Arg3..Arg6 by comma
-            var raw = FirstArgContainsEquals(command.Arg3, command.Arg4, command.Arg5, command.Arg6);
+            var raw = ArgsContainingEquals(command.Arg3, command.Arg4, command.Arg5, command.Arg6);
             if (string.IsNullOrEmpty(raw))
             {
                 Debug.LogWarning("[SendMessage] Live2DParam: paramText not found.");
@@ -566,13 +566,11 @@ namespace UserScripts
         }
 
         /// <summary>
-        /// "=" を含む最初の引数を返す（カンマで割れた場合でも拾う）
+        /// "=" を含む引数をカンマでつないで返す（カンマで割れた場合でも拾う）
         /// </summary>
-        private string FirstArgContainsEquals(params string[] xs)
+        private string ArgsContainingEquals(params string[] xs)
         {
-            foreach (var x in xs)
-                if (!string.IsNullOrEmpty(x) && x.Contains("=")) return x;
-            return "";
+            return string.Join(",", System.Array.FindAll(xs, x => !string.IsNullOrEmpty(x) && x.Contains("=")));
         }
 
         void DebugLog(AdvCommandSendMessage command)

@@ -132,9 +132,12 @@ namespace Tests
         public void TheEntrysHeroinesArePickedWithTheKeys()
         {
             var host = Game.StartAtSlgMain();
+            Set(host, "Heroine[B].BirthdayMonth=true");
             host.Find<Slg>().JumpScenario("ClubVisit");
             host.Type("wait 1", "key downArrow", "key Enter", "wait 2");
             Assert.Equal("B", Str(host, "club_select_heroine"));
+            // The pick's count is saved to her row, and the rest of the row stays.
+            Assert.True(Bool(host, "Heroine[B].BirthdayMonth"));
             Assert.True(host.IsOpen<ClubDrink>());
         }
 

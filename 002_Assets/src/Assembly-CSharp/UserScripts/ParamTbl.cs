@@ -910,6 +910,8 @@ namespace UserScripts
                     Game2WinCount = GetInt (row, Cols.Game2WinCount, 0),
                     BirthdayEvent      = GetBool (row, Cols.BirthdayEvent, false),
                     BirthdayPresent      = GetBool (row, Cols.BirthdayPresent, false),
+                    BirthdayMonth      = GetBool (row, Cols.BirthdayMonth, false),
+                    BirthdayWeek      = GetBool (row, Cols.BirthdayWeek, false),
                     PresentCount      = GetBool (row, Cols.PresentCount, false),
                     Vip      = GetBool (row, Cols.Vip, false),
                     VipCount = GetInt (row, Cols.VipCount, 0)
@@ -957,6 +959,8 @@ namespace UserScripts
                     FoodSp = GetBool(row, Cols.FoodSp, false),
                     BirthdayEvent = GetBool(row, Cols.BirthdayEvent, false),
                     BirthdayPresent = GetBool(row, Cols.BirthdayPresent, false),
+                    BirthdayMonth = GetBool(row, Cols.BirthdayMonth, false),
+                    BirthdayWeek = GetBool(row, Cols.BirthdayWeek, false),
                     PresentCount = GetBool(row, Cols.PresentCount, false),
     
                     Vip = GetBool(row, Cols.Vip, false),

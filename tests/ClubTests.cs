@@ -327,12 +327,14 @@ namespace Tests
         }
 
         [Theory]
-        [InlineData(60, 0, "ClubHeroineYoi")]
-        [InlineData(0, 500, "ClubDeisui")]
-        public void DrinkingPastALineJumpsToTheYoiOrDeisuiScenario(int heroineYoi, int yoi, string label)
+        [InlineData(60, false, 0, "ClubHeroineYoi")]
+        [InlineData(0, false, 500, "ClubDeisui")]
+        [InlineData(60, true, 500, "ClubDeisui")]
+        public void DrinkingPastALineJumpsToTheYoiOrDeisuiScenario(int heroineYoi, bool heroineYoiFlg, int yoi, string label)
         {
             var host = StartVisit("A");
             Set(host, "club_heroine_yoi=" + heroineYoi);
+            Set(host, "club_heroine_yoi_flg=" + heroineYoiFlg.ToString().ToLower());
             Set(host, "club_yoi=" + yoi);
             host.Type("click commandDrink", "wait 4");
             if (label == "ClubHeroineYoi")

@@ -1208,7 +1208,7 @@ namespace UserScripts
                     return true;
                 }
             }
-            else
+            // ヒロインが酔った後も主人公の酔い・泥酔を判定する
             {
                 if (param.club.Yoi >= param.club.DEISUI_LINE)
                 {

@@ -136,7 +136,7 @@ namespace Tests
             host.Find<Slg>().JumpScenario("ClubVisit");
             host.Type("wait 1", "key downArrow", "key Enter", "wait 2");
             Assert.Equal("B", Str(host, "club_select_heroine"));
-            // The pick's count is saved to her row, and the rest of the row stays.
+            // Saving the pick to her row keeps the rest of the row.
             Assert.True(Bool(host, "Heroine[B].BirthdayMonth"));
             Assert.True(host.IsOpen<ClubDrink>());
         }
